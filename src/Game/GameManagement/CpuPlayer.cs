@@ -21,7 +21,7 @@ namespace Game.GameManagement
         {
             _driver = new AiDriver(i_context.sceneContext.aiContext,
                 i_carObject.Width,
-                i_carObject.Height,
+                i_carObject.Length,
                 i_definition.CarDefinition.MaxSpeed);
 
             i_carObject.vehicle.acceleratorSpeed = 2;

@@ -294,7 +294,7 @@ namespace Game.GameManagement
             base.CheckForRespawn();
             
             // automatic AI takeover
-			if (info.HasFinished || context.state >= GameState.Finish)
+			if (info.HasFinished || context.state >= GameState.Finished)
 			{
 				AutoPilotEnabled = true;
             }

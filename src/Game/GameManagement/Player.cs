@@ -6,10 +6,7 @@ using Microsoft.Xna.Framework.Input;
 using Game.Utils;
 using Game.SceneManagement;
 using Game.SceneManagement.Objects;
-using Game.GameManagement.IO;
 using Game.GameManagement.SceneObjects;
-using Game.GameManagement.HUD;
-using Game.GameManagement.Buildings;
 using Game.AudioManagement;
 
 namespace Game.GameManagement
@@ -726,7 +723,7 @@ namespace Game.GameManagement
 				}
 				if (!collision)
 				{
-					for (int i = 0; i < context.players.Length; i++)
+					for (int i = 0; i < context.players.Count; i++)
 					{
 						if (context.players[i] != this)
 						{

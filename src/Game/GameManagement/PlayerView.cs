@@ -328,7 +328,7 @@ namespace Game.GameManagement
             renderer.MotionBlurIntensity = MotionBlurIntensity;
             renderer.DrawView(renderTargetIndex, activeCamera, null);
 
-            if (player.context.state >= GameState.ShowingFinishedRacersOnes)
+            if (player.context.state >= GameState.Finished)
             {
                 overlaysTransparency = MathHelper.Clamp(1f - (player.context.time - player.context.finishedTime - Globals.gameManager.kFinishedDuration + 1f), 0f, 1f);
             }
@@ -394,7 +394,7 @@ namespace Game.GameManagement
                     {
                         hurryUpDisplayed = true;
                     }
-                    else if (player.context.state >= GameState.ShowingFinishedRacersOnes)
+                    else if (player.context.state >= GameState.Finished)
                     {
                         didntFinishedDisplayed = true;
                     }

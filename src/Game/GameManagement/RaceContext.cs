@@ -102,7 +102,9 @@ namespace Game.GameManagement
 		{
 			GameContext = i_context;
 			Definition = i_definition;
-			BackupPlayerDefinitions = (PlayerDefinition[]) GameContext.Definition.PlayerDefinition.Clone();
+			// A copy of each definition's values, so that a retry can undo what the race added.
+			BackupPlayerDefinitions = Array.ConvertAll(GameContext.Definition.PlayerDefinition, p => new PlayerDefinition(p.Index)
+				{ LastRank = p.LastRank, GoldCups = p.GoldCups, SilverCups = p.SilverCups, BronzeCups = p.BronzeCups, TotalTime = p.TotalTime });
 		}
 
 		/// <summary>

@@ -5,7 +5,7 @@ using System.Linq;
 using Microsoft.Xna.Framework.Storage;
 using System.IO;
 using Game.SceneManagement;
-using GhostRecorder;
+using static Game.GameManagement.GhostRecorder;
 using Game.AiManagement;
 #endregion
 

@@ -9,9 +9,6 @@
 using System;
 using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Audio;
-using Game.Util;
-using Game.Globals;
-using Game.Data;
 using Game.GameManagement;
 using Microsoft.Xna.Framework;
 using Game.SceneManagement;

@@ -9,6 +9,7 @@ using JigLibX.Math;
 using JigLibX.Physics;
 using JigLibX.Vehicles;
 using Game.SceneManagement;
+using Transform = Game.SceneManagement.Transform;
 
 namespace Game.PhysicsManagement
 {

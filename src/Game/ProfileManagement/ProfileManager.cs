@@ -3,7 +3,6 @@
  * as GamerServices reports sign-ins and sign-outs. Initialize must be called once to subscribe to
  * those events. Update and Synchronize both call Update on every live profile.
  */
-using Game.AchievementManagement;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;

@@ -41,7 +41,7 @@ namespace Game.SceneManagement
 		/// </summary>
 		protected int			  lastUpdateTick			= 0;                ///< update tick for objects
 		protected SceneContext    sceneContext              = null;             ///< scene context
-		protected Transform		  transform					= null;				///< object transform
+		protected Transform		  transform;				///< object transform
 
         /// <summary>
         /// Objects that must update before this one. The graph must not loop: the stamp is written

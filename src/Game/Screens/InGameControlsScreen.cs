@@ -3,7 +3,6 @@
  * copy of the screen beneath it. Selection is turned off, and only a Back hint is shown. The
  * texture is loaded in LoadContent, which must run before Draw.
  */
-using Game.Scenes;
 using Game.MenuManagement;
 
 using Microsoft.Xna.Framework;

@@ -1,13 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Hyperion;
 using Game.MenuManagement;
 using Game.GameManagement;
-using Game.VehicleManagement;
 using Game.SceneManagement;
-using Game.Messages;
-using Game.Globals;
-using Game.Classes;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;

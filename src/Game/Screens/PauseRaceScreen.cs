@@ -18,7 +18,6 @@ using Game.InputManagement;
 using Game.MenuManagement;
 using Game.AvatarManagement;
 using Game.ProfileManagement;
-using Game.NetworkManagement;
 using Game.VideoManagement;
 using Game.AudioManagement;
 

@@ -6,6 +6,7 @@ using Game;
 using Game.GameManagement;
 using Game.SceneManagement;
 using Game.SceneManagement.Objects;
+using Model = Game.SceneManagement.Model;
 using Game.MenuManagement;
 using Game.VideoManagement;
 

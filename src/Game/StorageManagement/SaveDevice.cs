@@ -5,10 +5,17 @@
  * sequence stands. Its cancel and disconnect states remember how the last sequence ended, so the
  * next Prompt or Force selector can be suppressed instead of asking the player again.
  * SaveDevicePromptState has no access modifier, so it is internal to its assembly.
+ *
+ * SaveDevice, the base of the save devices, asks the system device selector for a storage device
+ * and keeps the one chosen. Update finishes a prompt: a cancelled selector or a device that went
+ * away raises DeviceSelectorCanceled or DeviceDisconnected, and the Response the handlers leave in
+ * the event arguments decides whether the selector is shown again.
  */
 using System;
 using System.Linq;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Storage;
 
 namespace Game.StorageManagement
 {
@@ -87,5 +94,106 @@ namespace Game.StorageManagement
 		/// Prompt.
 		/// </summary>
 		Force,
+	}
+
+	public abstract class SaveDevice
+	{
+		private readonly string storageContainerName;
+		private SaveDevicePromptState state = SaveDevicePromptState.None;
+		private IAsyncResult selectorResult;
+
+		/// <summary>
+		/// The chosen device, or null until the selector has returned one.
+		/// </summary>
+		public StorageDevice Device { get; private set; }
+
+		public event EventHandler<SaveDeviceEventArgs> DeviceSelectorCanceled;
+		public event EventHandler<SaveDeviceEventArgs> DeviceDisconnected;
+
+		protected SaveDevice(string storageContainerName)
+		{
+			this.storageContainerName = storageContainerName;
+		}
+
+		/// <summary>
+		/// Shows the device selector in the form the device needs.
+		/// </summary>
+		protected abstract void GetStorageDevice(AsyncCallback callback);
+
+		/// <summary>
+		/// Fills the arguments of a device event before the handlers see them.
+		/// </summary>
+		protected virtual void PrepareEventArgs(SaveDeviceEventArgs args)
+		{
+			args.Response = SaveDeviceEventResponse.Prompt;
+			args.PlayerToPrompt = PlayerIndex.One;
+		}
+
+		/// <summary>
+		/// Shows the selector, unless one is already on screen.
+		/// </summary>
+		public void PromptForDevice()
+		{
+			if (state == SaveDevicePromptState.ShowSelector)
+			{
+				return;
+			}
+
+			state = SaveDevicePromptState.ShowSelector;
+			selectorResult = null;
+			GetStorageDevice(DeviceSelected);
+		}
+
+		private void DeviceSelected(IAsyncResult result)
+		{
+			Device = Guide.EndShowStorageDeviceSelector(result);
+			selectorResult = result;
+		}
+
+		public void Update()
+		{
+			if (state == SaveDevicePromptState.ShowSelector)
+			{
+				if (selectorResult == null)
+				{
+					return;
+				}
+
+				if (Device != null && Device.IsConnected)
+				{
+					state = SaveDevicePromptState.None;
+				}
+				else
+				{
+					state = SaveDevicePromptState.PromptForCanceled;
+					RaiseEvent(DeviceSelectorCanceled);
+				}
+			}
+			else if (Device != null && !Device.IsConnected)
+			{
+				Device = null;
+				state = SaveDevicePromptState.PromptForDisconnected;
+				RaiseEvent(DeviceDisconnected);
+			}
+		}
+
+		private void RaiseEvent(EventHandler<SaveDeviceEventArgs> handler)
+		{
+			SaveDeviceEventArgs args = new SaveDeviceEventArgs();
+			PrepareEventArgs(args);
+
+			if (handler != null)
+			{
+				handler(this, args);
+			}
+
+			// Prompt asks again only for a lost device; after a cancel it stays quiet, so the
+			// player is not asked twice. Force always asks again.
+			if (args.Response == SaveDeviceEventResponse.Force ||
+				(args.Response == SaveDeviceEventResponse.Prompt && state == SaveDevicePromptState.PromptForDisconnected))
+			{
+				PromptForDevice();
+			}
+		}
 	}
 }

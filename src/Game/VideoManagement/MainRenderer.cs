@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 using Game.SceneManagement;
-using Game.SceneManagement.Messaging;
+using Model = Game.SceneManagement.Model;
 using Game.SceneManagement.Objects;
 
 namespace Game.VideoManagement

@@ -11,6 +11,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Game.SceneManagement;
 using Game.SceneManagement.Objects;
+using Model = Game.SceneManagement.Model;
 using System.Collections.Generic;
 
 namespace Game.VideoManagement

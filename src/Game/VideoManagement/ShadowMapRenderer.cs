@@ -15,7 +15,7 @@ using Microsoft.Xna.Framework.Content;
 using Game.SceneManagement;
 using Game.Utils;
 using Game.SceneManagement.Objects;
-using Game.SceneManagement.Model;
+using static Game.SceneManagement.Model;
 
 namespace Game.VideoManagement
 {

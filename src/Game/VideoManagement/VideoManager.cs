@@ -72,6 +72,7 @@ namespace Game.VideoManagement
 			Globals.graphicsDeviceManager.PreparingDeviceSettings += new EventHandler<PreparingDeviceSettingsEventArgs>( PreparingDeviceSettings );
 			Globals.graphicsDeviceManager.ApplyChanges();
 			Globals.graphicsDevice = Globals.graphicsDeviceManager.GraphicsDevice;
+			Globals.defaultDepthStencilBuffer = Globals.graphicsDevice.DepthStencilBuffer;
 
 			// Title-safe area of the viewport, for placing HUD elements away from the screen
 			// edges.

@@ -102,9 +102,9 @@ namespace Game.SceneManagement.Objects
 			set { hazeTopAltitude = value; }
 		}
 		//above 90 degree
-		private float fTheta = 3 * MathUtils.PiOver4;
+		private float fTheta = 3 * MathUtils.QuarterPi;
 		//start from west
-		private float fPhi = MathUtils.PiOver4;
+		private float fPhi = MathUtils.QuarterPi;
 		public float Theta
 		{
 			get
@@ -185,7 +185,7 @@ namespace Game.SceneManagement.Objects
 			LightDirection = new Vector3((f) * MathUtils.Cos(fPhi), L, (f) * MathUtils.Sin(fPhi));
 			// Turbidity 4 is fixed here, and the negated angle is what GetSunColor expects.
 			Color = this.GetSunColor(-fTheta, 4);
-			if (sceneContext.weather != SceneWeather.Sunny && sceneContext.weather != SceneWeather.Cloudy && sceneContext.weather != SceneWeather.Raining)
+			if (sceneContext.weather != SceneWeather.Sunny && sceneContext.weather != SceneWeather.Cloudy && sceneContext.weather != SceneWeather.Rainy)
 			{
 				Color = Color * 0.5f;
 			}

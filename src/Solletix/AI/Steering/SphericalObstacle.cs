@@ -5,7 +5,6 @@
  * SeenFrom is only stored here for callers to read and set.
  */
 using System.Linq;
-using Game;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

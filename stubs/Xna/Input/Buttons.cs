@@ -1,0 +1,37 @@
+// Stand-in for XNA 3.1 Microsoft.Xna.Framework.Input button and pad enumerations: the values the game names.
+using System;
+
+namespace Microsoft.Xna.Framework.Input
+{
+    [Flags]
+    public enum Buttons
+    {
+        DPadUp = 1,
+        DPadDown = 2,
+        DPadLeft = 4,
+        DPadRight = 8,
+        Start = 16,
+        Back = 32,
+        A = 4096,
+        B = 8192,
+        X = 16384,
+        Y = 32768,
+        LeftThumbstickLeft = 2097152,
+        RightThumbstickRight = 67108864,
+        RightThumbstickLeft = 134217728,
+        LeftThumbstickUp = 268435456,
+        LeftThumbstickDown = 536870912,
+        LeftThumbstickRight = 1073741824
+    }
+
+    public enum GamePadType
+    {
+        GamePad = 1,
+        Wheel = 2
+    }
+
+    public enum GamePadDeadZone
+    {
+        None = 0
+    }
+}
