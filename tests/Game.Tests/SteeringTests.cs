@@ -36,25 +36,36 @@ namespace Game.Tests
             var driver = new AiDriver(context, 2, 4, 20);
             context.Synchronize();
             context.Enabled = true;
-            driver.Position = spline.Points[0].coord;
-            driver.Forward = spline.Segments[0].normal;
-            driver.Side = Vector3.Cross(driver.Forward, Vector3.Up);
-            driver.MeasurePathCurvature(Dt);
+            PlaceAtStart(driver, spline);
             return driver;
         }
 
-        // One frame: steering, then throttle and steer (30 degree lock, 2.5 m wheelbase) as CpuPlayer maps them.
+        // One frame of a kinematic car driven by a steering force as CpuPlayer maps it to throttle
+        // and steer (30 degree lock, 2.5 m wheelbase), then measured as the players do.
+        static void Step(SimpleVehicle v, Vector3 force)
+        {
+            float throttle = MathHelper.Clamp(Vector3.Dot(force, v.Forward), -1, 1);
+            float steer = MathHelper.Clamp(Vector3.Dot(force, v.Side) * 30 / 90f, -1, 1);
+            v.Speed = Math.Max(0, v.Speed + throttle * 6 * Dt);
+            float yaw = v.Speed * (float)Math.Tan(steer * MathHelper.ToRadians(30)) / 2.5f * Dt;
+            v.Forward = Vector3.Normalize(Vector3Helpers.RotateAboutGlobalY(v.Forward, -yaw));
+            v.Side = Vector3.Cross(v.Forward, Vector3.Up);
+            v.Position += v.Forward * v.Speed * Dt;
+            v.MeasurePathCurvature(Dt);
+        }
+
         static void Step(AiDriver d)
         {
             d.Update(0, Dt);
-            float throttle = MathHelper.Clamp(Vector3.Dot(d.TotalForce, d.Forward), -1, 1);
-            float steer = MathHelper.Clamp(Vector3.Dot(d.TotalForce, d.Side) * 30 / 90f, -1, 1);
-            d.Speed = Math.Max(0, d.Speed + throttle * 6 * Dt);
-            float yaw = d.Speed * (float)Math.Tan(steer * MathHelper.ToRadians(30)) / 2.5f * Dt;
-            d.Forward = Vector3.Normalize(Vector3Helpers.RotateAboutGlobalY(d.Forward, -yaw));
-            d.Side = Vector3.Cross(d.Forward, Vector3.Up);
-            d.Position += d.Forward * d.Speed * Dt;
-            d.MeasurePathCurvature(Dt);
+            Step(d, d.TotalForce);
+        }
+
+        static void PlaceAtStart(SimpleVehicle v, Spline spline)
+        {
+            v.Position = spline.Points[0].coord;
+            v.Forward = spline.Segments[0].normal;
+            v.Side = Vector3.Cross(v.Forward, Vector3.Up);
+            v.MeasurePathCurvature(Dt);
         }
 
         static void Near(Vector3 expected, Vector3 actual)
@@ -71,24 +82,39 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void DriverStaysOnClosedLoopAndGoesRound()
+        public void VehicleFollowsClosedLoopAndGoesRound()
         {
-            var context = new AiContext();
             Spline spline = Loop(60, 8);
-            var path = new AiPath(context, spline);
-            AiDriver driver = StartDriver(context, spline);
+            var path = new AiPath(new AiContext(), spline);
+            var vehicle = new SimpleVehicle { MaxSpeed = 20, MaxForce = 2, Radius = 2 };
+            PlaceAtStart(vehicle, spline);
 
-            float travelled = 0;
-            float last = path.MapPointToPathDistance(driver.Position);
-            for (int i = 0; i < 30 * 60; i++)
+            float travelled = 0, curvature = 0;
+            int onCourse = 0;
+            float last = path.MapPointToPathDistance(vehicle.Position);
+            int frames = 30 * 60;
+            for (int i = 0; i < frames; i++)
             {
-                Step(driver);
-                Assert.True(path.IsInsidePath(driver.Position), "left the track at frame " + i);
-                float now = path.MapPointToPathDistance(driver.Position);
+                Vector3 follow = vehicle.SteerToFollowPath(1, 1, path);
+                onCourse += follow == Vector3.Zero ? 1 : 0;
+                Vector3 force = vehicle.AdjustRawSteeringForce(follow + vehicle.SteerForTargetSpeed(20), Dt);
+                Assert.True(force.Length() <= 2.001f, "force beyond MaxForce");
+                Step(vehicle, force);
+                Assert.True(path.IsInsidePath(vehicle.Position), "left the track at frame " + i);
+                float now = path.MapPointToPathDistance(vehicle.Position);
                 travelled += Progress(path, last, now);
                 last = now;
+                curvature += vehicle.Curvature / frames;
             }
             Assert.True(travelled > path.Length() * 1.2f, "travelled " + travelled + " of " + path.Length());
+            // the loop turns toward Side with radius 60
+            Assert.InRange(curvature * 60, 0.8f, 1.2f);
+            // no correction while inside and going the right way, one when turned round
+            Assert.True(onCourse > frames / 4, "on course " + onCourse);
+            vehicle.Forward = -vehicle.Forward;
+            vehicle.Side = -vehicle.Side;
+            Assert.True(path.IsInsidePath(vehicle.PredictFuturePosition(0.25f)));
+            Assert.NotEqual(Vector3.Zero, vehicle.SteerToFollowPath(1, 0.25f, path));
         }
 
         [Fact]

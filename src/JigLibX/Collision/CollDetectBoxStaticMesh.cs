@@ -73,19 +73,31 @@ namespace JigLibX.Collision
 
                 for (int v = 0; v < 3; v++)
                 {
+                    // A triangle corner inside the box: the depth is how far the box must move
+                    // along the normal for the corner to leave it.
                     Vector3 p = tri.GetPoint(v);
                     Vector3 rel = p - centre;
-                    if (System.Math.Abs(Vector3.Dot(rel, ax)) < half.X + collTolerance &&
-                        System.Math.Abs(Vector3.Dot(rel, ay)) < half.Y + collTolerance &&
-                        System.Math.Abs(Vector3.Dot(rel, az)) < half.Z + collTolerance)
-                    {
-                        float depth = Vector3.Dot(n, rel) + radius;
-                        if (depth > -collTolerance)
-                            contacts.Add(n, p - pos0, p - pos1, depth);
-                    }
+                    float depth = ExitDistance(Vector3.Dot(rel, ax), -Vector3.Dot(n, ax), half.X);
+                    depth = System.Math.Min(depth, ExitDistance(Vector3.Dot(rel, ay), -Vector3.Dot(n, ay), half.Y));
+                    depth = System.Math.Min(depth, ExitDistance(Vector3.Dot(rel, az), -Vector3.Dot(n, az), half.Z));
+                    if (depth > 0)
+                        contacts.Add(n, p - pos0, p - pos1, depth);
                 }
             }
             contacts.Notify(ref info, collisionFunctor);
+        }
+
+        /// <summary>
+        /// Along one box axis: distance a point at coordinate c moving at rate d (per unit of
+        /// travel) goes before it leaves the slab from -h to h; zero or less when outside it.
+        /// </summary>
+        private static float ExitDistance(float c, float d, float h)
+        {
+            if (c <= -h || c >= h)
+                return 0;
+            if (System.Math.Abs(d) < 1.0e-6f)
+                return float.MaxValue;
+            return ((d > 0 ? h : -h) - c) / d;
         }
 
         /// <summary>

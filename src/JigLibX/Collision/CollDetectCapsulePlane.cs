@@ -7,13 +7,14 @@
  */
 using Microsoft.Xna.Framework;
 using JigLibX.Geometry;
+using Plane = JigLibX.Geometry.Plane;
 
 namespace JigLibX.Collision
 {
     public class CollDetectCapsulePlane : DetectFunctor
     {
         public CollDetectCapsulePlane()
-            : base("CapsulePlane", (int)ShapeType.Capsule, (int)ShapeType.Plane)
+            : base("CapsulePlane", (int)PrimitiveType.Capsule, (int)PrimitiveType.Plane)
         {
         }
 

@@ -13,7 +13,7 @@ namespace JigLibX.Collision
     public class CollDetectSphereHeightmap : DetectFunctor
     {
         public CollDetectSphereHeightmap()
-            : base("SphereHeightmap", (int)ShapeType.Sphere, (int)ShapeType.Heightmap)
+            : base("SphereHeightmap", (int)PrimitiveType.Sphere, (int)PrimitiveType.Heightmap)
         {
         }
 

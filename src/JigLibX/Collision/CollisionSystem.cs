@@ -39,7 +39,7 @@ namespace JigLibX.Collision
 
         public abstract void AddCollisionSkin(CollisionSkin collisionSkin);
 
-        public abstract bool RemoveCollisionSkin(CollisionSkin collisionSkin);
+        internal abstract bool RemoveCollisionSkin(CollisionSkin collisionSkin);
 
         /// <summary>
         /// The registered skins, in the order they were added.

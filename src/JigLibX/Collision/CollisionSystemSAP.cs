@@ -29,7 +29,7 @@ namespace JigLibX.Collision
             sorted.Add(collisionSkin);
         }
 
-        public override bool RemoveCollisionSkin(CollisionSkin collisionSkin)
+        internal override bool RemoveCollisionSkin(CollisionSkin collisionSkin)
         {
             sorted.Remove(collisionSkin);
             return skins.Remove(collisionSkin);

@@ -29,30 +29,16 @@ namespace JigLibX.Geometry
             if (lb > JiggleMath.Epsilon) this.orientation.Backward = back / lb;
         }
 
-        public Vector3 Position
-        {
-            get { return position; }
-            set { position = value; }
-        }
+        internal Vector3 Position { get { return position; } }
 
-        public Matrix Orientation
-        {
-            get { return orientation; }
-            set { orientation = value; }
-        }
+        internal Vector3 SideLengths { get { return sideLengths; } }
 
-        public Vector3 SideLengths
-        {
-            get { return sideLengths; }
-            set { sideLengths = value; }
-        }
-
-        public Vector3 GetCentre()
+        internal Vector3 GetCentre()
         {
             return position + Vector3.TransformNormal(0.5f * sideLengths, orientation);
         }
 
-        public Vector3 GetHalfSideLengths()
+        internal Vector3 GetHalfSideLengths()
         {
             return 0.5f * sideLengths;
         }
@@ -85,7 +71,7 @@ namespace JigLibX.Geometry
             return i == 0 ? orientation.Right : (i == 1 ? orientation.Up : orientation.Backward);
         }
 
-        public override Primitive Clone()
+        internal override Primitive Clone()
         {
             Box box = new Box(position, Matrix.Identity, sideLengths);
             box.orientation = orientation;

@@ -23,36 +23,20 @@ namespace JigLibX.Geometry
             this.length = length;
         }
 
-        public Vector3 Position
-        {
-            get { return position; }
-            set { position = value; }
-        }
+        public Vector3 Position { get { return position; } }
 
-        public Matrix Orientation
-        {
-            get { return orientation; }
-            set { orientation = value; }
-        }
+        public Matrix Orientation { get { return orientation; } }
 
-        public float Radius
-        {
-            get { return radius; }
-            set { radius = value; }
-        }
+        public float Radius { get { return radius; } }
 
-        public float Length
-        {
-            get { return length; }
-            set { length = value; }
-        }
+        public float Length { get { return length; } }
 
         public Vector3 GetEnd()
         {
             return position + length * orientation.Backward;
         }
 
-        public override Primitive Clone()
+        internal override Primitive Clone()
         {
             return new Capsule(position, orientation, radius, length);
         }

@@ -64,7 +64,7 @@ namespace JigLibX.Geometry
             height = point.Y - ground;
         }
 
-        public override Primitive Clone()
+        internal override Primitive Clone()
         {
             return this;
         }

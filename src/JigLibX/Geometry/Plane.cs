@@ -32,24 +32,16 @@ namespace JigLibX.Geometry
             d = -Vector3.Dot(normal, pos0);
         }
 
-        public Vector3 Normal
-        {
-            get { return normal; }
-            set { normal = value; }
-        }
+        public Vector3 Normal { get { return normal; } }
 
-        public float D
-        {
-            get { return d; }
-            set { d = value; }
-        }
+        internal float D { get { return d; } }
 
         public Matrix InverseTransformMatrix
         {
             get { return Matrix.Identity; }
         }
 
-        public override Primitive Clone()
+        internal override Primitive Clone()
         {
             return new Plane(normal, d);
         }

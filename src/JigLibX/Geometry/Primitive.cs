@@ -24,7 +24,7 @@ namespace JigLibX.Geometry
         /// </summary>
         public int Type { get { return type; } }
 
-        public abstract Primitive Clone();
+        internal abstract Primitive Clone();
 
         /// <summary>
         /// Makes this primitive a copy of local (same shape type) moved by t.

@@ -19,19 +19,11 @@ namespace JigLibX.Geometry
             this.radius = radius;
         }
 
-        public Vector3 Position
-        {
-            get { return position; }
-            set { position = value; }
-        }
+        public Vector3 Position { get { return position; } }
 
-        public float Radius
-        {
-            get { return radius; }
-            set { radius = value; }
-        }
+        public float Radius { get { return radius; } }
 
-        public override Primitive Clone()
+        internal override Primitive Clone()
         {
             return new Sphere(position, radius);
         }

@@ -9,7 +9,7 @@ namespace JigLibX.Math
 {
     public static class JiggleMath
     {
-        public const float Epsilon = 1.0e-6f;
+        internal const float Epsilon = 1.0e-6f;
 
         public static float Min(float a, float b, float c)
         {
@@ -34,14 +34,14 @@ namespace JigLibX.Math
         /// <summary>
         /// Any unit vector perpendicular to v (v need not be normalised).
         /// </summary>
-        public static Vector3 Perpendicular(Vector3 v)
+        internal static Vector3 Perpendicular(Vector3 v)
         {
             Vector3 p = System.Math.Abs(v.X) < 0.6f ? Vector3.Cross(v, Vector3.UnitX) : Vector3.Cross(v, Vector3.UnitY);
             NormalizeSafe(ref p);
             return p;
         }
 
-        public static float ToDegrees(float radians)
+        internal static float ToDegrees(float radians)
         {
             return radians * (180.0f / MathHelper.Pi);
         }

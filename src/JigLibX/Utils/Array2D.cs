@@ -15,15 +15,15 @@ namespace JigLibX.Utils
             data = new float[nx * nz];
         }
 
-        public int Nx { get { return nx; } }
-        public int Nz { get { return nz; } }
+        internal int Nx { get { return nx; } }
+        internal int Nz { get { return nz; } }
 
         public void SetAt(int x, int z, float value)
         {
             data[x + z * nx] = value;
         }
 
-        public float GetAt(int x, int z)
+        internal float GetAt(int x, int z)
         {
             return data[x + z * nx];
         }

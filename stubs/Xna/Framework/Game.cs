@@ -22,8 +22,12 @@ namespace Microsoft.Xna.Framework
         private bool initialized;
         private bool exitRequested;
 
+        // The assembly of the running game's class, whose title names the storage folder.
+        internal static volatile System.Reflection.Assembly TitleAssembly;
+
         public Game()
         {
+            TitleAssembly = GetType().Assembly;
             TargetElapsedTime = TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60);
             IsFixedTimeStep = true;
         }

@@ -85,6 +85,30 @@ namespace Microsoft.Xna.Framework.GamerServices
             return gamer;
         }
 
+        // Gamers stay signed in for the whole process: a new GamerServicesComponent announces those
+        // already signed in, and signs one local gamer in on PlayerIndex.One when nobody is there.
+        internal static void SignInLocalGamer()
+        {
+            SignedInGamer[] signedIn;
+            lock (gamersLock)
+            {
+                signedIn = (SignedInGamer[])gamers.Clone();
+            }
+            if (signedIn[0] == null)
+            {
+                SignIn(PlayerIndex.One, "Player1");
+                return;
+            }
+            EventHandler<SignedInEventArgs> handler = SignedIn;
+            foreach (SignedInGamer gamer in signedIn)
+            {
+                if (gamer != null && handler != null)
+                {
+                    handler(null, new SignedInEventArgs(gamer));
+                }
+            }
+        }
+
         // Stand-in (tests): signs out the gamer on the index, if any, and raises SignedOut.
         public static void SignOut(PlayerIndex index)
         {
@@ -168,7 +192,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         public override void Initialize()
         {
             base.Initialize();
-            SignedInGamer.SignIn(PlayerIndex.One, "Player1");
+            SignedInGamer.SignInLocalGamer();
         }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for XNA 3.1 Microsoft.Xna.Framework.Graphics.GraphicsDevice: keeps its state and draws nothing.
 // It is also the text screen: SpriteBatch.DrawString hands it the frame's strings, and Present() joins them
-// (in draw order, " | " between them, newlines made spaces) into ScreenText, printing that line to standard
+// (in draw order, a string repeated at once shown once, " | " between them, newlines made spaces) into ScreenText, printing that line to standard
 // output when it differs from the last printed line and a second has passed since the last print.
 using System;
 using System.Collections.Generic;
@@ -67,12 +67,13 @@ namespace Microsoft.Xna.Framework.Graphics
 
         internal void Reset(PresentationParameters parameters)
         {
-            presentationParameters.BackBufferWidth = parameters.BackBufferWidth;
-            presentationParameters.BackBufferHeight = parameters.BackBufferHeight;
+            // A size left at 0 means the default, as a window would give.
+            presentationParameters.BackBufferWidth = parameters.BackBufferWidth > 0 ? parameters.BackBufferWidth : 1280;
+            presentationParameters.BackBufferHeight = parameters.BackBufferHeight > 0 ? parameters.BackBufferHeight : 720;
             presentationParameters.MultiSampleType = parameters.MultiSampleType;
             presentationParameters.MultiSampleQuality = parameters.MultiSampleQuality;
             Viewport = BackBufferViewport();
-            DepthStencilBuffer = new DepthStencilBuffer(this, parameters.BackBufferWidth, parameters.BackBufferHeight, DepthFormat.Depth24);
+            DepthStencilBuffer = new DepthStencilBuffer(this, presentationParameters.BackBufferWidth, presentationParameters.BackBufferHeight, DepthFormat.Depth24);
         }
 
         private Viewport BackBufferViewport()
@@ -137,7 +138,11 @@ namespace Microsoft.Xna.Framework.Graphics
             string line = text.Replace("\r\n", " ").Replace('\n', ' ').Replace('\r', ' ');
             lock (screenLock)
             {
-                frameStrings.Add(line);
+                // A shadowed string is drawn twice in a row: it is shown once.
+                if (frameStrings.Count == 0 || frameStrings[frameStrings.Count - 1] != line)
+                {
+                    frameStrings.Add(line);
+                }
             }
         }
 

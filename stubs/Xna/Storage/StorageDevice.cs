@@ -1,7 +1,8 @@
 // Stand-in for XNA 3.1 Microsoft.Xna.Framework.Storage: a storage device is a folder. Its root is the
 // environment variable XNA_STORAGE_PATH if set, else $XDG_DATA_HOME, else ~/.local/share, then a subfolder
-// named after the entry assembly's title (AssemblyTitleAttribute, else its name); a container is a folder
-// in it. The device is always connected.
+// named after the game's title: the AssemblyTitleAttribute (else the name) of the running Game subclass's
+// assembly (the entry assembly when the game runs as its own exe, not under a test runner), else of the
+// entry assembly. A container is a folder in it. The device is always connected.
 using System;
 using System.IO;
 using System.Reflection;
@@ -28,7 +29,7 @@ namespace Microsoft.Xna.Framework.Storage
 
         private static string TitleName()
         {
-            Assembly entry = Assembly.GetEntryAssembly();
+            Assembly entry = Game.TitleAssembly ?? Assembly.GetEntryAssembly();
             if (entry == null)
             {
                 return "Game";
