@@ -1,5 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using Game.GameManagement;
+using Game.MenuManagement;
+using Game.SceneManagement;
+using Game.Screens;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
@@ -17,6 +24,8 @@ namespace Game.Tests
     /// </summary>
     public sealed class GameDriver : IDisposable
     {
+        static readonly TimeSpan FrameTime = TimeSpan.FromSeconds(0.1);
+
         public readonly Main Game;
         public readonly string StorageFolder;
 
@@ -29,10 +38,8 @@ namespace Game.Tests
                 GamePad.SetState(pad, new GamePadState());
 
             Game = new Main();
-            Game.IsFixedTimeStep = true;
-            Game.TargetElapsedTime = TimeSpan.FromSeconds(0.1);
             // The first frame replaces what an earlier game left on the screen.
-            Game.Tick();
+            Tick();
         }
 
         public string Screen
@@ -55,7 +62,7 @@ namespace Game.Tests
         public void Tick(int frames = 1)
         {
             for (int i = 0; i < frames; i++)
-                Game.Tick();
+                Game.Tick(FrameTime);
         }
 
         /// <summary>
@@ -67,7 +74,7 @@ namespace Game.Tests
             while (!condition())
             {
                 Assert.True(DateTime.Now < end, "timed out waiting for " + what + "; screen: " + Screen);
-                Game.Tick();
+                Tick();
             }
         }
 
@@ -137,14 +144,55 @@ namespace Game.Tests
         /// </summary>
         public string SelectedEntry()
         {
-            var screens = (System.Collections.Generic.List<MenuManagement.MenuPage>)typeof(MenuManagement.MenuManager)
-                .GetField("screens", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .GetValue(Globals.screenManager);
-            var menu = screens[screens.Count - 1] as MenuManagement.MenuScreen;
-            var entries = (System.Collections.Generic.IList<MenuManagement.MenuEntry>)typeof(MenuManagement.MenuScreen)
-                .GetProperty("MenuEntries", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .GetValue(menu);
+            var menu = TopScreen as MenuScreen;
+            var entries = (IList<MenuEntry>)typeof(MenuScreen).GetProperty("MenuEntries", Private).GetValue(menu);
             return entries.Count > menu.selectedEntry ? entries[menu.selectedEntry].Text : null;
+        }
+
+        const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+
+        /// <summary>
+        /// The menu manager's screens, bottom first.
+        /// </summary>
+        public List<MenuPage> Screens
+        {
+            get { return new List<MenuPage>((List<MenuPage>)typeof(MenuManager).GetField("screens", Private).GetValue(Globals.screenManager)); }
+        }
+
+        public MenuPage TopScreen
+        {
+            get { List<MenuPage> screens = Screens; return screens[screens.Count - 1]; }
+        }
+
+        /// <summary>
+        /// The race of the gameplay screen on the stack, or null.
+        /// </summary>
+        public RaceContext Race
+        {
+            get
+            {
+                GameplayScreen gameplay = Screens.OfType<GameplayScreen>().LastOrDefault();
+                return gameplay == null ? null : (RaceContext)typeof(GameplayScreen).GetField("RaceContext", Private).GetValue(gameplay);
+            }
+        }
+
+        /// <summary>
+        /// Plays one frame of a race as the human on the pad: full throttle, the stick toward a
+        /// point of the track spline a little ahead of the car.
+        /// </summary>
+        public void DriveFrame(HumanPlayer human, params Buttons[] buttons)
+        {
+            Spline spline = human.context.sceneContext.spline;
+            Matrix world = human.carObject.Transform.WorldMatrix;
+            Vector3 onPath; float distance, radius, fraction; int segment;
+            spline.NearestPointOnPath(world.Translation, out onPath, out distance, out radius, out segment, out fraction);
+            Vector3 target = spline.Points[(segment + 2) % (spline.Points.Length - 1)].coord;
+            Vector3 toTarget = Vector3.Normalize(target - world.Translation);
+            float stick = MathHelper.Clamp(3 * Vector3.Dot(toTarget, world.Right), -1, 1);
+            if (Vector3.Dot(toTarget, world.Forward) < 0)
+                stick = stick < 0 ? -1 : 1;
+            Drive((PlayerIndex)human.Definition.PadIndex, 1, stick, buttons);
+            Tick();
         }
 
         public void Dispose()

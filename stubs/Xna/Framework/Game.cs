@@ -2,7 +2,7 @@
 // which loads content), then runs frames until Exit(): each frame calls Update with the elapsed time (the
 // real time since the last frame, or TargetElapsedTime when IsFixedTimeStep), then, if BeginDraw() returns
 // true, Draw and EndDraw (which presents), then sleeps to about TargetElapsedTime. Tick() runs one frame
-// without sleeping (initializing first if needed), for tests. Exit() raises OnExiting/Exiting once.
+// without sleeping (initializing first if needed), for tests; Tick(elapsed) gives that frame a set elapsed time. Exit() raises OnExiting/Exiting once.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -59,7 +59,7 @@ namespace Microsoft.Xna.Framework
             while (!exitRequested)
             {
                 TimeSpan start = clock.Elapsed;
-                Frame();
+                Frame(null);
                 TimeSpan remaining = TargetElapsedTime - (clock.Elapsed - start);
                 if (!exitRequested && remaining > TimeSpan.Zero)
                 {
@@ -71,7 +71,14 @@ namespace Microsoft.Xna.Framework
         public void Tick()
         {
             EnsureInitialized();
-            Frame();
+            Frame(null);
+        }
+
+        // Stand-in (tests): one frame that is given this elapsed game time, whatever the time step.
+        public void Tick(TimeSpan elapsedGameTime)
+        {
+            EnsureInitialized();
+            Frame(elapsedGameTime);
         }
 
         public void Exit()
@@ -99,12 +106,12 @@ namespace Microsoft.Xna.Framework
             }
         }
 
-        private void Frame()
+        private void Frame(TimeSpan? elapsed)
         {
             TimeSpan now = clock.Elapsed;
             TimeSpan real = lastFrameTime == TimeSpan.MinValue ? TimeSpan.Zero : now - lastFrameTime;
             lastFrameTime = now;
-            gameTime.ElapsedGameTime = IsFixedTimeStep ? TargetElapsedTime : real;
+            gameTime.ElapsedGameTime = elapsed ?? (IsFixedTimeStep ? TargetElapsedTime : real);
 
             Update(gameTime);
             if (!exitRequested && BeginDraw())
