@@ -28,10 +28,17 @@ namespace Game.Tests
 
         public readonly Main Game;
         public readonly string StorageFolder;
+        readonly bool ownStorage;
+
+        public static string NewStorageFolder()
+        {
+            return Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+        }
 
         public GameDriver(bool fullGame, string storageFolder = null)
         {
-            StorageFolder = storageFolder ?? Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+            ownStorage = storageFolder == null;
+            StorageFolder = storageFolder ?? NewStorageFolder();
             Environment.SetEnvironmentVariable("XNA_STORAGE_PATH", StorageFolder);
             Guide.SimulateTrialMode = !fullGame;
             for (PlayerIndex pad = PlayerIndex.One; pad <= PlayerIndex.Four; pad++)
@@ -57,6 +64,14 @@ namespace Game.Tests
                 string[] files = Directory.Exists(StorageFolder) ? Directory.GetFiles(StorageFolder, "gamedata.bin", SearchOption.AllDirectories) : new string[0];
                 return files.Length > 0 ? files[0] : null;
             }
+        }
+
+        /// <summary>
+        /// True once the game has called Exit.
+        /// </summary>
+        public bool Exited
+        {
+            get { return (bool)typeof(Microsoft.Xna.Framework.Game).GetField("exitRequested", Private).GetValue(Game); }
         }
 
         public void Tick(int frames = 1)
@@ -122,6 +137,72 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// Waits until the text shows and the screen has finished coming in, then presses.
+        /// </summary>
+        public void PressOn(string text, PlayerIndex pad, params Buttons[] buttons)
+        {
+            WaitForText(text);
+            Tick(12);
+            Press(pad, buttons);
+        }
+
+        /// <summary>
+        /// From the main menu through the single-player mode, car and (where there is one)
+        /// track selection and the track overview, to the green light of the first race.
+        /// </summary>
+        public HumanPlayer StartSinglePlayerRace(string mode, PlayerIndex pad = PlayerIndex.One)
+        {
+            Choose("Single Player", pad);
+            Choose(mode, pad);
+            PressOn("Car Selection", pad, Buttons.A);
+            if (mode == "Quick race" || mode == "Time Attack")
+                PressOn("Track Selection", pad, Buttons.A);
+            return StartRace(pad);
+        }
+
+        /// <summary>
+        /// Continues from the track overview to the green light.
+        /// </summary>
+        public HumanPlayer StartRace(PlayerIndex pad = PlayerIndex.One)
+        {
+            RunUntil(() => TopScreen.GetType().Name == "TrackOverviewScreen" && TopScreen.ScreenState == ScreenState.Active, "the track overview");
+            Press(pad, Buttons.A);
+            RunUntil(() => Race != null && Race.state == GameState.Playing, "the green light");
+            return Race.humanPlayers[0];
+        }
+
+        /// <summary>
+        /// Drives each human to the finish.
+        /// </summary>
+        public void FinishRace()
+        {
+            RaceContext race = Race;
+            DateTime end = DateTime.Now.AddSeconds(60);
+            while (race.humanPlayers.Any(human => !human.info.HasFinished))
+            {
+                Assert.True(DateTime.Now < end, "the race did not finish; screen: " + Screen);
+                foreach (HumanPlayer human in race.humanPlayers)
+                    SteerToward(human);
+                Tick();
+            }
+            for (PlayerIndex pad = PlayerIndex.One; pad <= PlayerIndex.Four; pad++)
+                Release(pad);
+        }
+
+        /// <summary>
+        /// Presses A through the results screens up to the end-race menu with this entry.
+        /// </summary>
+        public void ToEndRaceMenu(string entry)
+        {
+            for (int i = 0; i < 20 && !Screen.Contains(entry); i++)
+            {
+                Tick(15);
+                Press(PlayerIndex.One, Buttons.A);
+            }
+            WaitForText(entry);
+        }
+
+        /// <summary>
         /// Moves the menu selection down to the entry and selects it.
         /// </summary>
         public void Choose(string entry, PlayerIndex pad = PlayerIndex.One)
@@ -182,6 +263,12 @@ namespace Game.Tests
         /// </summary>
         public void DriveFrame(HumanPlayer human, params Buttons[] buttons)
         {
+            SteerToward(human, buttons);
+            Tick();
+        }
+
+        void SteerToward(HumanPlayer human, params Buttons[] buttons)
+        {
             Spline spline = human.context.sceneContext.spline;
             Matrix world = human.carObject.Transform.WorldMatrix;
             Vector3 onPath; float distance, radius, fraction; int segment;
@@ -192,20 +279,14 @@ namespace Game.Tests
             if (Vector3.Dot(toTarget, world.Forward) < 0)
                 stick = stick < 0 ? -1 : 1;
             Drive((PlayerIndex)human.Definition.PadIndex, 1, stick, buttons);
-            Tick();
         }
 
         public void Dispose()
         {
             Game.Exit();
             Game.Dispose();
-            try
-            {
+            if (ownStorage && Directory.Exists(StorageFolder))
                 Directory.Delete(StorageFolder, true);
-            }
-            catch (IOException)
-            {
-            }
         }
     }
 }

@@ -2,7 +2,7 @@
 // which loads content), then runs frames until Exit(): each frame calls Update with the elapsed time (the
 // real time since the last frame, or TargetElapsedTime when IsFixedTimeStep), then, if BeginDraw() returns
 // true, Draw and EndDraw (which presents), then sleeps to about TargetElapsedTime. Tick() runs one frame
-// without sleeping (initializing first if needed), for tests; Tick(elapsed) gives that frame a set elapsed time. Exit() raises OnExiting/Exiting once.
+// without sleeping (initializing first if needed), for tests; Tick(elapsed) gives that frame a set elapsed time. No frame runs after Exit(). Exit() raises OnExiting/Exiting once.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -70,15 +70,17 @@ namespace Microsoft.Xna.Framework
 
         public void Tick()
         {
-            EnsureInitialized();
-            Frame(null);
+            Tick(null);
         }
 
         // Stand-in (tests): one frame that is given this elapsed game time, whatever the time step.
-        public void Tick(TimeSpan elapsedGameTime)
+        public void Tick(TimeSpan? elapsedGameTime)
         {
             EnsureInitialized();
-            Frame(elapsedGameTime);
+            if (!exitRequested)
+            {
+                Frame(elapsedGameTime);
+            }
         }
 
         public void Exit()
