@@ -165,10 +165,15 @@ namespace Game.Tests
         /// </summary>
         public HumanPlayer StartRace(PlayerIndex pad = PlayerIndex.One)
         {
-            RunUntil(() => TopScreen.GetType().Name == "TrackOverviewScreen" && TopScreen.ScreenState == ScreenState.Active, "the track overview");
+            WaitForOverview();
             Press(pad, Buttons.A);
             RunUntil(() => Race != null && Race.state == GameState.Playing, "the green light");
             return Race.humanPlayers[0];
+        }
+
+        public void WaitForOverview()
+        {
+            RunUntil(() => TopScreen.GetType().Name == "TrackOverviewScreen" && TopScreen.ScreenState == ScreenState.Active, "the track overview");
         }
 
         /// <summary>
@@ -187,6 +192,7 @@ namespace Game.Tests
             }
             for (PlayerIndex pad = PlayerIndex.One; pad <= PlayerIndex.Four; pad++)
                 Release(pad);
+            RunUntil(() => race.state >= GameState.Finished, "the end of the race");
         }
 
         /// <summary>
