@@ -69,6 +69,11 @@ namespace Game.Tests
         /// <summary>
         /// True once the game has called Exit.
         /// </summary>
+        /// <summary>
+        /// Every screen line shown so far, in order.
+        /// </summary>
+        public readonly List<string> Seen = new List<string>();
+
         public bool Exited
         {
             get { return (bool)typeof(Microsoft.Xna.Framework.Game).GetField("exitRequested", Private).GetValue(Game); }
@@ -77,7 +82,11 @@ namespace Game.Tests
         public void Tick(int frames = 1)
         {
             for (int i = 0; i < frames; i++)
+            {
                 Game.Tick(FrameTime);
+                if (Seen.Count == 0 || Seen[Seen.Count - 1] != Screen)
+                    Seen.Add(Screen);
+            }
         }
 
         /// <summary>
@@ -193,6 +202,25 @@ namespace Game.Tests
             for (PlayerIndex pad = PlayerIndex.One; pad <= PlayerIndex.Four; pad++)
                 Release(pad);
             RunUntil(() => race.state >= GameState.Finished, "the end of the race");
+        }
+
+        /// <summary>
+        /// Plays every race of a cup from its first track overview to the podium.
+        /// </summary>
+        public void PlayCupToThePodium()
+        {
+            while (true)
+            {
+                StartRace();
+                FinishRace();
+                if (Race.Definition.RaceIndex == Race.GameContext.Definition.RaceCount - 1)
+                    break;
+                ToEndRaceMenu("Continue Tournament");
+                Choose("Continue Tournament");
+            }
+            ToEndRaceMenu("Go to results");
+            Choose("Go to results");
+            WaitForText("Podium");
         }
 
         /// <summary>

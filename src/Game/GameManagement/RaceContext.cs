@@ -96,6 +96,11 @@ namespace Game.GameManagement
 		int TimeAttackRank = -1;
 
 		/// <summary>
+		/// The achievement flags before this race unlocked something, or null.
+		/// </summary>
+		bool[] AchievementsBeforeUnlock;
+
+		/// <summary>
 		/// Constructor
 		/// </summary>
 		public RaceContext(GameContext i_context, RaceDefinition i_definition)
@@ -532,10 +537,16 @@ namespace Game.GameManagement
 				// Saves the team finishing achievement into the profile
 				if (humanPlayers.Count == 1)
 				{
+					SavedGame saved = Globals.gameManager.SavedGame;
+					bool[] achievements = { saved.AchievementRoyalcar, saved.AchievementBattlecar, saved.AchievementShoppingcar, saved.AchievementMirroredCup, saved.AchievementAllBlack, saved.AchievementGoldy };
 					foreach (HumanPlayer human in humanPlayers)
 					{
 						if (Globals.gameManager.UpdateAchievements(GameContext, this, human.Definition))
+						{
 							saveNedeed = true;
+							// The unlocked items are shown over the results
+							AchievementsBeforeUnlock = achievements;
+						}
 					}
 				}
 
@@ -551,6 +562,12 @@ namespace Game.GameManagement
 				else
 				{
 					Globals.screenManager.AddScreen(new RaceResultsScreen(this, this.GameplayScreen.ControllingPlayer));
+				}
+
+				if (AchievementsBeforeUnlock != null)
+				{
+					bool[] a = AchievementsBeforeUnlock;
+					Globals.screenManager.AddScreen(new UnlockedScreen(this.GameplayScreen.ControllingPlayer, a[0], a[1], a[2], a[3], a[4], a[5]));
 				}
 			}
 

@@ -147,11 +147,10 @@ namespace Game.Screens
 
                 s.selectedCarModel = 0;
 
-                descriptionTexture.Add(Globals.contentManager.Load<Texture2D>("textures/menu_car_selection_cama"));
-                descriptionTexture.Add(Globals.contentManager.Load<Texture2D>("textures/menu_car_selection_proto"));
-                descriptionTexture.Add(Globals.contentManager.Load<Texture2D>("textures/menu_car_selection_suv"));
-                descriptionTexture.Add(Globals.contentManager.Load<Texture2D>("textures/menu_car_selection_maggiolone"));
-                descriptionTexture.Add(Globals.contentManager.Load<Texture2D>("textures/menu_car_selection_royal"));
+                // One description card per model, in model order, as selectedCarModel indexes them.
+                descriptionTexture.Clear();
+                foreach (List<CarDefinition> model in s.carDefinitions)
+                    descriptionTexture.Add(Globals.contentManager.Load<Texture2D>(model[0].SpecificationFilename));
 
                 rightArrow = Globals.contentManager.Load<Texture2D>("textures/menu_arrow");
                 scene.sceneRenderer.UpdateCache();
