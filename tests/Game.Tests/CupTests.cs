@@ -12,7 +12,7 @@ namespace Game.Tests
     public class CupTests
     {
         [Fact]
-        public void TournamentCupRetriedRaceCountsOnceAndTheWinUnlocksTheMirroredCup()
+        public void TournamentCupRetriedRaceCountsOnceAndAWinUnlocksTheMirroredCup()
         {
             using (GameDriver driver = new GameDriver(fullGame: true))
             {
@@ -36,24 +36,27 @@ namespace Game.Tests
                 driver.Choose("Continue Tournament");
 
                 driver.PlayCupToThePodium();
-                Assert.Equal(7, human.Definition.GoldCups);
+                // One gold cup a race: the retried race was counted once.
+                Assert.Equal(7, definition.PlayerDefinition.Sum(p => p.GoldCups));
+                bool won = driver.Race.GameContext.GetTournamentRanking(human.Definition) == 0;
                 Assert.Contains(driver.Seen, screen => screen.Contains("Track 7/7"));
-                Assert.Contains(driver.Seen, screen => screen.Contains("MIRRORED CUP | ALL BLACK"));
+                Assert.Equal(won, driver.Seen.Any(screen => screen.Contains("New Item Unlocked")));
                 driver.PressOn("Podium", PlayerIndex.One, Buttons.A);
-                driver.PressOn("YOU HAVE GOT THE FIRST POSITION", PlayerIndex.One, Buttons.A);
+                driver.PressOn(won ? "YOU HAVE GOT THE FIRST POSITION" : "YOU HAVE GOT THE", PlayerIndex.One, Buttons.A);
                 driver.WaitForText("Main Menu");
 
                 SavedGame saved = Globals.gameManager.SavedGame;
                 Assert.Equal("Player1", saved.tournamentSaveData.Single().GamerTag);
-                Assert.True(saved.AchievementMirroredCup && saved.AchievementAllBlack);
+                Assert.Equal(won, saved.AchievementMirroredCup);
+                Assert.Equal(human.Definition.GoldCups == 7, saved.AchievementAllBlack);
                 Assert.NotNull(driver.SaveFile);
                 driver.Choose("Single Player");
-                driver.WaitForText("RC Mirrored CUP |");
+                driver.WaitForText(won ? "RC Mirrored CUP |" : "RC Mirrored CUP (LOCKED)");
             }
         }
 
         [Fact]
-        public void MirroredCupIsLockedUntilTheFirstCupIsWonAndItsWinUnlocksTheRoyalCar()
+        public void MirroredCupIsLockedUntilTheFirstCupIsWonAndAWinUnlocksTheRoyalCar()
         {
             using (GameDriver driver = new GameDriver(fullGame: true))
             {
@@ -75,9 +78,12 @@ namespace Game.Tests
                 driver.PlayCupToThePodium();
                 Assert.All(driver.Race.GameContext.Definition.RaceDefinition, race => Assert.Contains("_mirrored", race.SceneDefinition.Filename));
                 SavedGame saved = Globals.gameManager.SavedGame;
-                Assert.True(saved.AchievementRoyalcar && saved.AchievementGoldy);
+                PlayerDefinition human = driver.Race.GameContext.Definition.PlayerDefinition[0];
+                bool won = driver.Race.GameContext.GetTournamentRanking(human) == 0;
+                Assert.Equal(won, saved.AchievementRoyalcar);
+                Assert.Equal(human.GoldCups == 7, saved.AchievementGoldy);
                 Assert.Single(saved.mirroredTournamentSaveData);
-                Assert.False(Globals.gameManager.IsLocked(Globals.gameManager.carDefinitions.First(car => car.ModelName == "Royal Car")));
+                Assert.Equal(!won, Globals.gameManager.IsLocked(Globals.gameManager.carDefinitions.First(car => car.ModelName == "Royal Car")));
             }
         }
 

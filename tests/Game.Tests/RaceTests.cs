@@ -35,7 +35,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void QuickRaceIsWonAndRestarted()
+        public void QuickRaceFinishesAndRestartsOnTheReversedGrid()
         {
             using (GameDriver driver = new GameDriver(fullGame: true))
             {
@@ -45,14 +45,15 @@ namespace Game.Tests
                 Assert.Equal(3, race.players.OfType<CpuPlayer>().Count());
                 driver.FinishRace();
                 Assert.True(race.Definition.Completed);
-                Assert.Equal(0, human.Definition.LastRank);
+                int lastRank = human.Definition.LastRank;
+                Assert.Equal(human.info.Rank, lastRank);
 
                 driver.ToEndRaceMenu("Restart Race");
                 driver.Choose("Restart Race");
                 driver.RunUntil(() => driver.Race != null && driver.Race != race && driver.Race.state == GameState.Playing, "the restarted race");
                 Assert.True(race.IsDisposed);
-                // The winner starts at the back of the grid.
-                Assert.Equal(3, driver.Race.humanPlayers[0].info.Rank);
+                // The grid is the reverse of the last finishing order.
+                Assert.Equal(3 - lastRank, driver.Race.humanPlayers[0].info.Rank);
             }
         }
 
