@@ -131,16 +131,6 @@ namespace Microsoft.Xna.Framework.Audio
             }
         }
 
-        // The value last set (0 if never set).
-        public float GetVariable(string name)
-        {
-            lock (variables)
-            {
-                float value;
-                return variables.TryGetValue(name, out value) ? value : 0f;
-            }
-        }
-
         public void Apply3D(AudioListener listener, AudioEmitter emitter)
         {
         }
