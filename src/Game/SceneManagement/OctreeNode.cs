@@ -4,6 +4,7 @@
  * triangle's front side. Inner nodes hold only Children, and empty leaves have no Indices. Every
  * query tests the node's box first and skips the whole subtree when the box is missed.
  */
+using System;
 using System.Collections.Generic;
 
 using Microsoft.Xna.Framework;
@@ -69,30 +70,8 @@ namespace Game.SceneManagement
         /// </summary>
         public bool GetIntersectingNodes(ref BoundingBox bbox, ref List<OctreeNode> intersection)
         {
-            if (Bounds.Contains(bbox) == ContainmentType.Disjoint)
-            {
-                return false;
-            }
-
-            bool found = false;
-            if (Indices != null && Indices.Length > 0)
-            {
-                intersection.Add(this);
-                found = true;
-            }
-
-            if (Children != null)
-            {
-                for (int i = 0; i < Children.Length; i++)
-                {
-                    if (Children[i].GetIntersectingNodes(ref bbox, ref intersection))
-                    {
-                        found = true;
-                    }
-                }
-            }
-
-            return found;
+            BoundingBox box = bbox;
+            return AddTouchedLeaves(bounds => bounds.Contains(box) != ContainmentType.Disjoint, intersection);
         }
 
         /// <summary>
@@ -100,7 +79,17 @@ namespace Game.SceneManagement
         /// </summary>
         public bool GetIntersectingNodes(ref BoundingSphere sphere, ref List<OctreeNode> intersection)
         {
-            if (!Bounds.Intersects(sphere))
+            BoundingSphere volume = sphere;
+            return AddTouchedLeaves(bounds => bounds.Intersects(volume), intersection);
+        }
+
+        /// <summary>
+        /// Adds every leaf with triangles under this node whose box touches the volume; false
+        /// when none does.
+        /// </summary>
+        private bool AddTouchedLeaves(Func<BoundingBox, bool> touches, List<OctreeNode> intersection)
+        {
+            if (!touches(Bounds))
             {
                 return false;
             }
@@ -116,7 +105,7 @@ namespace Game.SceneManagement
             {
                 for (int i = 0; i < Children.Length; i++)
                 {
-                    if (Children[i].GetIntersectingNodes(ref sphere, ref intersection))
+                    if (Children[i].AddTouchedLeaves(touches, intersection))
                     {
                         found = true;
                     }

@@ -148,9 +148,9 @@ namespace Game.Screens
                 s.selectedCarModel = 0;
 
                 // One description card per model, in model order, as selectedCarModel indexes them.
-                descriptionTexture.Clear();
-                foreach (List<CarDefinition> model in s.carDefinitions)
-                    descriptionTexture.Add(Globals.contentManager.Load<Texture2D>(model[0].SpecificationFilename));
+                if (descriptionTexture.Count == 0)
+                    foreach (List<CarDefinition> model in s.carDefinitions)
+                        descriptionTexture.Add(Globals.contentManager.Load<Texture2D>(model[0].SpecificationFilename));
 
                 rightArrow = Globals.contentManager.Load<Texture2D>("textures/menu_arrow");
                 scene.sceneRenderer.UpdateCache();
