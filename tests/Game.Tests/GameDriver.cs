@@ -67,13 +67,13 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// True once the game has called Exit.
-        /// </summary>
-        /// <summary>
         /// Every screen line shown so far, in order.
         /// </summary>
         public readonly List<string> Seen = new List<string>();
 
+        /// <summary>
+        /// True once the game has called Exit.
+        /// </summary>
         public bool Exited
         {
             get { return (bool)typeof(Microsoft.Xna.Framework.Game).GetField("exitRequested", Private).GetValue(Game); }
@@ -100,6 +100,15 @@ namespace Game.Tests
                 Assert.True(DateTime.Now < end, "timed out waiting for " + what + "; screen: " + Screen);
                 Tick();
             }
+        }
+
+        /// <summary>
+        /// Waits for an open message box with this text and answers it (null: closed with no button).
+        /// </summary>
+        public void AnswerBox(string text, int? button)
+        {
+            RunUntil(() => Guide.IsVisible && Guide.LastMessageBox.Contains(text), "the box '" + text + "'");
+            Guide.AnswerMessageBox(button);
         }
 
         public void WaitForText(string text, double seconds = 60)
@@ -317,6 +326,8 @@ namespace Game.Tests
 
         public void Dispose()
         {
+            if (Guide.IsVisible)
+                Guide.AnswerMessageBox(null);
             Game.Exit();
             Game.Dispose();
             if (ownStorage && Directory.Exists(StorageFolder))

@@ -104,7 +104,7 @@ namespace Game.Tests
 
                 SignedInGamer.SignOut(PlayerIndex.One);
                 driver.PressOn("Beamer X8 - RED", PlayerIndex.One, Buttons.A);
-                driver.RunUntil(() => Guide.LastMessageBox == "MarketPlace: You must be signed in to purchase content", "the marketplace refusal");
+                driver.AnswerBox("You must be signed in to purchase content", 0);
                 SignedInGamer.SignIn(PlayerIndex.One, "Player1");
                 driver.Tick(20);
                 Assert.DoesNotContain("Track Selection", driver.Screen);

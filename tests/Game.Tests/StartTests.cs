@@ -103,16 +103,30 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SavingFailureShowsTheRetryBox()
+        public void SavingFailureShowsTheRetryBoxAndYesSavesAgain()
         {
             using (GameDriver driver = new GameDriver(fullGame: true))
             {
                 driver.ToMainMenu();
                 // A folder where the saved game should be written makes the write fail.
-                Directory.CreateDirectory(Path.Combine(Globals.storageManager.Device.OpenContainer(Globals.GameName).Path, "gamedata.bin"));
+                string fault = Path.Combine(Globals.storageManager.Device.OpenContainer(Globals.GameName).Path, "gamedata.bin");
+                Directory.CreateDirectory(fault);
                 Globals.gameManager.SaveGameData(PlayerIndex.One);
-                driver.RunUntil(() => Guide.LastMessageBox != null && Guide.LastMessageBox.Contains("saving process"), "the retry box");
+                driver.AnswerBox("saving process", null);
                 driver.WaitForText("Main Menu");
+                Assert.False(Guide.IsVisible);
+                Assert.Null(driver.SaveFile);
+
+                Globals.gameManager.SavedGame.SoundVolume = 30;
+                Globals.gameManager.SaveGameData(PlayerIndex.One);
+                driver.RunUntil(() => Guide.IsVisible, "the retry box");
+                Directory.Delete(fault);
+                Guide.AnswerMessageBox(0);
+                driver.RunUntil(() => driver.SaveFile != null, "the saved game");
+                SavedGame saved = new SavedGame();
+                int error;
+                Assert.True(saved.Load(Globals.storageManager.Device, out error));
+                Assert.Equal(30, saved.SoundVolume);
             }
         }
 
@@ -148,8 +162,11 @@ namespace Game.Tests
                 string container = Path.Combine(driver.StorageFolder, "Game", Globals.GameName);
                 Directory.CreateDirectory(container);
                 File.WriteAllBytes(Path.Combine(container, "gamedata.bin"), new byte[] { 7, 0, 0, 0, 3 });
-                driver.ToMainMenu();
-                Assert.Contains("loading process", Guide.LastMessageBox);
+                driver.PressOn("Press START", PlayerIndex.One, Buttons.Start);
+                // Yes tries again: the file is still damaged, so the box comes back.
+                driver.AnswerBox("loading process", 0);
+                driver.AnswerBox("loading process", null);
+                driver.WaitForText("Single Player");
                 Assert.Equal(100, Globals.gameManager.SavedGame.SoundVolume);
             }
         }
@@ -185,7 +202,7 @@ namespace Game.Tests
 
                 SignedInGamer.SignOut(PlayerIndex.One);
                 driver.Choose("Buy the full game");
-                driver.RunUntil(() => Guide.LastMessageBox == "MarketPlace: You must be signed in to purchase content", "the refusal");
+                driver.AnswerBox("You must be signed in to purchase content", 0);
                 SignedInGamer.SignIn(PlayerIndex.One, "Player1");
                 Assert.True(Globals.IsTrialMode);
 

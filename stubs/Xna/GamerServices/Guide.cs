@@ -1,7 +1,9 @@
 // Stand-in for XNA 3.1 Microsoft.Xna.Framework.GamerServices.Guide: the system overlay. The game runs as a trial
-// (unpaid) unless test code sets SimulateTrialMode to false; the marketplace grants nothing. Message boxes
-// print "[title] text" and complete at once with no button chosen; the storage device selector completes at
-// once with a storage device (a folder, see Storage/StorageDevice.cs).
+// (unpaid) unless test code sets SimulateTrialMode to false; the marketplace grants nothing. A message box
+// prints "[title] text" with its buttons (the focused one in brackets) and stays open, IsVisible true, until
+// it is answered: by the terminal pad's keys (Up/Down move the focus, Space chooses, Backspace closes it with
+// no button; see Input/GamePad.cs) or by the stand-in's AnswerMessageBox (tests). The storage device selector
+// completes at once with a storage device (a folder, see Storage/StorageDevice.cs).
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -17,7 +19,8 @@ namespace Microsoft.Xna.Framework.GamerServices
     public static class Guide
     {
         private static volatile bool simulateTrialMode = true;
-        private static volatile bool isVisible;
+        private static readonly object boxLock = new object();
+        private static volatile GuideResult openBox;
         private static volatile string lastMessageBox;
 
         public static bool SimulateTrialMode
@@ -33,8 +36,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public static bool IsVisible
         {
-            get { return isVisible; }
-            set { isVisible = value; }
+            get { return openBox != null; }
         }
 
         // Stand-in (tests): "title: text" of the last message box shown.
@@ -55,20 +57,84 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public static IAsyncResult BeginShowMessageBox(string title, string text, IEnumerable<string> buttons, int focusButton, MessageBoxIcon icon, AsyncCallback callback, object state)
         {
-            Console.WriteLine("[" + title + "] " + text);
-            lastMessageBox = title + ": " + text;
-            return Complete(new CompletedResult(state, null), callback);
+            GuideResult box = new GuideResult(state, callback);
+            box.Title = title;
+            box.Buttons = new List<string>(buttons);
+            box.Focus = focusButton;
+            lock (boxLock)
+            {
+                if (openBox != null)
+                {
+                    throw new InvalidOperationException("A message box is already open.");
+                }
+                lastMessageBox = title + ": " + text;
+                openBox = box;
+            }
+            Console.WriteLine("[" + title + "] " + text + "   " + box.ButtonLine());
+            return box;
         }
 
-        // No button is ever chosen.
+        // The chosen button, or null when the box was closed with none.
         public static int? EndShowMessageBox(IAsyncResult result)
         {
-            return null;
+            return ((GuideResult)result).Button;
+        }
+
+        // Stand-in (tests): answers the open message box with this button (null: closed with none).
+        public static void AnswerMessageBox(int? button)
+        {
+            if (!Close(openBox, button))
+            {
+                throw new InvalidOperationException("No message box is open.");
+            }
+        }
+
+        // The terminal pad hands each key here first; while a box is open the key answers it and is used up.
+        internal static bool TerminalKey(char key)
+        {
+            GuideResult box = openBox;
+            if (box == null)
+            {
+                return false;
+            }
+            if (key == ' ')
+            {
+                Close(box, box.Focus);
+            }
+            else if (key == '\b')
+            {
+                Close(box, null);
+            }
+            else if (key == '^' || key == 'v')
+            {
+                box.Focus = (box.Focus + (key == 'v' ? 1 : box.Buttons.Count - 1)) % box.Buttons.Count;
+                Console.WriteLine("[" + box.Title + "] " + box.ButtonLine());
+            }
+            return true;
+        }
+
+        // Closes the box with the answer unless it is no longer the open one.
+        private static bool Close(GuideResult box, int? button)
+        {
+            lock (boxLock)
+            {
+                if (box == null || box != openBox)
+                {
+                    return false;
+                }
+                openBox = null;
+            }
+            box.Button = button;
+            box.Complete();
+            return true;
         }
 
         public static IAsyncResult BeginShowStorageDeviceSelector(AsyncCallback callback, object state)
         {
-            return Complete(new CompletedResult(state, new StorageDevice()), callback);
+            GuideResult result = new GuideResult(state, callback);
+            result.Device = new StorageDevice();
+            result.Complete();
+            return result;
         }
 
         public static IAsyncResult BeginShowStorageDeviceSelector(PlayerIndex player, AsyncCallback callback, object state)
@@ -78,29 +144,54 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public static StorageDevice EndShowStorageDeviceSelector(IAsyncResult result)
         {
-            CompletedResult completed = result as CompletedResult;
-            return completed != null ? completed.Device : null;
+            GuideResult selected = result as GuideResult;
+            return selected != null ? selected.Device : null;
         }
 
-        private static IAsyncResult Complete(CompletedResult result, AsyncCallback callback)
-        {
-            if (callback != null)
-            {
-                callback(result);
-            }
-            return result;
-        }
-
-        private sealed class CompletedResult : IAsyncResult
+        // A storage selection, complete at once, or a message box, complete once answered.
+        private sealed class GuideResult : IAsyncResult
         {
             private readonly object state;
-            internal readonly StorageDevice Device;
+            private readonly AsyncCallback callback;
+            private volatile bool isCompleted;
             private ManualResetEvent waitHandle;
+            internal StorageDevice Device;
+            internal string Title;
+            internal List<string> Buttons;
+            internal int Focus;
+            internal int? Button;
 
-            internal CompletedResult(object state, StorageDevice device)
+            internal GuideResult(object state, AsyncCallback callback)
             {
                 this.state = state;
-                Device = device;
+                this.callback = callback;
+            }
+
+            // The buttons in a row, the focused one in brackets.
+            internal string ButtonLine()
+            {
+                List<string> names = new List<string>();
+                for (int i = 0; i < Buttons.Count; i++)
+                {
+                    names.Add(i == Focus ? "[" + Buttons[i] + "]" : Buttons[i]);
+                }
+                return string.Join(" ", names.ToArray());
+            }
+
+            internal void Complete()
+            {
+                lock (this)
+                {
+                    isCompleted = true;
+                    if (waitHandle != null)
+                    {
+                        waitHandle.Set();
+                    }
+                }
+                if (callback != null)
+                {
+                    callback(this);
+                }
             }
 
             public object AsyncState
@@ -116,21 +207,22 @@ namespace Microsoft.Xna.Framework.GamerServices
                     {
                         if (waitHandle == null)
                         {
-                            waitHandle = new ManualResetEvent(true);
+                            waitHandle = new ManualResetEvent(isCompleted);
                         }
                         return waitHandle;
                     }
                 }
             }
 
+            // Only a message box waits for its answer.
             public bool CompletedSynchronously
             {
-                get { return true; }
+                get { return Buttons == null; }
             }
 
             public bool IsCompleted
             {
-                get { return true; }
+                get { return isCompleted; }
             }
         }
     }

@@ -2,11 +2,13 @@
 // stand-in's SetState (tests) reports it from then on. Otherwise, when standard input is a terminal, keys
 // drive one pad (chosen with 1-4, first PlayerIndex.One): arrows = D-pad and left stick, Enter = Start,
 // Space = A, Backspace = B, Tab = Back, x = X, y = Y, w = right trigger, s = left trigger. A pressed key
-// stays down for 0.15 s, so terminal auto-repeat keeps a held key down.
+// stays down for 0.15 s, so terminal auto-repeat keeps a held key down. While a Guide message box is open the
+// keys answer it and do not reach the pad (see GamerServices/Guide.cs).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
+using Microsoft.Xna.Framework.GamerServices;
 
 namespace Microsoft.Xna.Framework.Input
 {
@@ -138,6 +140,10 @@ namespace Microsoft.Xna.Framework.Input
                     case ConsoleKey.Backspace: key = '\b'; break;
                     case ConsoleKey.Tab: key = '\t'; break;
                     default: key = char.ToLowerInvariant(info.KeyChar); break;
+                }
+                if (Guide.TerminalKey(key))
+                {
+                    continue;
                 }
                 lock (padLock)
                 {
