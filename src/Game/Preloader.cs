@@ -146,8 +146,9 @@ namespace Game
                 Globals.game.Exiting += delegate(object sender, EventArgs e)
                 {
                     // finish thread if applicable
-                    if (thread != null)
-                        thread.Abort();
+                    Thread loading = thread;
+                    if (loading != null)
+                        loading.Abort();
                 };
 
                 thread.Start();

@@ -95,7 +95,7 @@ namespace Game
 
 		public void SetFloat(string i_name, float i_value)
 		{
-			SetString(i_name, i_value.ToString());
+			SetString(i_name, i_value.ToString(NumberFormatInfo.InvariantInfo));
 		}
 	}
 }

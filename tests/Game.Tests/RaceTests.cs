@@ -1,5 +1,6 @@
 using System.Linq;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Game.GameManagement;
@@ -144,6 +145,7 @@ namespace Game.Tests
             using (GameDriver driver = new GameDriver(fullGame: true))
             {
                 driver.ToMainMenu();
+                Cue menuMusic = Globals.audioManager.Music;
                 driver.Choose("Single Player");
                 driver.Choose("Quick race");
                 driver.PressOn("Car Selection", PlayerIndex.One, Buttons.A);
@@ -155,6 +157,7 @@ namespace Game.Tests
                 driver.Drive(PlayerIndex.One, 1, 0);
                 driver.RunUntil(() => driver.Race.state == GameState.Playing, "the green light");
                 Assert.True((human.carObject.Transform.Position - grid).Length() < 0.5f, "moved on the grid");
+                Assert.True(menuMusic.IsStopped, "the menu music plays on under " + Globals.audioManager.Music.Name);
 
                 float turbo = human.info.AvailableTurbo;
                 for (int i = 0; i < 10; i++)

@@ -136,6 +136,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void GhostRecorderDropsTheKeyframesItsNeighboursPredictAndKeepsTheTurns()
+        {
+            GhostRecorder recorder = new GhostRecorder();
+            // One second apart: straight on, then back at the fourth keyframe.
+            float[] x = { 0, 1, 2, 1 };
+            for (int second = 0; second < x.Length; second++)
+                recorder.ProcessData(second, new Transform(new Vector3(x[second], 0, 0)));
+            recorder.StopRecording();
+            Assert.Equal(new[] { 0f, 2f, 3f }, recorder.ghostKeyframes.Select(k => k.time));
+        }
+
+        [Fact]
         public void EachCareerTrialIsUnlockedByItsRule()
         {
             using (GameDriver driver = new GameDriver(fullGame: true))
@@ -258,6 +270,26 @@ namespace Game.Tests
                 int rank = human.info.Rank;
                 float rate = Globals.gameManager.kTurboRechargeRate + rank * Globals.gameManager.kTurboRechargeRankMultiplier;
                 Assert.InRange(human.info.AvailableTurbo, rate - 0.02f, rate + 0.02f);
+            }
+        }
+
+        [Fact]
+        public void EachLapIsTimedFromTheEndOfThePreviousLap()
+        {
+            using (GameDriver driver = new GameDriver(fullGame: true))
+            {
+                driver.ToMainMenu();
+                HumanPlayer human = driver.StartSinglePlayerRace("Quick race");
+                // Laps of 50, 40 and 20 seconds: the car crosses the line at each end time.
+                foreach (float end in new[] { 50f, 90f, 110f })
+                {
+                    human.info.ActualLap = human.info.CompletedLapsCounter + 2;
+                    human.lastInfo = human.info;
+                    human.info.time = end;
+                    human.UpdateRacePosition();
+                }
+                Assert.Equal(2, human.info.CompletedLapsCounter);
+                Assert.Equal(20f, human.info.BestLapTime);
             }
         }
 

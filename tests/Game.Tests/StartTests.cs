@@ -1,4 +1,7 @@
+using System;
+using System.Globalization;
 using System.IO;
+using System.Reflection;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
@@ -81,6 +84,23 @@ namespace Game.Tests
                 Assert.Equal(90, Globals.gameManager.SavedGame.MusicVolume);
                 Assert.False(Globals.gameManager.SavedGame.RumbleEnabled);
                 Assert.False(Globals.inputManager.RumbleEnabled);
+            }
+        }
+
+        [Fact]
+        public void FractionalSettingsReadBackUnderACommaDecimalCulture()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                Settings settings = new Settings();
+                settings.SetFloat("a_soundvolume", 0.5f);
+                Assert.Equal(0.5f, settings.GetFloat("a_soundvolume"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
             }
         }
 
@@ -177,11 +197,15 @@ namespace Game.Tests
             using (GameDriver driver = new GameDriver(fullGame: true))
             {
                 driver.ToMainMenu();
-                Assert.Equal("Player1", Globals.profileManager.profile[0].gamer.Gamertag);
+                SignedInGamer player1 = Globals.profileManager.profile[0].gamer;
+                Assert.Equal("Player1", player1.Gamertag);
 
                 SignedInGamer.SignOut(PlayerIndex.One);
                 driver.Tick();
                 Assert.Null(Globals.profileManager.profile[0]);
+                // The disposed profile no longer follows the gamer's avatar.
+                var avatarChanged = (EventHandler<EventArgs>)typeof(SignedInGamer).GetField("AvatarChanged", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(player1);
+                avatarChanged?.Invoke(player1, EventArgs.Empty);
 
                 SignedInGamer.SignIn(PlayerIndex.Two, "Racer2");
                 driver.Tick();

@@ -119,6 +119,8 @@ namespace Game.AudioManagement
             {
                 soundsSoundBank.Dispose();
                 soundsWaveBank.Dispose();
+                musicsSoundBank.Dispose();
+                musicWaveBank.Dispose();
                 audioEngine.Dispose();
             }
         }
@@ -152,6 +154,8 @@ namespace Game.AudioManagement
 
             if (playingMusic != Music)
             {
+                if (playingMusic != null)
+                    playingMusic.Stop(AudioStopOptions.AsAuthored);
                 Music.Play();
                 playingMusic = Music;
             }

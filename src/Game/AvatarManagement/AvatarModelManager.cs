@@ -22,7 +22,14 @@ namespace Game.AvatarManagement
 				return;
 			IsDisposed = true;
 			if ( thread != null )
+			{
 				thread.Abort();
+				thread.Join();
+			}
+			foreach ( AvatarModel model in AvatarModels )
+				model.Dispose();
+			signalStartUpdate.Close();
+			signalEndSync.Close();
 		}
 
 		public void InitializeAnimations()
@@ -32,7 +39,7 @@ namespace Game.AvatarManagement
 				AvatarAnimation clap = new AvatarAnimation( AvatarAnimationPreset.Clap );
 				// Each copy starts at a random point in the clip so avatars sharing a preset do
 				// not move in step.
-				float randomTime = RandomGenerator.RandomFloat() * clap.Length.Seconds;
+				float randomTime = RandomGenerator.RandomFloat() * (float)clap.Length.TotalSeconds;
 				clap.CurrentPosition = TimeSpan.FromSeconds( randomTime );
 				ClapAnimations.Add( clap );
 			}
@@ -40,7 +47,7 @@ namespace Game.AvatarManagement
 			for ( int i = 0; i < 3; i++ )
 			{
 				AvatarAnimation wave = new AvatarAnimation( AvatarAnimationPreset.Wave );
-				float randomTime = RandomGenerator.RandomFloat() * wave.Length.Seconds;
+				float randomTime = RandomGenerator.RandomFloat() * (float)wave.Length.TotalSeconds;
 				wave.CurrentPosition = TimeSpan.FromSeconds( randomTime );
 				WaveAnimations.Add( wave );
 			}
@@ -49,7 +56,7 @@ namespace Game.AvatarManagement
 			for ( int i = 0; i < 3; i++ )
 			{
 				AvatarAnimation wave = new AvatarAnimation( AvatarAnimationPreset.Celebrate );
-				float randomTime = RandomGenerator.RandomFloat() * wave.Length.Seconds;
+				float randomTime = RandomGenerator.RandomFloat() * (float)wave.Length.TotalSeconds;
 				wave.CurrentPosition = TimeSpan.FromSeconds( randomTime );
 				CelebrateAnimations.Add( wave );
 			}
@@ -57,7 +64,7 @@ namespace Game.AvatarManagement
 			for ( int i = 0; i < 3; i++ )
 			{
 				AvatarAnimation wave = new AvatarAnimation( AvatarAnimationPreset.Stand0 );
-				float randomTime = RandomGenerator.RandomFloat() * wave.Length.Seconds;
+				float randomTime = RandomGenerator.RandomFloat() * (float)wave.Length.TotalSeconds;
 				wave.CurrentPosition = TimeSpan.FromSeconds( randomTime );
 				StandAnimations.Add( wave );
 			}

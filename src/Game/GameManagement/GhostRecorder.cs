@@ -104,10 +104,10 @@ namespace Game.GameManagement
                 Quaternion predictedRotation =
                     Quaternion.Slerp(ghostKeyframes[i].transform.Rotation, ghostKeyframes[i + 2].transform.Rotation, t);
 
-                Vector3 positionDifference = ghostKeyframes[i].transform.Position - predictedPosition;
+                Vector3 positionDifference = ghostKeyframes[i + 1].transform.Position - predictedPosition;
                 // Quaternion subtraction is component-wise, so this measures how far the four
                 // components differ, not an angle.
-                Quaternion rotationDifference = ghostKeyframes[i].transform.Rotation - predictedRotation;
+                Quaternion rotationDifference = ghostKeyframes[i + 1].transform.Rotation - predictedRotation;
 
                 const float maxPositionDifference = 0.02f;
                 const float maxRotationDifference = 0.02f;

@@ -374,7 +374,7 @@ namespace Game.GameManagement
 
                     if (carObject.vehicle.Velocity.Length() <= Globals.gameManager.kHiSpeedCollision)
                     {
-                        vibration += Globals.gameManager.kVibrationForHiSpeedCollision;
+                        vibration += Globals.gameManager.kVibrationForLowSpeedCollision;
                     }
                 }
 

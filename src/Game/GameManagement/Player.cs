@@ -391,7 +391,7 @@ namespace Game.GameManagement
 						{
 							float lapTime = info.time - info.LastLapTime;
 							info.BestLapTime = Math.Min(info.BestLapTime, lapTime);
-							info.LastLapTime = lapTime;
+							info.LastLapTime = info.time;
 							info.CompletedLapsCounter = info.ActualLap - 1;
 
 							// Check if race is over using completed laps
@@ -480,7 +480,7 @@ namespace Game.GameManagement
 				for (int j = 0; j < 3; j++)
 				{
 					if (info.NearestPointOnPathSegment ==
-						context.sceneContext.spline.Segments.Length - i &&
+						context.sceneContext.spline.Segments.Length - i - 1 &&
 						lastInfo.NearestPointOnPathSegment == j)
 					{
 						return true;

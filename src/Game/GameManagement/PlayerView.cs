@@ -261,7 +261,7 @@ namespace Game.GameManagement
 
             float scalar = 1f - (time / Globals.gameManager.kAchievementShowTime);
             float transparency = MathHelper.Clamp(16f * (1f - 2f * Math.Abs(scalar - 0.5f)), 0f, 1f);
-            var pos = new Vector2(x, y) - (Globals.screenManager.MenuItemFont.MeasureString(message) * 0.5f) / 2f;
+            var pos = new Vector2(x, y) - (Globals.screenManager.MenuItemFont.MeasureString(message) * minRenderTargetScale * 0.5f) / 2f;
             Globals.videoManager.DrawSprite(achievementTexture, (int)(x - achievementTexture.Width * 0.5f), (int)(y - achievementTexture.Height * 0.5f),
                 achievementTexture.Width, achievementTexture.Height, new Color(255, 255, 255, (byte)(overlaysColor.A * transparency)));
             Globals.videoManager.DrawShadowedString(message, Globals.screenManager.MenuItemFont, pos, minRenderTargetScale * 0.5f, new Color(255, 255, 255, (byte)(overlaysColor.A * transparency)));

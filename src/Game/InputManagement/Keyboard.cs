@@ -54,7 +54,10 @@ namespace Game.InputManagement
                 case Keys.OemPipe:
                 case Keys.OemOpenBrackets:
                 case Keys.OemCloseBrackets:
+                case Keys.OemSemicolon:
                 case Keys.OemQuotes:
+                case Keys.OemComma:
+                case Keys.OemPeriod:
                 case Keys.OemQuestion:
                 case Keys.OemPlus:
                     return false;

@@ -99,6 +99,7 @@ namespace Game.ProfileManagement
 
         public void Dispose()
         {
+            this.gamer.AvatarChanged -= this.InitializeAvatar;
             this.gamer = null;
 
             if (this.model != null)

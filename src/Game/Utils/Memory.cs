@@ -20,6 +20,9 @@ namespace Game.Utils
 
 			//Queue up everything that needs to be collected.
 			System.GC.WaitForPendingFinalizers();
+
+			//Collect what the finalizers released.
+			System.GC.Collect();
 		}
 		#endregion Public methods
 	}
