@@ -145,6 +145,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ObstacleDeadAheadOrAboveThePathGivesASideStep()
+        {
+            var vehicle = new SimpleVehicle { MaxForce = 2, Radius = 1, Speed = 10 };
+            Vector3 ahead = vehicle.Forward * 10;
+            IObstacle[] obstacles = { new SphericalObstacle(2, ahead), new SphericalObstacle(2, ahead + Vector3.Up),
+                new CapsuleObstacle(1, ahead, ahead + vehicle.Forward * 5) };
+            foreach (IObstacle obstacle in obstacles)
+            {
+                Vector3 steer = vehicle.SteerToAvoidObstacles(2, new System.Collections.Generic.List<IObstacle> { obstacle });
+                Assert.Equal(2, Math.Abs(Vector3.Dot(steer, vehicle.Side)), 3);
+            }
+        }
+
+        [Fact]
         public void MapPointToPathGivesNearestPointAndDistanceAlong()
         {
             var corners = new[] { new Vector3(0, 0, 0), new Vector3(100, 0, 0), new Vector3(100, 0, 100), new Vector3(0, 0, 100), new Vector3(0, 0, 0) };

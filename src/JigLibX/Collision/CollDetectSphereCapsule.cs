@@ -53,7 +53,7 @@ namespace JigLibX.Collision
             Segment segment = new Segment(capsule.Position,
                 capsule.Length * capsule.Orientation.Backward);
 
-            Segment segment2 = new Segment(capsule.Position,
+            Segment segment2 = new Segment(capsule2.Position,
                 capsule2.Length * capsule2.Orientation.Backward);
 
             float dist = capsule2.Radius + sphere2.Radius;

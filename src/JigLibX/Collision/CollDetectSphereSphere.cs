@@ -41,7 +41,7 @@ namespace JigLibX.Collision
             JigLibX.Geometry.Sphere s1p1 = (JigLibX.Geometry.Sphere)
                 info.Skin1.GetPrimitiveNewWorld(info.IndexPrim1);
             Vector3 normal = s0p0.Position - s1p0.Position;
-            Vector3 normal2 = s0p1.Position - s1p0.Position;
+            Vector3 normal2 = s0p1.Position - s1p1.Position;
             // The minimum allowed separation. This prevents divide by zero errors.
             float _minSep = 1e-6f;
 

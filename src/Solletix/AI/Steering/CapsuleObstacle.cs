@@ -77,8 +77,9 @@ namespace Solletix.AI.Steering
             //  if (yes) apply avoidance steering
             if (intersectCenterLine && nearFuture && inFront)
             {
-                // steer away from obstacle
-                return (offCenter * -1);
+                // steer away from obstacle along Side, toward Side when its center line is on the path
+                float sideDot = Vector3.Dot(offCenter, v.Side);
+                return (v.Side * ((sideDot > 0) ? -1.0f : 1.0f));
             }
             //  otherwise (no) no avoidance is needed
             else

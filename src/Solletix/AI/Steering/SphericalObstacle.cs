@@ -95,14 +95,15 @@ namespace Solletix.AI.Steering
             // ignored.
             bool inFront = forwardDot > 0;
 
-            // return obstacles reverse position if it is in front and its path intersects the obstacle's body
+            // steer aside if the obstacle is in front and its path intersects the obstacle's body
             if (tooHigh && tooFar && inFront)
             {
-                // obstacleToVehicle points from the nearest path point to the center, so negating
-                // it pushes away from the obstacle, and its length is the sideways offset. With
-                // Forward (0,0,1), diff (1,0,10) and Radius 1 plus vehicle radius 0.5, the offset
-                // (1,0,0) has length 1, below 1.5, so (-1,0,0) is returned.
-                return obstacleToVehicle * -1;
+                // obstacleToVehicle points from the nearest path point to the center, so the push
+                // is along Side away from it, and toward Side when the center lies on the path. With
+                // Forward (0,0,1), Side (-1,0,0), diff (1,0,10) and Radius 1 plus vehicle radius 0.5,
+                // the offset (1,0,0) has length 1, below 1.5, so (-1,0,0) is returned.
+                float sideDot = Vector3.Dot(obstacleToVehicle, v.Side);
+                return v.Side * ((sideDot > 0) ? -1.0f : 1.0f);
             }
 
             // otherwise return zero-vector
