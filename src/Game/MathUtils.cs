@@ -172,7 +172,7 @@ namespace Game
 
         public static bool NearlyZero(this float val) 
         {
-            return val < float.Epsilon && val > -1.401298E-45f;
+            return val < 1e-6f && val > -1e-6f;
         }
 
         public static float Cos(this float angle) { return (float) Math.Cos((double) angle); }

@@ -1,6 +1,6 @@
 /*
  * Collects AI paths, obstacles and characters in two stages. The Register methods only append to
- * pending lists. Synchronize moves the pending items into the live lists and mirrors the
+ * pending lists, except that an obstacle registered again swaps its live shape in place. Synchronize moves the pending items into the live lists and mirrors the
  * steering-library objects into internal_obstacles and internal_vehicles. Update does nothing.
  */
 using System.Collections.Generic;
@@ -60,8 +60,13 @@ namespace Game.AiManagement
         /// <param name="handle"></param>
         public void RegisterObstacle(AiObstacle obstacle, IObstacle handle)
         {
-            // The stored shape is read later from the wrapper's obstacle field, not from handle.
-            obstaclesToAdd.Add(obstacle);
+            // A wrapper already in the live list has its steering shape replaced at its place.
+            // A waiting one is queued once, and Synchronize reads its latest shape.
+            int index = obstacles.IndexOf(obstacle);
+            if (index >= 0)
+                internal_obstacles[index] = handle;
+            else if (!obstaclesToAdd.Contains(obstacle))
+                obstaclesToAdd.Add(obstacle);
         }
 
 

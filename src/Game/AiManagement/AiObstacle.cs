@@ -1,8 +1,9 @@
 /*
  * Gives computer-driven cars a shape to steer around by wrapping a steering-library obstacle. Each
- * Set*Shape call builds the sphere or capsule and queues this wrapper with the AiContext, which
- * copies the wrapper's obstacle field into its steering list on the next Synchronize. SetTransform
- * moves only spheres: it maps the centre out of the old transform and into the new one.
+ * Set*Shape call builds the sphere or capsule and hands it to the AiContext, which queues this
+ * wrapper once and copies its obstacle field into its steering list on the next Synchronize, or
+ * swaps the new shape in if the wrapper is already there. SetTransform moves only spheres: it maps
+ * the centre out of the old transform and into the new one.
  */
 using System;
 using Solletix.AI.Steering;
@@ -40,10 +41,11 @@ namespace Game.AiManagement
         /// <param name="radius">Obstacle's sphere radius</param>
         public void SetSphereShape(Vector3 center, float radius)
         {
-            // Each call builds a new shape object and queues this wrapper with the context again.
+            // Each call builds a new shape object and hands it to the context.
             obstacle = new SphericalObstacle(radius, center);
-            // The context reads the obstacle field only at its next Synchronize. The shape set
-            // last before that is the one handed to the steering list.
+            // Before the wrapper's first Synchronize the context reads the obstacle field then,
+            // so the shape set last is the one handed to the steering list; after it, the new
+            // shape replaces the old one there.
             context.RegisterObstacle(this, obstacle);
         }
         /// <summary>

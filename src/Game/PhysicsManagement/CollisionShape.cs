@@ -104,7 +104,7 @@ namespace Game.PhysicsManagement
             maxScale = System.Math.Max(maxScale, transform.Up.Length());
             maxScale = System.Math.Max(maxScale, transform.Right.Length());
             maxScale = System.Math.Max(maxScale, transform.Forward.Length());
-            skin.AddPrimitive(new JigLibX.Geometry.Sphere(transform.Translation, maxScale), new JigLibX.Collision.MaterialProperties(elasticity, staticRoughness, dynamicRoughness));
+            skin.AddPrimitive(new JigLibX.Geometry.Sphere(transform.Translation, radius * maxScale), new JigLibX.Collision.MaterialProperties(elasticity, staticRoughness, dynamicRoughness));
         }
 
         public void AddCapsule(Vector3 i_position, Matrix i_direction, float i_radius, float i_length, float i_elasticity, float i_staticRoughness, float i_dynamicRoughness)

@@ -1,7 +1,7 @@
 /*
- * Places a model in the scene and keeps its render instance and optional AI obstacle in step with
+ * Places a model in the scene and keeps its render instance and optional AI obstacles in step with
  * its transform. The constructor creates the instance through the scene renderer and marks the
- * renderer's cache for rebuilding. Update pushes the transform to both the obstacle and the
+ * renderer's cache for rebuilding. Update pushes the transform to both the obstacles and the
  * instance, and Synchronize refreshes the world matrix and the transformed bounding sphere.
  * CheckVisibility then tests that sphere against a camera frustum.
  */
@@ -22,7 +22,7 @@ namespace Game.SceneManagement
         public Model model = null;
         public ModelInstance modelInstance = null;
 
-        public AiObstacle aiObstacle = null;
+        public AiObstacle[] aiObstacles = null;
 
         public DynamicObject(SceneContext i_scene, Transform i_transform, Model i_model)
             : base(i_scene)
@@ -37,14 +37,15 @@ namespace Game.SceneManagement
             modelInstance = sceneContext.sceneRenderer.CreateModelInstance(model);
             modelInstance.renderData.worldMatrix = transform.WorldMatrix;
 
-            // Obstacles are made only when the scene has an AI context. aiObstacle stays null if
-            // there is no context or the model has no obstacle spheres, and Update then skips it.
+            // Obstacles are made only when the scene has an AI context, one for each obstacle
+            // sphere. aiObstacles stays null if there is no context, and Update then skips it.
             if (sceneContext.aiContext != null)
             {
+                aiObstacles = new AiObstacle[model.aiObstacleSpheres.Length];
                 for (int i = 0; i < model.aiObstacleSpheres.Length; ++i)
                 {
-                    aiObstacle = new AiObstacle(sceneContext.aiContext);
-                    aiObstacle.SetSphereShape(model.aiObstacleSpheres[i]);
+                    aiObstacles[i] = new AiObstacle(sceneContext.aiContext);
+                    aiObstacles[i].SetSphereShape(model.aiObstacleSpheres[i]);
                 }
             }
         }
@@ -79,9 +80,10 @@ namespace Game.SceneManagement
         {
             base.Update(i_elapsedTime);
 
-            if (aiObstacle != null)
+            if (aiObstacles != null)
             {
-                aiObstacle.SetTransform(transform);
+                foreach (AiObstacle aiObstacle in aiObstacles)
+                    aiObstacle.SetTransform(transform);
             }
 
             modelInstance.SetTransform(transform);

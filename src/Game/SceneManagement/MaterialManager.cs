@@ -56,9 +56,10 @@ namespace Game.SceneManagement
 			// see if there is already an existing material which suits these parameters, to reuse it
 			foreach (Material material in materials)
 			{
-				// The name takes no part in the match, so a reused material keeps the name and
-				// water flag of the one first created with these settings.
-				if (material.transparent == transparent &&
+				// The name takes part in the match only through the water flag, so a reused
+				// material keeps the name of the one first created with these settings.
+				if (material.water == name.Contains("water") &&
+					material.transparent == transparent &&
 					material.colorkey == colorkey &&
 					material.reflective == reflective &&
 					material.shadowCaster == shadowCaster &&

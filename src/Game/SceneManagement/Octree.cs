@@ -39,7 +39,7 @@ namespace Game.SceneManagement
                 intersection.IntersectionNormal = Vector3.TransformNormal(intersection.IntersectionNormal, world);
                 intersection.IntersectionNormal.Normalize();
                 intersection.IntersectType = OctreeIntersectionType.Inside;
-                intersection.DistanceSquared = Vector3.DistanceSquared(ray.Position, intersection.IntersectionPoint);
+                intersection.DistanceSquared = Vector3.DistanceSquared(Vector3.Transform(ray.Position, world), intersection.IntersectionPoint);
                 
             }
 
@@ -63,8 +63,8 @@ namespace Game.SceneManagement
 
         public bool GetIntersectingNodes(ref BoundingSphere sphere, ref Matrix world, ref List<OctreeNode> intersection)
         {
-            sphere.Center = Vector3.Transform(sphere.Center, Matrix.Invert(world));
-            return Root.GetIntersectingNodes(ref sphere, ref intersection);
+            BoundingSphere localSphere = new BoundingSphere(Vector3.Transform(sphere.Center, Matrix.Invert(world)), sphere.Radius);
+            return Root.GetIntersectingNodes(ref localSphere, ref intersection);
         }
 
         public bool GetIntersectingNodes(ref BoundingSphere sphere, ref List<OctreeNode> intersection)
@@ -191,7 +191,7 @@ namespace Game.SceneManagement
             ref List<VisibleOctreeNode> visibleNodeList)
         {
 
-            frustum.Matrix = world * frustum.Matrix;
+            frustum = new BoundingFrustum(world * frustum.Matrix);
 
             return Root.FrustumCull(frustum, ref cameraPosition, ref visibleNodeList, true);
         }

@@ -58,7 +58,7 @@ namespace Game.SceneManagement
 	    private RigidBody body;
 	    
         private ModelInstance instance;
-        private AiObstacle aiObstacle;
+        private AiObstacle[] aiObstacles;
         
         public Model Model
         {
@@ -75,9 +75,9 @@ namespace Game.SceneManagement
             get { return instance; }
         }
 
-        public AiObstacle AiObstacle
+        public AiObstacle[] AiObstacles
         {
-            get { return aiObstacle; }
+            get { return aiObstacles; }
         }
         
         public PhysicsControllerObject(SceneContext i_scene, Transform i_transform, Model i_model, float i_mass, Controller controller) : base(i_scene)
@@ -94,11 +94,11 @@ namespace Game.SceneManagement
                 {
                     if(collisionMesh.represent_box)
                     {
-                        CollisionShape.AddBox(collisionMesh.boundingBox.Min, collisionMesh.boundingBox.Max, 0, 1, 1);
+                        CollisionShape.AddBox(collisionMesh.boundingBox.Min, collisionMesh.boundingBox.Max, collisionMesh.matrix, 0, 1, 1);
                     }
                     else if(collisionMesh.represent_sphere)
                     {
-                        CollisionShape.AddSphere(collisionMesh.boundingSphere.Radius, 0, 1, 1);
+                        CollisionShape.AddSphere(collisionMesh.boundingSphere.Radius, collisionMesh.matrix, 0, 1, 1);
                     }
                 }
 
@@ -111,10 +111,11 @@ namespace Game.SceneManagement
             
             if(sceneContext.aiContext != null)
             {
+                aiObstacles = new AiObstacle[model.aiObstacleSpheres.Length];
                 for(int i = 0; i < model.aiObstacleSpheres.Length; i++)
                 {
-                    aiObstacle = new AiObstacle(sceneContext.aiContext);
-                    aiObstacle.SetSphereShape(model.aiObstacleSpheres[i]);
+                    aiObstacles[i] = new AiObstacle(sceneContext.aiContext);
+                    aiObstacles[i].SetSphereShape(model.aiObstacleSpheres[i]);
                 }
             }
         }
@@ -146,9 +147,10 @@ namespace Game.SceneManagement
                 body.GetTransform(out transform);
             }
             
-            if(aiObstacle != null)
+            if(aiObstacles != null)
             {
-                aiObstacle.SetTransform(transform);
+                foreach(AiObstacle aiObstacle in aiObstacles)
+                    aiObstacle.SetTransform(transform);
             }
             
             instance.SetTransform(transform);

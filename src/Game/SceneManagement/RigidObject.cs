@@ -1,7 +1,7 @@
 /*
  * Ties a model to an optional physics body, a render instance and AI obstacles. When a physics
  * context exists, the constructor builds a collision shape from the model's collision meshes.
- * Update then pulls the body's transform back into the object and pushes it to the AI obstacle and
+ * Update then pulls the body's transform back into the object and pushes it to the AI obstacles and
  * the render instance. Synchronize moves the model's bounding sphere into world space, and
  * CheckVisibility culls with that sphere, so Synchronize must run first for culling to see the
  * current pose.
@@ -28,7 +28,7 @@ namespace Game.SceneManagement
         Model model = null;
         RigidBody body = null;
         ModelInstance instance = null;
-        AiObstacle aiObstacle = null;
+        AiObstacle[] aiObstacles = null;
 
         public Model Model
         {
@@ -45,9 +45,9 @@ namespace Game.SceneManagement
             get { return instance; }
         }
 
-        public AiObstacle AiObstacle
+        public AiObstacle[] AiObstacles
         {
-            get { return aiObstacle; }
+            get { return aiObstacles; }
         }
 
         public RigidObject(SceneContext i_scene, Transform i_transform, Model i_model, float i_mass)
@@ -101,12 +101,12 @@ namespace Game.SceneManagement
             // create obstacle spheres
             if (sceneContext.aiContext != null)
             {
-                // A new obstacle is created for each sphere, and the aiObstacle field ends up
-                // holding the one made for the last sphere.
+                // A new obstacle is created for each sphere, and all of them follow the object.
+                aiObstacles = new AiObstacle[model.aiObstacleSpheres.Length];
                 for (int i = 0; i < model.aiObstacleSpheres.Length; i++)
                 {
-                    aiObstacle = new AiObstacle(sceneContext.aiContext);
-                    aiObstacle.SetSphereShape(model.aiObstacleSpheres[i]);
+                    aiObstacles[i] = new AiObstacle(sceneContext.aiContext);
+                    aiObstacles[i].SetSphereShape(model.aiObstacleSpheres[i]);
                 }
             }
         }
@@ -151,9 +151,10 @@ namespace Game.SceneManagement
             }
 
             // update transform of AI obstacles
-            if (aiObstacle != null)
+            if (aiObstacles != null)
             {
-                aiObstacle.SetTransform(transform);
+                foreach (AiObstacle aiObstacle in aiObstacles)
+                    aiObstacle.SetTransform(transform);
             }
 
             // update render data

@@ -68,6 +68,7 @@ namespace Game.SceneManagement
         public void Load(BoundingSphere[] spheres, bool reverse)
         {
             cyclic = true;
+            totalPathLength = 0;
 
             Points = new ControlPoint[spheres.Length];
             // An empty sphere array gives a size of -1 here and throws. A single sphere gives no

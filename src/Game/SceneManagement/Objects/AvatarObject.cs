@@ -57,9 +57,9 @@ namespace Game.SceneManagement.Objects
             if (i_scene.aiContext != null)
             {
                 aiObstacle = new Game.AiManagement.AiObstacle(i_scene.aiContext);
-                // Placed once from the construction position and the scaled radius, since the
-                // avatar always stays at position.
-                aiObstacle.SetSphereShape(new BoundingSphere(i_position + model.boundingSphere.Center, model.boundingSphere.Radius * scale));
+                // Placed once from the construction position and the scaled centre and radius,
+                // since the avatar always stays at position.
+                aiObstacle.SetSphereShape(new BoundingSphere(i_position + model.boundingSphere.Center * scale, model.boundingSphere.Radius * scale));
             }
 
 

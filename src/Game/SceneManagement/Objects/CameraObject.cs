@@ -117,6 +117,7 @@ namespace Game.SceneManagement.Objects
             set
             {
                 isPerspective = value;
+                updateProjection = true;
             }
         }
 
