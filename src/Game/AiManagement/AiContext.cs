@@ -1,7 +1,8 @@
 /*
  * Collects AI paths, obstacles and characters in two stages. The Register methods only append to
- * pending lists, except that an obstacle registered again swaps its live shape in place. Synchronize moves the pending items into the live lists and mirrors the
- * steering-library objects into internal_obstacles and internal_vehicles. Update does nothing.
+ * pending lists, except that an obstacle registered again swaps its live shape in place.
+ * Synchronize moves the pending items into the live lists and mirrors the steering-library
+ * objects into internal_obstacles and internal_vehicles. Update does nothing.
  */
 using System.Collections.Generic;
 using Solletix.AI.Steering;
