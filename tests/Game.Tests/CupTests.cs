@@ -88,7 +88,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TwoPlayersJoinRaceInSplitScreenAndTheWinnerIsAnnounced()
+        public void TwoPlayersJoinRaceInSplitScreenAndTheBestHumanPlaceIsAnnounced()
         {
             using (GameDriver driver = new GameDriver(fullGame: true))
             {
@@ -115,10 +115,13 @@ namespace Game.Tests
                 driver.RunUntil(() => !race.IsPaused, "the race to resume");
 
                 driver.FinishRace();
+                // A computer player ahead of both humans: the best human is announced second.
+                race.players.OfType<CpuPlayer>().First().Definition.GoldCups += 2;
                 driver.ToEndRaceMenu("Go to results");
                 driver.Choose("Go to results");
                 driver.PressOn("Podium", PlayerIndex.One, Buttons.A);
-                driver.PressOn("WINS!", PlayerIndex.One, Buttons.A);
+                driver.PressOn("FINISHES IN POSITION 2", PlayerIndex.One, Buttons.A);
+                Assert.DoesNotContain(driver.Seen, screen => screen.Contains("WINS!"));
                 driver.WaitForText("Main Menu");
             }
         }

@@ -4,6 +4,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Game.GameManagement;
+using Game.MenuManagement;
 using Xunit;
 
 namespace Game.Tests
@@ -100,6 +101,62 @@ namespace Game.Tests
                     driver.WaitForText("Help & Options");
                 }
             }
+        }
+
+        /// <summary>
+        /// A page that counts its loads, unloads and disposals; it may exit and ask for its own
+        /// removal when it gets the input.
+        /// </summary>
+        class CountingPage : MenuPage
+        {
+            public int Loads, Unloads, Disposals;
+            public MenuManager RemoveOnInput;
+
+            public CountingPage() : base(null) { }
+            public override void LoadContent() { Loads++; }
+            public override void UnloadContent() { Unloads++; }
+            public override void Dispose() { Disposals++; }
+
+            public override void HandleInput(InputState input)
+            {
+                if (RemoveOnInput == null)
+                    return;
+                ExitScreen();
+                RemoveOnInput.RemoveScreen(this);
+            }
+        }
+
+        [Fact]
+        public void PageThatExitedIsLoadedAndKeptWhenPushedAgain()
+        {
+            MenuManager manager = new MenuManager();
+            CountingPage page = new CountingPage();
+            manager.AddScreen(page);
+            manager.Synchronize();
+            page.ExitScreen();
+            manager.Synchronize();
+            Assert.Equal(1, page.Unloads);
+
+            manager.AddScreen(page);
+            manager.Synchronize();
+            manager.Synchronize();
+            Assert.Equal(2, page.Loads);
+            Assert.Equal(1, page.Unloads);
+        }
+
+        [Fact]
+        public void PageRemovedFromItsInputKeepsItsContentUntilSynchronizeThenGoesOnce()
+        {
+            MenuManager manager = new MenuManager();
+            CountingPage page = new CountingPage { RemoveOnInput = manager };
+            manager.AddScreen(page);
+            manager.Synchronize();
+            manager.Update();
+            Assert.Equal(0, page.Unloads);
+
+            manager.Synchronize();
+            Assert.Equal(1, page.Unloads);
+            Assert.Equal(1, page.Disposals);
         }
 
         [Fact]

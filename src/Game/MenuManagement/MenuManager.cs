@@ -79,7 +79,7 @@ namespace Game.MenuManagement
         {
             foreach (MenuPage screen in screens)
             {
-                if (screen.CanBeRemoved)
+                if (screen.CanBeRemoved && !screensToRemove.Contains(screen))
                 {
                     screensToRemove.Add(screen);
                 }
@@ -95,6 +95,7 @@ namespace Game.MenuManagement
 
                 screen.Synchronize();
                 screen.UnloadContent();
+                screen.IsLoaded = false;
                 screen.Dispose();
             }
 
@@ -203,9 +204,10 @@ namespace Game.MenuManagement
 
         public void AddScreen(MenuPage screen)
         {
-            // Resets IsExiting so that a page which exited before can be pushed again; the page
-            // joins the list at the next Synchronize.
+            // Resets IsExiting and CanBeRemoved so that a page which exited before can be pushed
+            // again; the page joins the list at the next Synchronize.
             screen.IsExiting = false;
+            screen.CanBeRemoved = false;
 
             screensToAdd.Add(screen);
         }
@@ -222,14 +224,8 @@ namespace Game.MenuManagement
 
         public void RemoveScreen(MenuPage screen)
         {
-            // If we have a graphics device, tell the screen to unload content.
-            if (isInitialized)
-            {
-                screen.UnloadContent();
-            }
-
-            // Content is unloaded at once, but the page stays in the list until the next
-            // Synchronize.
+            // The page stays in the list, and keeps its content, until the next Synchronize
+            // unloads it.
             screensToRemove.Add(screen);     
         }
 

@@ -35,7 +35,7 @@ namespace Game.MenuManagement
         public bool CanBeRemoved
         {
             get { return canBeRemoved; }
-            protected set { canBeRemoved = value; }
+            protected internal set { canBeRemoved = value; }
         }
         private bool canBeRemoved = false;
 

@@ -150,18 +150,20 @@ namespace Game.Screens
 
         /// <summary>
         /// Button 0 is "Yes", so only that answer requests a retry, and any other result, including
-        /// a dismissed box, counts as No. The arrival flag is set last, so the waiting loop never
-        /// sees it before the retry choice is stored.
+        /// a dismissed box, counts as No. Both flags are written under the mutex the waiting loop
+        /// holds while it reads them, so it never sees the arrival before the retry choice.
         /// </summary>
         private void RetryLoadingProcessCallback(IAsyncResult ar)
         {
             int? result = Guide.EndShowMessageBox(ar);
+            mutex.WaitOne();
             if (result == 0)
                 PlayerDecisionRetry = true;
             else
                 PlayerDecisionRetry = false;
 
             PlayerDecisionArrived = true;
+            mutex.ReleaseMutex();
         }
 
         /// <summary>

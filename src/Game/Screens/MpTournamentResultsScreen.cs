@@ -42,9 +42,9 @@ namespace Game.Screens
                 if (p.IsHuman)
                 {
                     if (p.Profile != null)
-                        message = p.Profile.gamer.Gamertag + " WINS!";
+                        message = p.Profile.gamer.Gamertag + (i == 0 ? " WINS!" : " FINISHES IN POSITION " + (i + 1));
                     else
-                        message = "PLAYER " + (p.PadIndex + 1) + " WINS!";
+                        message = "PLAYER " + (p.PadIndex + 1) + (i == 0 ? " WINS!" : " FINISHES IN POSITION " + (i + 1));
 
                     if (i == 0)
                         cup = Globals.contentManager.Load<Texture2D>("textures/menu_cup_gold");

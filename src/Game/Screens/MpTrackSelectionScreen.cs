@@ -157,9 +157,9 @@ namespace Game.Screens
                 if (isLocked)
                     color = new Color(128, 128, 128, (byte)(TransitionAlpha * fx));
 
-                if (Globals.gameManager.sceneDefinitions[PreviouslySelectedTrack].Mirrored || Globals.gameManager.sceneDefinitions[PreviouslySelectedTrack].Reversed)
+                if (trackTextures[PreviouslySelectedTrack] != null && Globals.gameManager.sceneDefinitions[PreviouslySelectedTrack].Mirrored)
                     sb.Draw(trackTextures[PreviouslySelectedTrack], new Vector2(Globals.safeViewport.Center.X - trackTextures[PreviouslySelectedTrack].Width / 2, Globals.safeViewport.Center.Y - trackTextures[PreviouslySelectedTrack].Height / 2), null, color, 0, Vector2.Zero, 1f, SpriteEffects.FlipHorizontally, 0);
-                else
+                else if (trackTextures[PreviouslySelectedTrack] != null)
                     sb.Draw(trackTextures[PreviouslySelectedTrack], new Vector2(Globals.safeViewport.Center.X - trackTextures[PreviouslySelectedTrack].Width / 2, Globals.safeViewport.Center.Y - trackTextures[PreviouslySelectedTrack].Height / 2), color);
 
                 Globals.videoManager.DrawShadowedString(text, Globals.screenManager.MenuItemFont, x, y, 1, color);
@@ -171,8 +171,8 @@ namespace Game.Screens
                     Globals.videoManager.DrawShadowedString(text, Globals.screenManager.MenuItemFont, new Vector2((float)Globals.safeViewport.X + (float)Globals.safeViewport.Width * 0.5f, (float)Globals.safeViewport.Y + (float)Globals.safeViewport.Height * 0.9f + Globals.screenManager.MenuItemFont.LineSpacing) - textSize / 2.0f, 1, color);
                 }
 
-                if (Globals.gameManager.sceneDefinitions[PreviouslySelectedTrack].Mirrored)
-                    sb.Draw(mirroredMode, new Vector2(Globals.safeViewport.Center.X + trackTextures[SelectedTrack].Width / 2 - mirroredMode.Width - 10, Globals.safeViewport.Center.Y - trackTextures[SelectedTrack].Height / 2 + 10), null, color, 0, Vector2.Zero, 1f, SpriteEffects.None, 0);
+                if (Globals.gameManager.sceneDefinitions[PreviouslySelectedTrack].Mirrored && trackTextures[PreviouslySelectedTrack] != null)
+                    sb.Draw(mirroredMode, new Vector2(Globals.safeViewport.Center.X + trackTextures[PreviouslySelectedTrack].Width / 2 - mirroredMode.Width - 10, Globals.safeViewport.Center.Y - trackTextures[PreviouslySelectedTrack].Height / 2 + 10), null, color, 0, Vector2.Zero, 1f, SpriteEffects.None, 0);
             }
 
             bool isLocked2 = Globals.gameManager.IsLocked(Globals.gameManager.sceneDefinitions[SelectedTrack]);
@@ -188,9 +188,9 @@ namespace Game.Screens
             if (isLocked2)
                 color2 = new Color(128, 128, 128, (byte)(TransitionAlpha * fx2));
 
-            if (Globals.gameManager.sceneDefinitions[SelectedTrack].Mirrored)
+            if (trackTextures[SelectedTrack] != null && Globals.gameManager.sceneDefinitions[SelectedTrack].Mirrored)
                 sb.Draw(trackTextures[SelectedTrack], new Vector2(Globals.safeViewport.Center.X - trackTextures[SelectedTrack].Width / 2, Globals.safeViewport.Center.Y - trackTextures[SelectedTrack].Height / 2), null, color2, 0, Vector2.Zero, 1f, SpriteEffects.FlipHorizontally, 0);
-            else
+            else if (trackTextures[SelectedTrack] != null)
                 sb.Draw(trackTextures[SelectedTrack], new Vector2(Globals.safeViewport.Center.X - trackTextures[SelectedTrack].Width / 2, Globals.safeViewport.Center.Y - trackTextures[SelectedTrack].Height / 2), color2);
 
             Globals.videoManager.DrawShadowedString(text2, Globals.screenManager.MenuItemFont, x2, y2, 1, color2);
@@ -202,7 +202,7 @@ namespace Game.Screens
                 Globals.videoManager.DrawShadowedString(text2, Globals.screenManager.MenuItemFont, new Vector2((float)Globals.safeViewport.X + (float)Globals.safeViewport.Width * 0.5f, (float)Globals.safeViewport.Y + (float)Globals.safeViewport.Height * 0.9f + Globals.screenManager.MenuItemFont.LineSpacing) - textSize2 / 2.0f, 1, color2);
             }
 
-            if (Globals.gameManager.sceneDefinitions[SelectedTrack].Mirrored)
+            if (Globals.gameManager.sceneDefinitions[SelectedTrack].Mirrored && trackTextures[SelectedTrack] != null)
                 sb.Draw(mirroredMode, new Vector2(Globals.safeViewport.Center.X + trackTextures[SelectedTrack].Width / 2 - mirroredMode.Width - 10, Globals.safeViewport.Center.Y - trackTextures[SelectedTrack].Height / 2 + 10), null, color2, 0, Vector2.Zero, 1f, SpriteEffects.None, 0);
 
             {

@@ -168,14 +168,14 @@ namespace Game.Screens
                 {
                     color = new Color(128, 128, 128, (byte)(TransitionAlpha * alpha));
                 }
-                if (Globals.gameManager.sceneDefinitions[PreviouslySelectedTrack].Mirrored || Globals.gameManager.sceneDefinitions[PreviouslySelectedTrack].Reversed)
+                if (trackTextures[PreviouslySelectedTrack] != null && Globals.gameManager.sceneDefinitions[PreviouslySelectedTrack].Mirrored)
                 {
                     spriteBatch.Draw(trackTextures[PreviouslySelectedTrack],
                         new Vector2(Globals.safeViewport.Center.X - trackTextures[PreviouslySelectedTrack].Width / 2,
                         Globals.safeViewport.Center.Y - trackTextures[PreviouslySelectedTrack].Height / 2), null, color, 0, Vector2.Zero, 1.0f,
                         SpriteEffects.FlipHorizontally, 0);
                 }
-                else
+                else if (trackTextures[PreviouslySelectedTrack] != null)
                 {
                     spriteBatch.Draw(trackTextures[PreviouslySelectedTrack],
                         new Vector2(Globals.safeViewport.Center.X - trackTextures[PreviouslySelectedTrack].Width / 2,
@@ -191,11 +191,11 @@ namespace Game.Screens
                         new Vector2(Globals.safeViewport.X + Globals.safeViewport.Width * 0.5f, Globals.safeViewport.Y + Globals.safeViewport.Height * 0.9f + Globals.screenManager.MenuItemFont.LineSpacing) - dim / 2,
                         1.0f, color);
                 }
-                if (Globals.gameManager.sceneDefinitions[PreviouslySelectedTrack].Mirrored)
+                if (Globals.gameManager.sceneDefinitions[PreviouslySelectedTrack].Mirrored && trackTextures[PreviouslySelectedTrack] != null)
                 {
                     spriteBatch.Draw(mirroredModeIcon,
-                        new Vector2(Globals.safeViewport.Center.X + trackTextures[SelectedTrack].Width / 2 - mirroredModeIcon.Width - 20,
-                        Globals.safeViewport.Center.Y - trackTextures[SelectedTrack].Height / 2 + 20), null, color, 0, Vector2.Zero, 1.0f,
+                        new Vector2(Globals.safeViewport.Center.X + trackTextures[PreviouslySelectedTrack].Width / 2 - mirroredModeIcon.Width - 20,
+                        Globals.safeViewport.Center.Y - trackTextures[PreviouslySelectedTrack].Height / 2 + 20), null, color, 0, Vector2.Zero, 1.0f,
                         SpriteEffects.None, 0);
                 }
 
@@ -203,11 +203,12 @@ namespace Game.Screens
                     && Globals.gameManager.SavedGame.timeAttackSaveData[PreviouslySelectedTrack] != null
                     && Globals.gameManager.SavedGame.timeAttackSaveData[PreviouslySelectedTrack].ghosts != null
                     && Globals.gameManager.SavedGame.timeAttackSaveData[PreviouslySelectedTrack].ghosts.Count > 0
-                    && !Globals.gameManager.SavedGame.timeAttackSaveData[PreviouslySelectedTrack].ghosts[0].IsStaff)
+                    && !Globals.gameManager.SavedGame.timeAttackSaveData[PreviouslySelectedTrack].ghosts[0].IsStaff
+                    && trackTextures[PreviouslySelectedTrack] != null)
                 {
                     spriteBatch.Draw(beatenGhostIcon,
                         new Vector2(Globals.safeViewport.Center.X - trackTextures[PreviouslySelectedTrack].Width / 2 + 20,
-                        Globals.safeViewport.Center.Y - trackTextures[SelectedTrack].Height / 2 + 20), null, color, 0, Vector2.Zero, 1.0f,
+                        Globals.safeViewport.Center.Y - trackTextures[PreviouslySelectedTrack].Height / 2 + 20), null, color, 0, Vector2.Zero, 1.0f,
                         SpriteEffects.None, 0);
                 }
             }
@@ -223,14 +224,14 @@ namespace Game.Screens
             {
                 color = new Color(128, 128, 128, (byte)(TransitionAlpha * alpha));
             }
-            if (Globals.gameManager.sceneDefinitions[SelectedTrack].Mirrored)
+            if (trackTextures[SelectedTrack] != null && Globals.gameManager.sceneDefinitions[SelectedTrack].Mirrored)
             {
                 spriteBatch.Draw(trackTextures[SelectedTrack],
                     new Vector2(Globals.safeViewport.Center.X - trackTextures[SelectedTrack].Width / 2,
                         Globals.safeViewport.Center.Y - trackTextures[SelectedTrack].Height / 2), null, color, 0, Vector2.Zero, 1.0f,
                         SpriteEffects.FlipHorizontally, 0);
             }
-            else
+            else if (trackTextures[SelectedTrack] != null)
             {
                 spriteBatch.Draw(trackTextures[SelectedTrack],
                     new Vector2(Globals.safeViewport.Center.X - trackTextures[SelectedTrack].Width / 2,
@@ -247,7 +248,7 @@ namespace Game.Screens
                     new Vector2(Globals.safeViewport.X + Globals.safeViewport.Width * 0.5f, Globals.safeViewport.Y + Globals.safeViewport.Height * 0.9f + Globals.screenManager.MenuItemFont.LineSpacing) - dim / 2,
                     1.0f, color);
             }
-            if (Globals.gameManager.sceneDefinitions[SelectedTrack].Mirrored)
+            if (Globals.gameManager.sceneDefinitions[SelectedTrack].Mirrored && trackTextures[SelectedTrack] != null)
             {
                 spriteBatch.Draw(mirroredModeIcon,
                     new Vector2(Globals.safeViewport.Center.X + trackTextures[SelectedTrack].Width / 2 - mirroredModeIcon.Width - 20,
@@ -260,7 +261,8 @@ namespace Game.Screens
                 && Globals.gameManager.SavedGame.timeAttackSaveData[SelectedTrack] != null
                 && Globals.gameManager.SavedGame.timeAttackSaveData[SelectedTrack].ghosts != null
                 && Globals.gameManager.SavedGame.timeAttackSaveData[SelectedTrack].ghosts.Count > 0
-                && !Globals.gameManager.SavedGame.timeAttackSaveData[SelectedTrack].ghosts[0].IsStaff)
+                && !Globals.gameManager.SavedGame.timeAttackSaveData[SelectedTrack].ghosts[0].IsStaff
+                && trackTextures[SelectedTrack] != null)
             {
                 spriteBatch.Draw(beatenGhostIcon,
                     new Vector2(Globals.safeViewport.Center.X - trackTextures[SelectedTrack].Width / 2 + 20,

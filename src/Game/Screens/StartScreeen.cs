@@ -82,7 +82,7 @@ namespace Game.Screens
             Rectangle fullscreen = new Rectangle(0, 0, viewport.Width, viewport.Height);
             byte alpha = TransitionAlpha;
             Color white = new Color((byte)255, (byte)255, (byte)255, TransitionAlpha);
-            Vector2 size = Globals.screenManager.MenuItemFont.MeasureString(message);
+            Vector2 size = Globals.screenManager.MenuTitleFont.MeasureString(message);
             Vector2 origin = new Vector2((float)Globals.safeViewport.Center.X, (Globals.safeViewport.Bottom - (2 * size.Y))) - size / 2;
             Color messageColor = Color.Lerp(Color.White, new Color((byte)255, (byte)51, (byte)0, (byte)0), 0.5f + (0.5f * MathUtils.Sin(10.0f * Globals.time)));
             messageColor.A = alpha;
