@@ -269,19 +269,25 @@ namespace Game.ParticleManagement
         }
 
         /// <summary>
-        /// Both early returns skip the drawCounter increment at the end, so particles that are
-        /// empty or off-screen do not advance the freeing of retired slots.
+        /// Both early returns still advance drawCounter, so retired slots are freed while nothing
+        /// is drawn; off-screen, new particles are uploaded too, so that they can retire.
         /// </summary>
         public void Draw(CameraObject i_camera, LightObject i_light)
         {
             GraphicsDevice device = Globals.graphicsDevice;
             // Nothing is active up to the synchronized free index, so there is nothing to draw.
             if (firstFreeParticleSync == firstActiveParticle)
+            {
+                drawCounter++;
                 return;
+            }
 
             // Uses the box grown by AddParticle.
             if(!i_camera.renderData.frustum.Intersects(box))
             {
+                if (firstNewParticle != firstFreeParticleSync)
+                    AddNewParticlesToVertexBuffer();
+                drawCounter++;
                 return;
             }
 

@@ -308,8 +308,8 @@ namespace Game.VideoManagement
             crit = 100.0f / (float)shadowMapHeight;
             area = percentage;
             // The search keeps lowering the percentage while the warped hull area does not shrink.
-            // It stops at the first drop or once the percentage falls below zero. frustumN holds
-            // the matrix from the last step that was evaluated.
+            // It stops at the first drop, rebuilding frustumN for the step before it, or once the
+            // percentage falls below zero, with frustumN from the last step.
             while (area >= 0.0f)
             {
                 // Setting up shadow map resolution
@@ -329,6 +329,7 @@ namespace Game.VideoManagement
                 if (computedArea < minArea)
                 {
                     area += crit;
+                    SetTrapezoidResolution(out frustumN, area, d1, parallelOrtho, parallelFront, front, camFrustumDevice);
                     break;
                 }
 

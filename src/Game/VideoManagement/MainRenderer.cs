@@ -308,7 +308,7 @@ namespace Game.VideoManagement
                 }
                 else
                 {
-                    ParameterSpecularMap.SetValue(i_material.diffusemap);
+                    ParameterSpecularMap.SetValue(i_material.diffusemap ?? whiteTexture);
                 }
                 if (i_material.shadowReceiver && lastLight != null && lastLight.renderData.worldMatrix.Forward.Y < 0 && shadowMap != null)
                 {
@@ -617,7 +617,7 @@ namespace Game.VideoManagement
             UpdateLightParameters(i_scene, i_light);
 
             DrawOpaqueScene(i_scene, i_camera, i_light);
-            if (EnableSkyDomeRendering)
+            if (EnableSkyDomeRendering && i_scene.sceneRenderer.skyDomeRenderer != null)
             {
                 i_scene.sceneRenderer.skyDomeRenderer.Draw(i_camera, i_scene.sun);
             }

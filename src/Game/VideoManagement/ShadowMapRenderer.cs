@@ -433,18 +433,22 @@ namespace Game.VideoManagement
 
                 int numPrimitives = surface.VertexCount;
                 int indexCount = surface.IndexCount;
-                // Following surfaces are merged while their boxes intersect the light frustum;
-                // this loop advances the same index i, so merged surfaces are not visited again by
-                // the outer loop.
+                // Following surfaces are merged while they cast shadows, share the buffer and
+                // their boxes intersect the light frustum; this loop advances the same index i, so
+                // merged surfaces are not visited again by the outer loop, while the surface that
+                // ends the merge is.
                 for (++i; i < i_scene.model.surfaces.Length; i++)
                 {
                     var nextSurface = i_scene.model.surfaces[i];
+                    if (nextSurface.layer.material.shadowCaster == false || nextSurface.layer.buffer != surface.layer.buffer)
+                        break;
                     if (!i_light.renderData.frustum.Intersects(nextSurface.aabb))
                         break;
 
                     numPrimitives += nextSurface.VertexCount;
                     indexCount += nextSurface.IndexCount;
                 }
+                i--;
 
                 // One call draws a single range starting at the first surface's FirstVertex and
                 // FirstIndex with the summed counts, so merged surfaces must follow on in the same
@@ -476,16 +480,16 @@ namespace Game.VideoManagement
 
 
 
-            // Only the first call, while shadowMap is still null, restores the default render
-            // target and depth buffer, fetches the texture and passes it to the main renderer.
+            // restore standard rendertarget
+            Globals.graphicsDevice.SetRenderTarget(0, null);
+
+            // restore standard depthbuffer
+            Globals.graphicsDevice.DepthStencilBuffer = Globals.defaultDepthStencilBuffer;
+
+            // Only the first call, while shadowMap is still null, fetches the texture and passes
+            // it to the main renderer.
             if (shadowMap == null)
             {
-                // restore standard rendertarget
-                Globals.graphicsDevice.SetRenderTarget(0, null);
-
-                // restore standard depthbuffer
-                Globals.graphicsDevice.DepthStencilBuffer = Globals.defaultDepthStencilBuffer;
-
                 // update color-texture
                 shadowMap = shadowRenderTarget.GetTexture();
                 i_scene.sceneRenderer.mainRenderer.SetShadowMap(shadowMap);

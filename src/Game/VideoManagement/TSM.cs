@@ -310,7 +310,8 @@ namespace Game.VideoManagement
             float decrement = 100f / shadowMapHeight;
             float start = percentage;
             // Lowers the percentage step by step while the focus hull's area after T keeps
-            // growing. The first drop ends the search, and so does start falling below zero.
+            // growing. The first drop ends the search, with T rebuilt for the step before it, and
+            // so does start falling below zero.
             while (start >= 0)
             {
                 SetTrapezoidResolution(out T, start, d1, bottom, top, lineofsight, camFrustumDevice);
@@ -328,6 +329,7 @@ namespace Game.VideoManagement
                 if (newArea < maxArea)
                 {
                     start += decrement;
+                    SetTrapezoidResolution(out T, start, d1, bottom, top, lineofsight, camFrustumDevice);
                     break;
                 }
                 else

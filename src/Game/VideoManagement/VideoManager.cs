@@ -84,10 +84,11 @@ namespace Game.VideoManagement
 
 		private void PreparingDeviceSettings( object sender, PreparingDeviceSettingsEventArgs e )
 		{
-			// Always applies the full-screen size and turns multisampling off, overriding the
-			// preferred values set in Initialize even in windowed mode.
-			int backBufferWidth = Globals.settings.GetInt( "v_fullscreen_width" );
-			int backBufferHeight = Globals.settings.GetInt( "v_fullscreen_height" );
+			// Applies the size of the full-screen or windowed settings group, as Initialize chose
+			// it, and turns multisampling off.
+			bool fullScreen = Globals.settings.GetBool( "v_fullscreen" );
+			int backBufferWidth = fullScreen ? Globals.settings.GetInt( "v_fullscreen_width" ) : Globals.settings.GetInt( "v_windowed_width" );
+			int backBufferHeight = fullScreen ? Globals.settings.GetInt( "v_fullscreen_height" ) : Globals.settings.GetInt( "v_windowed_height" );
 			e.GraphicsDeviceInformation.PresentationParameters.BackBufferWidth = backBufferWidth;
 			e.GraphicsDeviceInformation.PresentationParameters.BackBufferHeight = backBufferHeight;
 			e.GraphicsDeviceInformation.PresentationParameters.MultiSampleQuality = 0;

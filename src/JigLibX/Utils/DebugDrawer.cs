@@ -19,6 +19,7 @@ namespace JigLibX.Utils
 		/// Vertices queued since the last draw, in pairs of line endpoints.
 		/// </summary>
 		List<VertexPositionColor> vertexData;
+		VertexDeclaration vertexDeclaration;
 
 		public DebugDrawer(Microsoft.Xna.Framework.Game game)
 			: base(game)
@@ -30,9 +31,9 @@ namespace JigLibX.Utils
 		{
 			base.LoadContent();
 			this.basicEffect = new BasicEffect(this.GraphicsDevice, null);
-			// In XNA 3.x, DrawUserPrimitives uses the declaration currently on the device, so this
-			// VertexPositionColor layout must still be set when Draw runs.
-			this.GraphicsDevice.VertexDeclaration = new VertexDeclaration(this.GraphicsDevice, VertexPositionColor.VertexElements);
+			// In XNA 3.x, DrawUserPrimitives uses the declaration currently on the device, so Draw
+			// sets this VertexPositionColor layout each time.
+			this.vertexDeclaration = new VertexDeclaration(this.GraphicsDevice, VertexPositionColor.VertexElements);
 		}
 
 		#region Initialization
@@ -64,12 +65,15 @@ namespace JigLibX.Utils
 
 		public override void Draw(GameTime gameTime)
 		{
-			// When nothing is queued or the component is disabled, it returns before the Clear at
-			// the end. Vertices queued while it is disabled therefore stay in the list.
+			// When nothing is queued or the component is disabled, nothing is drawn; vertices
+			// queued while it is disabled are dropped.
 			if ((vertexData.Count == 0) || (!this.Enabled))
 			{
+				vertexData.Clear();
 				return;
 			}
+
+			this.GraphicsDevice.VertexDeclaration = this.vertexDeclaration;
 
 			this.basicEffect.AmbientLightColor = Vector3.One;
 			this.basicEffect.VertexColorEnabled = true;
