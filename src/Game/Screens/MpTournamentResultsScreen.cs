@@ -41,10 +41,11 @@ namespace Game.Screens
                 PlayerDefinition p = players[i];
                 if (p.IsHuman)
                 {
+                    string place = i == 0 ? " WINS!" : " FINISHES IN POSITION " + (i + 1);
                     if (p.Profile != null)
-                        message = p.Profile.gamer.Gamertag + (i == 0 ? " WINS!" : " FINISHES IN POSITION " + (i + 1));
+                        message = p.Profile.gamer.Gamertag + place;
                     else
-                        message = "PLAYER " + (p.PadIndex + 1) + (i == 0 ? " WINS!" : " FINISHES IN POSITION " + (i + 1));
+                        message = "PLAYER " + (p.PadIndex + 1) + place;
 
                     if (i == 0)
                         cup = Globals.contentManager.Load<Texture2D>("textures/menu_cup_gold");
