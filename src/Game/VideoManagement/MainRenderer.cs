@@ -16,7 +16,7 @@ namespace Game.VideoManagement
         public class RenderCache
         {
             public Model.Mesh mesh;
-            public List<ModelInstance> datas = new List<ModelInstance>();
+            public List<ModelInstance> instances = new List<ModelInstance>();
         }
         public bool IsDisposed = false;
 
@@ -185,7 +185,7 @@ namespace Game.VideoManagement
             ParameterAmbientColor.SetValue(i_light.renderData.AmbientColor);
             ParameterLightDirection.SetValue(-i_light.renderData.worldMatrix.Forward);
             ParameterLightHorizontalDirection.SetValue(Vector3.Normalize(new Vector3(-i_light.renderData.worldMatrix.Forward.X, 0, -i_light.renderData.worldMatrix.Forward.Z)));
-            ParameterSunsetIntensity.SetValue((float)Math.Abs(i_light.renderData.worldMatrix.Forward.Y));
+            ParameterSunsetIntensity.SetValue(Math.Abs(i_light.renderData.worldMatrix.Forward.Y));
             ParameterLightViewProj.SetValue(i_light.renderData.shadowViewProjectionMatrix * OffsetMatrix);
         }
 
@@ -363,7 +363,7 @@ namespace Game.VideoManagement
                 WorldLayer layer = i_scene.turboArrowLayer;
                 if (i_camera.renderData.frustum.Intersects(layer.aabb))
                 {
-                    ParameterUvShift.SetValue(new Vector2((float)Globals.time, 0));
+                    ParameterUvShift.SetValue(new Vector2(Globals.time, 0));
 
                     BeginEffect(drawTurboTechnique);
                     for (int i = 0; i < layer.surfaces.Length; i++)
@@ -374,17 +374,17 @@ namespace Game.VideoManagement
                             UpdateBuffer(surface.layer.buffer);
                             UpdateEffectParameters(layer.material);
 
-                            int Vertexes = surface.VertexCount;
-                            int Triangles = surface.IndexCount;
+                            int vertexCount = surface.VertexCount;
+                            int indexCount = surface.IndexCount;
                             for (int x = (i = i + 1); x < layer.surfaces.Length; x++)
                             {
                                 if (!i_scene.surfaceVisibility[layer.surfaces[x].id])
                                     break;
-                                Vertexes += layer.surfaces[x].VertexCount;
-                                Triangles += layer.surfaces[x].IndexCount;
+                                vertexCount += layer.surfaces[x].VertexCount;
+                                indexCount += layer.surfaces[x].IndexCount;
                                 i = x + 1;
                             }
-                            Globals.graphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, surface.FirstVertex, Vertexes, surface.FirstIndex, Triangles / 3);
+                            Globals.graphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, surface.FirstVertex, vertexCount, surface.FirstIndex, indexCount / 3);
                         }
                     }
                     EndEffect();
@@ -407,7 +407,7 @@ namespace Game.VideoManagement
                                 UpdateEffectParameters(layer.material);
 
                                 int vertices = surface.FirstVertex + surface.VertexCount;
-                                int triangles = surface.IndexCount;
+                                int indexCount = surface.IndexCount;
                                 for (int x = i + 1; x < layer.surfaces.Length; x++)
                                 {
                                     i = x;
@@ -416,12 +416,12 @@ namespace Game.VideoManagement
                                         break;
                                     }
                                     vertices = Math.Max(vertices, layer.surfaces[x].FirstVertex + layer.surfaces[x].VertexCount);
-                                    triangles += layer.surfaces[x].IndexCount;
+                                    indexCount += layer.surfaces[x].IndexCount;
                                 }
 
                                 int vertexCount = vertices - surface.FirstVertex;
 
-                                Globals.graphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, surface.FirstVertex, vertexCount, surface.FirstIndex, triangles / 3);
+                                Globals.graphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, surface.FirstVertex, vertexCount, surface.FirstIndex, indexCount / 3);
 
                             }
                         }
@@ -446,17 +446,17 @@ namespace Game.VideoManagement
                                 UpdateBuffer(surface.layer.buffer);
                                 UpdateEffectParameters(layer.material);
 
-                                int Vertexes = surface.VertexCount;
-                                int Triangles = surface.IndexCount;
+                                int vertexCount = surface.VertexCount;
+                                int indexCount = surface.IndexCount;
                                 for (int x = (i = i + 1); x < layer.surfaces.Length; x++)
                                 {
                                     if (!i_scene.surfaceVisibility[layer.surfaces[x].id])
                                         break;
-                                    Vertexes += layer.surfaces[x].VertexCount;
-                                    Triangles += layer.surfaces[x].IndexCount;
+                                    vertexCount += layer.surfaces[x].VertexCount;
+                                    indexCount += layer.surfaces[x].IndexCount;
                                     i = x + 1;
                                 }
-                                Globals.graphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, surface.FirstVertex, Vertexes, surface.FirstIndex, Triangles / 3);
+                                Globals.graphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, surface.FirstVertex, vertexCount, surface.FirstIndex, indexCount / 3);
                             }
                         }
                     }
@@ -469,7 +469,7 @@ namespace Game.VideoManagement
 
             foreach (RenderCache cache in transparentCache)
             {
-                foreach (ModelInstance instance in cache.datas)
+                foreach (ModelInstance instance in cache.instances)
                 {
                     if (!instance.renderData.VisibilityTestFailed)
                     {
@@ -486,7 +486,7 @@ namespace Game.VideoManagement
 
             foreach (RenderCache cache in opaqueCache)
             {
-                foreach (ModelInstance instance in cache.datas)
+                foreach (ModelInstance instance in cache.instances)
                 {
                     if (!instance.renderData.VisibilityTestFailed && instance.renderData.ColorMultiplierEnabled && instance.renderData.ColorMultiplier.W != 0 && instance.renderData.ColorMultiplier.W != 1)
                     {
@@ -534,17 +534,17 @@ namespace Game.VideoManagement
                             UpdateBuffer(surface.layer.buffer);
                             UpdateEffectParameters(layer.material);
 
-                            int Vertexes = surface.VertexCount;
-                            int Triangles = surface.IndexCount;
+                            int vertexCount = surface.VertexCount;
+                            int indexCount = surface.IndexCount;
                             for (int x = (i = i + 1); x < layer.surfaces.Length; x++)
                             {
                                 if (!i_scene.surfaceVisibility[layer.surfaces[x].id])
                                     break;
-                                Vertexes += layer.surfaces[x].VertexCount;
-                                Triangles += layer.surfaces[x].IndexCount;
+                                vertexCount += layer.surfaces[x].VertexCount;
+                                indexCount += layer.surfaces[x].IndexCount;
                                 i = x + 1;
                             }
-                            Globals.graphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, surface.FirstVertex, Vertexes, surface.FirstIndex, Triangles / 3);
+                            Globals.graphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, surface.FirstVertex, vertexCount, surface.FirstIndex, indexCount / 3);
                         }
                     }
                 }
@@ -555,7 +555,7 @@ namespace Game.VideoManagement
 
             foreach (RenderCache cache in opaqueCache)
             {
-                foreach (ModelInstance instance in cache.datas)
+                foreach (ModelInstance instance in cache.instances)
                 {
                     if (!instance.renderData.VisibilityTestFailed)
                     {
@@ -584,7 +584,7 @@ namespace Game.VideoManagement
 
             foreach (RenderCache cache in opaqueCache)
             {
-                foreach (ModelInstance instance in cache.datas)
+                foreach (ModelInstance instance in cache.instances)
                 {
                     if (!instance.renderData.VisibilityTestFailed && instance.renderData.ColorMultiplier.W != 0 && instance.renderData.ColorMultiplier.W != 1)
                     {
@@ -659,7 +659,7 @@ namespace Game.VideoManagement
                         foundCache.mesh = mesh;
                         targetCache.Add(foundCache);
                     }
-                    foundCache.datas.Add(data);
+                    foundCache.instances.Add(data);
                 }
             }
         }

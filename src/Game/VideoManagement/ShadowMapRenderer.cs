@@ -154,7 +154,7 @@ namespace Game.VideoManagement
         public class RenderCache
         {
             public Mesh mesh;
-            public List<ModelInstance> datas = new List<ModelInstance>();
+            public List<ModelInstance> instances = new List<ModelInstance>();
         }
 
         private List<RenderCache> shadowCastersCache = new List<RenderCache>();
@@ -431,7 +431,7 @@ namespace Game.VideoManagement
 
                 UpdateBuffer(surface.layer.buffer);
 
-                int numPrimitives = surface.VertexCount;
+                int vertexCount = surface.VertexCount;
                 int indexCount = surface.IndexCount;
                 // Following surfaces are merged while they cast shadows, share the buffer and
                 // their boxes intersect the light frustum; this loop advances the same index i, so
@@ -445,7 +445,7 @@ namespace Game.VideoManagement
                     if (!i_light.renderData.frustum.Intersects(nextSurface.aabb))
                         break;
 
-                    numPrimitives += nextSurface.VertexCount;
+                    vertexCount += nextSurface.VertexCount;
                     indexCount += nextSurface.IndexCount;
                 }
                 i--;
@@ -454,7 +454,7 @@ namespace Game.VideoManagement
                 // FirstIndex with the summed counts, so merged surfaces must follow on in the same
                 // buffer; for example, 300 and 150 indices give 150 triangles.
                 Globals.graphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList,
-                    0, surface.FirstVertex, numPrimitives, surface.FirstIndex, indexCount / 3);
+                    0, surface.FirstVertex, vertexCount, surface.FirstIndex, indexCount / 3);
             }
             EndEffect();
 
@@ -467,7 +467,7 @@ namespace Game.VideoManagement
                 if (cache.mesh.material.shadowCaster == false)
                     continue;
 
-                foreach (ModelInstance data in cache.datas)
+                foreach (ModelInstance data in cache.instances)
                 {
                     if (i_light.renderData.frustum.Contains(data.renderData.aabs) != ContainmentType.Disjoint)
                     {
@@ -531,7 +531,7 @@ namespace Game.VideoManagement
                             cache.mesh = mesh;
                             list.Add(cache);
                         }
-                        cache.datas.Add(data);
+                        cache.instances.Add(data);
                     }
                 }
             }
