@@ -33,7 +33,7 @@ namespace Game.VideoManagement
                     n = i;
 
             Vector2 temp = Vector2.Zero;
-            Vector2 av0 = arr[n];
+            Vector2 pivot = arr[n];
 
             temp = arr[0];
             arr[0] = arr[n];
@@ -53,11 +53,11 @@ namespace Game.VideoManagement
             for (i = 1; i < arr.Length - 1; i++)
             {
                 maxIndex = i;
-                maxVector = arr[i] - av0;
+                maxVector = arr[i] - pivot;
                 maxCosine = Vector2.Dot(Vector2.UnitX, maxVector) / maxVector.Length();
                 for (j = i + 1; j < arr.Length; j++)
                 {
-                    jv = arr[j] - av0;
+                    jv = arr[j] - pivot;
                     jcosine = Vector2.Dot(Vector2.UnitX, jv) / jv.Length();
                     if (jcosine > maxCosine)
                     {
@@ -95,8 +95,8 @@ namespace Game.VideoManagement
                     // and rechecks. E.g. square corners plus the centre (1,1): pivot (2,0), then
                     // order (2,2), (0,2), (1,1), (0,0); (1,1) is pushed, then popped when (0,0)
                     // turns right, leaving the four corners.
-                    float pos = MathHelper2D.CounterClockwise(pt2, pt1, arr[k]);
-                    if (Math.Abs(pos) < float.Epsilon || pos >= 0)
+                    float turn = MathHelper2D.CounterClockwise(pt2, pt1, arr[k]);
+                    if (Math.Abs(turn) < float.Epsilon || turn >= 0)
                         vertices[top++] = arr[k++];
                     else
                         top--;

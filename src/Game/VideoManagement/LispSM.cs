@@ -156,7 +156,7 @@ namespace Game.VideoManagement
             u = bottom.Position;
             // d is measured from the bottom ray's origin to the top line, so it is the gap between
             // the two parallel edges.
-            float d = (float)Math.Abs(top.SignedDistanceFromPoint(u));
+            float d = Math.Abs(top.SignedDistanceFromPoint(u));
 
             // Compute the shadow map distance
             angle = -(2.0f * percentage / 100 - 1);
@@ -253,13 +253,13 @@ namespace Game.VideoManagement
                 // Only X and Y of the transformed corners are kept, so both frustums become 2D
                 // point sets in the shadow map plane.
                 Vector3 result;
-                Vector3 got = camFrustumWorld[i];
-                Vector3.Transform(ref got, ref light.renderData.shadowViewProjectionMatrix, out result);
+                Vector3 camCorner = camFrustumWorld[i];
+                Vector3.Transform(ref camCorner, ref light.renderData.shadowViewProjectionMatrix, out result);
                 camFrustumDevice[i].X = result.X;
                 camFrustumDevice[i].Y = result.Y;
 
-                Vector3 got2 = LispSMFrustumWorld[i];
-                Vector3.Transform(ref got2, ref light.renderData.shadowViewProjectionMatrix, out result);
+                Vector3 lispSMCorner = LispSMFrustumWorld[i];
+                Vector3.Transform(ref lispSMCorner, ref light.renderData.shadowViewProjectionMatrix, out result);
                 LispSMFrustumDevice[i].X = result.X;
                 LispSMFrustumDevice[i].Y = result.Y;
             }
@@ -297,23 +297,23 @@ namespace Game.VideoManagement
             Vector2 closestPoint = parallelFront.MaxPointToLine(LispSMConvexHull.vertices);
 
             //5.Compute the resolution of the shadow map
-            float d1 = (float)Math.Abs(parallelFront.SignedDistanceFromPoint(closestPoint));
+            float d1 = Math.Abs(parallelFront.SignedDistanceFromPoint(closestPoint));
             Matrix frustumN = Matrix.Identity;
 
-            float area, minArea, crit;
+            float currentPercentage, minArea, percentageStep;
             minArea = 0.0f;
 
             // The percentage drops by 100/shadowMapHeight on each step. For example, a height of
             // 1024 gives a step of about 0.098.
-            crit = 100.0f / (float)shadowMapHeight;
-            area = percentage;
+            percentageStep = 100.0f / shadowMapHeight;
+            currentPercentage = percentage;
             // The search keeps lowering the percentage while the warped hull area does not shrink.
             // It stops at the first drop, rebuilding frustumN for the step before it, or once the
             // percentage falls below zero, with frustumN from the last step.
-            while (area >= 0.0f)
+            while (currentPercentage >= 0.0f)
             {
                 // Setting up shadow map resolution
-                SetTrapezoidResolution(out frustumN, area, d1, parallelOrtho, parallelFront, front, camFrustumDevice);
+                SetTrapezoidResolution(out frustumN, currentPercentage, d1, parallelOrtho, parallelFront, front, camFrustumDevice);
 
                 // Computing overlapping area
                 Vector2[] pts = new Vector2[LispSMConvexHull.vertices.Length];
@@ -328,13 +328,13 @@ namespace Game.VideoManagement
                 // the identity result.
                 if (computedArea < minArea)
                 {
-                    area += crit;
-                    SetTrapezoidResolution(out frustumN, area, d1, parallelOrtho, parallelFront, front, camFrustumDevice);
+                    currentPercentage += percentageStep;
+                    SetTrapezoidResolution(out frustumN, currentPercentage, d1, parallelOrtho, parallelFront, front, camFrustumDevice);
                     break;
                 }
 
                 minArea = computedArea;
-                area -= crit;
+                currentPercentage -= percentageStep;
             }
 
             // Fallback to standard SM if no gain

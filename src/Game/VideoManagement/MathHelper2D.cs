@@ -15,20 +15,20 @@ namespace Game.VideoManagement
         {
             // Cross product of the two directions; zero means they are parallel and there is no
             // single crossing.
-            float dViewing = (l1.Direction.X * l2.Direction.Y) -
+            float denominator = (l1.Direction.X * l2.Direction.Y) -
                                     (l1.Direction.Y * l2.Direction.X);
-            if (Math.Abs(dViewing) < float.Epsilon)
+            if (Math.Abs(denominator) < float.Epsilon)
             {
                 i = Vector2.Zero;
                 return false;
             }
 
             // find t such that r = q+ tm (the point of intersection)
-            float dCamera = (l1.Direction.Y * (l2.Position.X - l1.Position.X)) -
+            float numerator = (l1.Direction.Y * (l2.Position.X - l1.Position.X)) -
                 (l1.Direction.X * (l2.Position.Y - l1.Position.Y));
 
             // generic (instead of mathematical literature for 2D space) XZ -> XY (screen)
-            float d = dCamera / dViewing;
+            float d = numerator / denominator;
 
             // d solves l1.Position + s*l1.Direction = l2.Position + d*l2.Direction, so the result
             // lies on l2. E.g. l1 from (0,0) along (1,0) and l2 from (2,-1) along (0,1) give d = 1

@@ -104,10 +104,10 @@ namespace Game.VideoManagement
             s = Vector2.Dot(new Vector2(TR.M11, TR.M12), t2) + TR.M14;
             t = Vector2.Dot(new Vector2(TR.M21, TR.M22), t2) + TR.M24;
          
-            float lamda = Vector2.Dot(new Vector2(TR.M11, TR.M12), t3) + TR.M14;
+            float lambda = Vector2.Dot(new Vector2(TR.M11, TR.M12), t3) + TR.M14;
             float mu  = Vector2.Dot(new Vector2(TR.M21, TR.M22), t3) + TR.M24;
 
-            s = -(s + lamda) / (t + mu);
+            s = -(s + lambda) / (t + mu);
          
             TR.M11 = TR.M11 + TR.M21 * s;
             TR.M12 = TR.M12 + TR.M22 * s;
@@ -136,10 +136,10 @@ namespace Game.VideoManagement
             s = Vector2.Dot(new Vector2(TR.M21, TR.M22), t0) + TR.M24;
             t = Vector2.Dot(new Vector2(TR.M41, TR.M42), t0) + TR.M44;
          
-            lamda =  Vector2.Dot(new Vector2(TR.M21, TR.M22), t2) + TR.M24;
+            lambda =  Vector2.Dot(new Vector2(TR.M21, TR.M22), t2) + TR.M24;
             mu = Vector2.Dot(new Vector2(TR.M41, TR.M42), t2) + TR.M44;
 
-            s = -0.5f * (s / t + lamda / mu);
+            s = -0.5f * (s / t + lambda / mu);
          
             TR.M21 = TR.M21 + TR.M41 * s;
             TR.M22 = TR.M22 + TR.M42 * s;
@@ -150,11 +150,11 @@ namespace Game.VideoManagement
             s = Vector2.Dot(new Vector2(TR.M21, TR.M22), t0) + TR.M24;
             t = Vector2.Dot(new Vector2(TR.M41, TR.M42), t0) + TR.M44;
 
-            lamda = -t / s;
+            lambda = -t / s;
 
-            TR.M21 *= lamda;
-            TR.M22 *= lamda;
-            TR.M24 *= lamda;
+            TR.M21 *= lambda;
+            TR.M22 *= lambda;
+            TR.M24 *= lambda;
             // The matrix was built for column vectors, so it is transposed for XNA's row-vector
             // order and then rotated 180° about Z.
             TR = Matrix.Transpose(TR) * Matrix.CreateRotationZ(MathHelper.ToRadians(180));
@@ -170,10 +170,10 @@ namespace Game.VideoManagement
          */
         public static void SetTrapezoidResolution(out Matrix N, float percentage, float d1, Ray2D bottom, Ray2D top, Ray2D lineofsight, Vector2[] eyeTrans)
         {
-            Vector2 point_on_top_ray = bottom.Position;
+            Vector2 pointOnBottomRay = bottom.Position;
             // d3 is the gap between the parallel top and bottom lines, measured from a point on
             // bottom.
-            float d3 = Math.Abs(top.SignedDistanceFromPoint(point_on_top_ray));
+            float d3 = Math.Abs(top.SignedDistanceFromPoint(pointOnBottomRay));
             // cu maps a percentage of 0..100 onto 1..-1.
             float cu = -(2 * percentage / 100.0f - 1.0f);
             // For example, percentage 80, d3 10 and d1 2 give cu -0.6 and d2 = 8 / 12 ≈ 0.67. A
