@@ -98,7 +98,7 @@ namespace Game.VideoManagement
 		EffectParameter compositingBloomMapParameter;
 		EffectParameter compositingMotionBlurMapParameter;
 		EffectParameter compositingMotionBlurParameter;
-		EffectParameter compositingRenderTargetSize;
+		EffectParameter compositingHalfInvRenderTargetSizeParameter;
 		EffectParameter compositingBloomIntensityParameter;
 		EffectParameter compositingBaseIntensityParameter;
 		EffectParameter compositingBloomSaturationParameter;
@@ -320,7 +320,7 @@ namespace Game.VideoManagement
 			compositingTechnique01 = this.compositingEffect.Techniques["Combine_Bloom0MotionBlur1"];
 			compositingTechnique10 = this.compositingEffect.Techniques["Combine_Bloom1MotionBlur0"];
 			compositingTechnique11 = this.compositingEffect.Techniques["Combine_Bloom1MotionBlur1"];
-			compositingRenderTargetSize = this.compositingEffect.Parameters["g_vHalfInvRenderTargetSize"];
+			compositingHalfInvRenderTargetSizeParameter = this.compositingEffect.Parameters["g_vHalfInvRenderTargetSize"];
 			compositingMotionBlurMapParameter = this.compositingEffect.Parameters["MotionBlurMap"];
 			compositingMotionBlurParameter = this.compositingEffect.Parameters["g_fMotionBlurWeigth"];
 			compositingBaseMapParameter = this.compositingEffect.Parameters["BaseMap"];
@@ -384,7 +384,7 @@ namespace Game.VideoManagement
 
 			// Half a texel in texture coordinates; a 640x360 target gives 0.00078125 by about
 			// 0.0013889.
-			compositingRenderTargetSize.SetValue(new Vector2(.5f / rt.Width, .5f / rt.Height));
+			compositingHalfInvRenderTargetSizeParameter.SetValue(new Vector2(.5f / rt.Width, .5f / rt.Height));
 			compositingBaseMapParameter.SetValue(rtCameraView.GetTexture());
 			// Maps are bound only when used, so bloom's texture is never requested when bloom was
 			// not created.

@@ -110,7 +110,7 @@ namespace Game.VideoManagement
 			// restarts.
 			if ( fpsTimer > 1.0f )
 			{
-				fps = (float)framesDoneFromCheckTime / fpsTimer;
+				fps = framesDoneFromCheckTime / fpsTimer;
 				fpsCheckTime = Globals.time;
 				framesDoneFromCheckTime = 0;
 			}
