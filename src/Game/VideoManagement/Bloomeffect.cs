@@ -44,7 +44,7 @@ namespace Game.VideoManagement {
     /// Tap count: it picks the technique name (GaussianBlur5) and sizes the tap arrays, so it must
     /// be set before CreateBlurEffectParameters runs.
     /// </summary>
-    int sampleCount;
+    int taps;
     float[] sampleWeightsH;
     Vector2[] sampleOffsetsH;
     float[] sampleWeightsV;
@@ -77,9 +77,9 @@ namespace Game.VideoManagement {
         bloomEffect.Parameters["g_vHalfInvBaseMapSize"].SetValue(new Vector2(1.0f / i_rtWidth, 1.0f / i_rtHeight) * 0.5f);
 
 
-        sampleCount = 5;
+        taps = 5;
         gaussianBlurEffect = Globals.contentManager.Load<Effect>("Effects/GaussianBlur");
-        gaussianBlurTechnique = gaussianBlurEffect.Techniques["GaussianBlur"+sampleCount.ToString()];
+        gaussianBlurTechnique = gaussianBlurEffect.Techniques["GaussianBlur"+taps.ToString()];
         gaussianBlurEffectWeightsParameter = gaussianBlurEffect.Parameters["SampleWeights"];
         gaussianBlurEffectOffsetsParameter = gaussianBlurEffect.Parameters["SampleOffsets"];
         gaussianBlurEffectTextureParameter = gaussianBlurEffect.Parameters["TextureMap"];
@@ -166,12 +166,12 @@ namespace Game.VideoManagement {
 
     /// <summary>
     /// Slot 0 is the centre, followed by pairs at ±1, ±3 … texels along (dx, dy), all shifted by
-    /// half a texel. sampleCount must be odd so that the pairs plus the centre fill the arrays exactly.
-    /// With sampleCount 5 and dx = 1/640 the offsets are 0.5, 1.5, −0.5, 3.5 and −2.5 texels.
+    /// half a texel. taps must be odd so that the pairs plus the centre fill the arrays exactly.
+    /// With taps 5 and dx = 1/640 the offsets are 0.5, 1.5, −0.5, 3.5 and −2.5 texels.
     /// </summary>
     void CreateBlurEffectParameters(float dx, float dy,out float[] sampleWeights, out  Vector2[] sampleOffsets)
     {
-        int samples = sampleCount;
+        int samples = taps;
 
 
 
