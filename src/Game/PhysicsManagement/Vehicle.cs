@@ -26,12 +26,12 @@ namespace Game.PhysicsManagement
                        bool i_FWDrive, bool i_RWDrive, float i_maxSteerAngle,
 		               float i_wheelSideFriction, float i_wheelFwdFriction, float i_maxWheelTravel,
 		               float i_wheelRestingFrac, float i_wheelDampingFrac, float i_engineTorque, float i_mass, float i_maxSpeed,
-		               Vector3 i_frontLeftPosition, Vector3 i_frontRigthPosition, Vector3 i_backLeftPosition, Vector3 i_backRigthPosition,
-                       float i_frontLeftRadius, float i_frontRigthRadius, float i_backLeftRadius, float i_backRigthRadius)
+		               Vector3 i_frontLeftPosition, Vector3 i_frontRightPosition, Vector3 i_backLeftPosition, Vector3 i_backRightPosition,
+                       float i_frontLeftRadius, float i_frontRightRadius, float i_backLeftRadius, float i_backRightRadius)
             : base(i_context.Handle, i_FWDrive, i_RWDrive, i_maxSteerAngle, i_wheelSideFriction,
                 i_wheelFwdFriction, i_maxWheelTravel, i_wheelRestingFrac, i_wheelDampingFrac, i_engineTorque, i_mass, i_maxSpeed,
-                i_box, i_frontLeftPosition, i_frontRigthPosition, i_backLeftPosition, i_backRigthPosition,
-                i_frontLeftRadius, i_frontRigthRadius, i_backLeftRadius, i_backRigthRadius)
+                i_box, i_frontLeftPosition, i_frontRightPosition, i_backLeftPosition, i_backRightPosition,
+                i_frontLeftRadius, i_frontRightRadius, i_backLeftRadius, i_backRightRadius)
         {
             PhysicsContext = i_context;
 
