@@ -93,9 +93,7 @@ namespace Game.AiManagement
             foreach (var ai in aisToAdd)
             {
                 ais.Add(ai);
-                // Every registered Ai must also be a SimpleVehicle, or this cast throws after the
-                // Ai is already in ais.
-                internal_vehicles.Add((SimpleVehicle)ai);
+                internal_vehicles.Add(ai);
             }
             aisToAdd.Clear();
 

@@ -132,24 +132,24 @@ namespace Game.AiManagement.Driver
 			AdjustVehicleRadiusForSpeed();
 
 			// pathfollowing
-			Vector3 SteeringForceToAvoidObstacles = Vector3.Zero;
+			Vector3 steeringForce = Vector3.Zero;
 			// Used as the prediction time for all three steering terms, so each looks one second
 			// ahead.
 			float timeToCollision = 1;
 
-			SteeringForceToAvoidObstacles = Vector3.Zero;
+			steeringForce = Vector3.Zero;
 
 			//
 			// Obstacle Avoidance is always used
 			//
-			SteeringForceToAvoidObstacles +=
+			steeringForce +=
 				0.85f * SteerToAvoidObstacles(timeToCollision,
 					 context.internal_obstacles);
 
 			//
 			// Neighbor Avoidance
 			//
-			SteeringForceToAvoidObstacles +=
+			steeringForce +=
 				0.5f * SteerToAvoidNeighbors(timeToCollision,
 					 context.internal_vehicles);
 
@@ -157,28 +157,28 @@ namespace Game.AiManagement.Driver
 			//
 			// In-path following
 			//
-			SteeringForceToAvoidObstacles += SteerToFollowPathCurve(1,
+			steeringForce += SteerToFollowPathCurve(1,
 						timeToCollision,
 						path);
 
 
 			// Both branches add the speed term and clip the force the same way; the early return
 			// only ends the method.
-			if (SteeringForceToAvoidObstacles != Vector3.Zero)
+			if (steeringForce != Vector3.Zero)
 			{
-				SteeringForceToAvoidObstacles += SteerForTargetSpeed((float)MaxSpeed);
+				steeringForce += SteerForTargetSpeed(MaxSpeed);
 
 				// save steering adjusted for max force before returning it
-				TotalForce = AdjustRawSteeringForce(SteeringForceToAvoidObstacles,
+				TotalForce = AdjustRawSteeringForce(steeringForce,
 						 elapsedTime);
 
 				return;
 			}
 
-			SteeringForceToAvoidObstacles += SteerForTargetSpeed((float)MaxSpeed);
+			steeringForce += SteerForTargetSpeed(MaxSpeed);
 
 
-			TotalForce = AdjustRawSteeringForce(SteeringForceToAvoidObstacles,
+			TotalForce = AdjustRawSteeringForce(steeringForce,
 								 elapsedTime);
 
 		}
