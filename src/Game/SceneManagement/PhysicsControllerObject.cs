@@ -13,24 +13,24 @@ using Game.SceneManagement.Objects;
 
 namespace Game.SceneManagement
 {
-	public class SimpleTranformController
+	public class SimpleTransformController
 	{
 		private Vector3 AngularVelocity;
 		private Vector3 LinearVelocity;
 		
-	    public SimpleTranformController(SceneContext i_scene, RigidBody Body, Vector3 LinearVelocity, Vector3 AngularVelocity)
+	    public SimpleTransformController(SceneContext i_scene, RigidBody Body, Vector3 LinearVelocity, Vector3 AngularVelocity)
 	    {
 	        this.AngularVelocity = AngularVelocity;
 	        this.LinearVelocity = LinearVelocity;
 
-	        ConstraintVelocity ConstraintVelocity = new ConstraintVelocity(
+	        ConstraintVelocity velocityConstraint = new ConstraintVelocity(
 	            i_scene.physicsContext.Handle,
 	            Body.Handle,
 	            ConstraintVelocity.ReferenceFrame.Body,
 	            null,
 	            AngularVelocity);
 	        
-	        ConstraintVelocity.EnableConstraint();
+	        velocityConstraint.EnableConstraint();
 
 	        ConstraintWorldPoint point = new ConstraintWorldPoint(
 	            i_scene.physicsContext.Handle,
@@ -88,21 +88,21 @@ namespace Game.SceneManagement
             
             if(sceneContext.physicsContext != null && model.collisionMeshes != null && model.collisionMeshes.Length > 0)
             {
-                CollisionShape CollisionShape = new CollisionShape(i_mass);
+                CollisionShape shape = new CollisionShape(i_mass);
                 
                 foreach(Model.CollisionMesh collisionMesh in model.collisionMeshes)
                 {
                     if(collisionMesh.represent_box)
                     {
-                        CollisionShape.AddBox(collisionMesh.boundingBox.Min, collisionMesh.boundingBox.Max, collisionMesh.matrix, 0, 1, 1);
+                        shape.AddBox(collisionMesh.boundingBox.Min, collisionMesh.boundingBox.Max, collisionMesh.matrix, 0, 1, 1);
                     }
                     else if(collisionMesh.represent_sphere)
                     {
-                        CollisionShape.AddSphere(collisionMesh.boundingSphere.Radius, collisionMesh.matrix, 0, 1, 1);
+                        shape.AddSphere(collisionMesh.boundingSphere.Radius, collisionMesh.matrix, 0, 1, 1);
                     }
                 }
 
-                body = new RigidBody(sceneContext.physicsContext, CollisionShape);
+                body = new RigidBody(sceneContext.physicsContext, shape);
                 body.SetTransform(ref transform);
             }
             

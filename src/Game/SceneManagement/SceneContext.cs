@@ -66,7 +66,7 @@ namespace Game.SceneManagement
         public bool HasSomeWaterLayers = false;
         public WorldLayer turboArrowLayer;
 
-        RigidObject merry_go_round;
+        RigidObject merryGoRound;
 
         public SceneContext(SceneModel i_scene, bool EnablePhysics, bool EnableAi,
             bool EnableSound, bool EnableAvatars, bool ReverseSpline)
@@ -76,12 +76,12 @@ namespace Game.SceneManagement
             else
                 model = new SceneModel();
 
-            InitializeContextes(EnablePhysics, EnableAi, EnableSound);
+            InitializeContexts(EnablePhysics, EnableAi, EnableSound);
 
             InitializeScene(EnableAvatars, ReverseSpline);
         }
 
-        void InitializeContextes(bool EnablePhysics, bool EnableAi, bool EnableSound)
+        void InitializeContexts(bool EnablePhysics, bool EnableAi, bool EnableSound)
         {
             sceneRenderer = new SceneRenderer(this);
 
@@ -295,18 +295,18 @@ namespace Game.SceneManagement
 
                             if (refName == "merry_go_round")
                             {
-                                merry_go_round = new RigidObject(
+                                merryGoRound = new RigidObject(
                                     this, model.EntityDefs[i].Transform,
                                     Globals.contentManager.Load<Model>("models/game_merry-go-round"),
                                     10f);
 
-                                SimpleTranformController controller = new SimpleTranformController(
-                                    this, merry_go_round.Body,
+                                SimpleTransformController controller = new SimpleTransformController(
+                                    this, merryGoRound.Body,
                                     Vector3.Zero,
                                     new Vector3(0, MathHelper.ToRadians(150), 0));
 
                                 foreach (CollisionShape shape in model.collisionShapes)
-                                    merry_go_round.Body.Handle.CollisionSkin.NonCollidables.Add(shape.Handle);
+                                    merryGoRound.Body.Handle.CollisionSkin.NonCollidables.Add(shape.Handle);
                             }
                         }
                     }
