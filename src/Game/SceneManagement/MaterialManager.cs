@@ -72,44 +72,44 @@ namespace Game.SceneManagement
 				}
 			}
 
-			Material matk = new Material();
-			matk.name = name;
-			matk.transparent = transparent;
-			matk.colorkey = colorkey;
-			matk.reflective = reflective;
-			matk.shadowCaster = shadowCaster;
-			matk.shadowReceiver = shadowReceiver;
-			matk.diffusemap_def = diffuseMap;
-			matk.specularmap_def = specularMap;
-			matk.aomap_def = aoMap;
+			Material newMaterial = new Material();
+			newMaterial.name = name;
+			newMaterial.transparent = transparent;
+			newMaterial.colorkey = colorkey;
+			newMaterial.reflective = reflective;
+			newMaterial.shadowCaster = shadowCaster;
+			newMaterial.shadowReceiver = shadowReceiver;
+			newMaterial.diffusemap_def = diffuseMap;
+			newMaterial.specularmap_def = specularMap;
+			newMaterial.aomap_def = aoMap;
 
 			// Any material whose name contains "water" is flagged as water, for example
 			// "river_water".
-			matk.water = name.Contains("water");
+			newMaterial.water = name.Contains("water");
 
 			// diffuse map
 			if (diffuseMap != null)
 			{
-				matk.diffusemap = Globals.contentManager.Load<Texture2D>(diffuseMap);
+				newMaterial.diffusemap = Globals.contentManager.Load<Texture2D>(diffuseMap);
 			}
 
 			// specular map
 			if (specularMap != null)
 			{
-				matk.specularmap = Globals.contentManager.Load<Texture2D>(specularMap);
+				newMaterial.specularmap = Globals.contentManager.Load<Texture2D>(specularMap);
 			}
 
 			// ambient occlusion map
 			if (aoMap != null)
 			{
-				matk.ambientocclusionmap = Globals.contentManager.Load<Texture2D>(aoMap);
+				newMaterial.ambientocclusionmap = Globals.contentManager.Load<Texture2D>(aoMap);
 			}
 
 			// Only new materials are added, so the list holds one entry for each distinct
 			// combination of flags and maps.
-			materials.Add(matk);
+			materials.Add(newMaterial);
 
-			return matk;
+			return newMaterial;
 		}
 	}
 }

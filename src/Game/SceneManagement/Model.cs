@@ -87,10 +87,10 @@ namespace Game.SceneManagement
         /// </summary>
         public Mesh FindMesh(string name)
         {
-            foreach (Mesh msh in meshes)
+            foreach (Mesh mesh in meshes)
             {
-                if (msh.name == name)
-                    return msh;
+                if (mesh.name == name)
+                    return mesh;
             }
             return null;
         }

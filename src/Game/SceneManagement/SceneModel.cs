@@ -132,11 +132,11 @@ namespace Game.SceneManagement
             // in, so surfaces[s.id] is s. In the example above, surfaces[3] is the second surface
             // of layer 1.
             surfaces = new WorldSurface[numSurfaces];
-            int iWorldLyrer = 0;
+            int iWorldLayer = 0;
             int iWorldSurface = 0;
-            for (; iWorldLyrer < numLayers; iWorldLyrer++)
+            for (; iWorldLayer < numLayers; iWorldLayer++)
             {
-                WorldLayer layer = layers[iWorldLyrer];
+                WorldLayer layer = layers[iWorldLayer];
                 for (int iSurface = 0; iSurface < layer.surfaces.Length; iSurface++)
                 {
                     surfaces[iWorldSurface++] = layer.surfaces[iSurface];
