@@ -177,8 +177,6 @@ namespace Game.SceneManagement.Objects
 			}
 			float f = MathUtils.Sin(fTheta);
 			float L = MathUtils.Cos(fTheta);
-			MathUtils.Cos(fPhi);
-			MathUtils.Sin(fPhi);
 			// A unit vector whose Y is cos Theta and whose horizontal part, of length sin Theta,
 			// is split between X and Z by Phi. At Theta = π (noon) it is (0, −1, 0), pointing
 			// straight down.
@@ -210,16 +208,16 @@ namespace Game.SceneManagement.Objects
 			float magicValue = 0.04608366f * nTurbidity - 0.04586026f;
 
 			float r;
-			float cosCUREVE = MathUtils.Cos(ffTheta + MathUtils.Pi);
-			double degreesCUREVE = (ffTheta) / System.Math.PI * 180;
+			float cosCurve = MathUtils.Cos(ffTheta + MathUtils.Pi);
+			double degreesCurve = (ffTheta) / System.Math.PI * 180;
 			// The base stays positive for Theta in [0, 2π], because the angle passed in is zero or
 			// negative; for example −π gives 273.885.
-			double powResult = System.Math.Pow(93.885 - degreesCUREVE, -1.253);
+			double powResult = System.Math.Pow(93.885 - degreesCurve, -1.253);
 			float powResultLight = (float)powResult;
 
 			// At Theta = π: cos 0 = 1 and 273.885^−1.253 ≈ 0.00088, so time ≈ 1/1.00013 ≈ 1. When
 			// Theta is below π/2, the cosine is negative and so is time.
-			float time = 1 / (cosCUREVE + 0.15f * powResultLight);
+			float time = 1 / (cosCurve + 0.15f * powResultLight);
 			if (time < 0)
 			{
 				return f3Color;
