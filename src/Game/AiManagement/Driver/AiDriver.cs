@@ -202,8 +202,8 @@ namespace Game.AiManagement.Driver
 			// NonZeroCurvatureQQQ never returns zero, so this is a finite signed turning radius;
 			// the centre of the turn lies along Side at that distance.
 			float radiusOfCurvature = 1 / NonZeroCurvatureQQQ();
-			Vector3 center = Side * radiusOfCurvature;
-			Vector3 offsetFromRotationCenter = Position + center;
+			Vector3 localCenter = Side * radiusOfCurvature;
+			Vector3 rotationCenter = Position + localCenter;
 
 			float dir = (radiusOfCurvature < 0) ? 1.0f : -1.0f;
 			float adjCurvature = (radiusOfCurvature * -dir);
@@ -220,10 +220,10 @@ namespace Game.AiManagement.Driver
 			float actualSteerAngle =
 						MathHelper.TwoPi * actualTurnArcLength / circumference;
 
-			Vector3 offsetFromCenter = Position - offsetFromRotationCenter;
+			Vector3 offsetFromCenter = Position - rotationCenter;
 
-			Vector3 out3 = Vector3Helpers.RotateAboutGlobalY(offsetFromCenter, actualSteerAngle);
-			Vector3 fut = out3 + offsetFromRotationCenter;
+			Vector3 rotatedOffset = Vector3Helpers.RotateAboutGlobalY(offsetFromCenter, actualSteerAngle);
+			Vector3 fut = rotatedOffset + rotationCenter;
 
 			return fut;
 
@@ -366,24 +366,24 @@ namespace Game.AiManagement.Driver
 			Vector3 truncated =
 					Vector3Helpers.TruncateLength(linear, MaxForce);
 
-			float qqqQRValue2 = 1 / (NonZeroCurvatureQQQ() * 1);
-			Vector3 center = Side * qqqQRValue2;
-			Vector3 offsetFromRotationCenter = Position + center;
+			float radiusOfCurvature = 1 / (NonZeroCurvatureQQQ() * 1);
+			Vector3 localCenter = Side * radiusOfCurvature;
+			Vector3 rotationCenter = Position + localCenter;
 
-			float dir = (qqqQRValue2 < 0) ? 1.0f : -1.0f;
+			float dir = (radiusOfCurvature < 0) ? 1.0f : -1.0f;
 			float forwardness = Vector3.Dot(truncated, Forward);
-			float adjCurvature = (qqqQRValue2 * -dir);
+			float adjCurvature = (radiusOfCurvature * -dir);
 			float circumference = (MathHelper.TwoPi * adjCurvature);
 
 			float steerArcLength = (forwardness);
 			float actualSteerAngle = (MathHelper.TwoPi * steerArcLength / circumference);
-			Vector3 offsetFromCenter = Position - offsetFromRotationCenter;
+			Vector3 offsetFromCenter = Position - rotationCenter;
 			Vector3 resultPreTurnLeft =
 						Vector3Helpers.RotateAboutGlobalY(offsetFromCenter,
 												actualSteerAngle * dir);
 
 			// are we going to turn left?
-			Vector3 windForward = -center;
+			Vector3 windForward = -localCenter;
 			windForward.Normalize();
 			float qqqLeftness = Vector3.Dot(truncated, windForward);
 
@@ -391,7 +391,7 @@ namespace Game.AiManagement.Driver
 			// vectors
 			float qqqNormLeftness = (qqqLeftness + adjCurvature) / adjCurvature;
 
-			Vector3 result = offsetFromRotationCenter + resultPreTurnLeft * qqqNormLeftness;
+			Vector3 result = rotationCenter + resultPreTurnLeft * qqqNormLeftness;
 
 			// The result is an offset from the car, not a point.
 			return result - Position;
