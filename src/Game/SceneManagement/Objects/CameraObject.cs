@@ -323,23 +323,23 @@ namespace Game.SceneManagement.Objects
             Vector3 loc = renderData.worldMatrix.Translation;
             Vector3 right = renderData.worldMatrix.Right;
             Vector3 up = renderData.worldMatrix.Up;
-            // forward is the reverse of the world matrix's Forward, so subtracting it moves points
+            // backward is the reverse of the world matrix's Forward, so subtracting it moves points
             // ahead of the camera.
-            Vector3 forward = -renderData.worldMatrix.Forward;
+            Vector3 backward = -renderData.worldMatrix.Forward;
 
             // Near-plane corners are 0 top-right, 1 top-left, 2 bottom-left and 3 bottom-right;
             // the caller's array needs at least eight slots.
-            frustumWorld[2] = loc - nw * right - nh * up - znear * forward;
-            frustumWorld[3] = loc + nw * right - nh * up - znear * forward;
-            frustumWorld[0] = loc + nw * right + nh * up - znear * forward;
-            frustumWorld[1] = loc - nw * right + nh * up - znear * forward;
+            frustumWorld[2] = loc - nw * right - nh * up - znear * backward;
+            frustumWorld[3] = loc + nw * right - nh * up - znear * backward;
+            frustumWorld[0] = loc + nw * right + nh * up - znear * backward;
+            frustumWorld[1] = loc - nw * right + nh * up - znear * backward;
 
             // Far-plane corners run in a different order: 4 top-left, 5 top-right, 6 bottom-right,
             // 7 bottom-left.
-            frustumWorld[7] = loc - fw * right - fh * up - zfar * forward;
-            frustumWorld[6] = loc + fw * right - fh * up - zfar * forward;
-            frustumWorld[5] = loc + fw * right + fh * up - zfar * forward;
-            frustumWorld[4] = loc - fw * right + fh * up - zfar * forward;
+            frustumWorld[7] = loc - fw * right - fh * up - zfar * backward;
+            frustumWorld[6] = loc + fw * right - fh * up - zfar * backward;
+            frustumWorld[5] = loc + fw * right + fh * up - zfar * backward;
+            frustumWorld[4] = loc - fw * right + fh * up - zfar * backward;
         }
     }
 }
