@@ -175,12 +175,12 @@ namespace Game.SceneManagement.Objects
 				// wall-clock speed.
 				Theta += MathUtils.Pi * (i_elapsedTime / 12 / 60 / 60);
 			}
-			float f = MathUtils.Sin(fTheta);
-			float L = MathUtils.Cos(fTheta);
+			float sinTheta = MathUtils.Sin(fTheta);
+			float cosTheta = MathUtils.Cos(fTheta);
 			// A unit vector whose Y is cos Theta and whose horizontal part, of length sin Theta,
 			// is split between X and Z by Phi. At Theta = π (noon) it is (0, −1, 0), pointing
 			// straight down.
-			LightDirection = new Vector3((f) * MathUtils.Cos(fPhi), L, (f) * MathUtils.Sin(fPhi));
+			LightDirection = new Vector3((sinTheta) * MathUtils.Cos(fPhi), cosTheta, (sinTheta) * MathUtils.Sin(fPhi));
 			// Turbidity 4 is fixed here, and the negated angle is what GetSunColor expects.
 			Color = this.GetSunColor(-fTheta, 4);
 			if (sceneContext.weather != SceneWeather.Sunny && sceneContext.weather != SceneWeather.Cloudy && sceneContext.weather != SceneWeather.Rainy)
