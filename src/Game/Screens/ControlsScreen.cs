@@ -13,7 +13,7 @@ namespace Game.Screens
     {
         // Textures
         private Texture2D backgroundTexture;
-        private Texture2D creditsTexture;
+        private Texture2D controlsTexture;
         
 
         public ControlsScreen(PlayerIndex? i_controllingPLayer)
@@ -30,7 +30,7 @@ namespace Game.Screens
         public override void LoadContent()
         {
             backgroundTexture = Globals.contentManager.Load<Texture2D>("textures/menu_background");
-            creditsTexture = Globals.contentManager.Load<Texture2D>("textures/menu_controls");
+            controlsTexture = Globals.contentManager.Load<Texture2D>("textures/menu_controls");
         }
 
         /// <summary>
@@ -54,8 +54,8 @@ namespace Game.Screens
             spriteBatch.Draw(backgroundTexture, fullscreen, new Color((byte)255, (byte)255, (byte)255, fade));
             // Centres the picture in the safe viewport using integer maths: an 800x500 texture
             // with a centre of (640,360) gives a top-left corner of (240,110).
-            spriteBatch.Draw(creditsTexture, 
-                new Vector2(Globals.safeViewport.Center.X - creditsTexture.Width/2, Globals.safeViewport.Center.Y - creditsTexture.Height/2),
+            spriteBatch.Draw(controlsTexture, 
+                new Vector2(Globals.safeViewport.Center.X - controlsTexture.Width/2, Globals.safeViewport.Center.Y - controlsTexture.Height/2),
                 new Color((byte)255, (byte)255, (byte)255, fade));
             spriteBatch.End();
             base.Draw();

@@ -12,7 +12,7 @@ namespace Game.Screens
 {
     class InGameControlsScreen : MenuScreen
     {
-        Texture2D creditsTexture;
+        Texture2D controlsTexture;
 
         public InGameControlsScreen(PlayerIndex? i_controllingPLayer)
             : base("Controls", "music_menuForkSpoon", i_controllingPLayer)
@@ -27,7 +27,7 @@ namespace Game.Screens
 
         public override void LoadContent()
         {
-            creditsTexture = Globals.contentManager.Load<Texture2D>(@"textures/menu_controls");
+            controlsTexture = Globals.contentManager.Load<Texture2D>(@"textures/menu_controls");
         }
 
         public override void Update(bool otherScreenHasFocus, bool coveredByOtherScreen)
@@ -50,7 +50,7 @@ namespace Game.Screens
 
             // Half the texture's width and height is taken from the viewport centre, so the image
             // sits centred. Its alpha follows the transition.
-            spriteBatch.Draw(creditsTexture, new Vector2(Globals.safeViewport.Center.X - creditsTexture.Width / 2, Globals.safeViewport.Center.Y - creditsTexture.Height/2), color);
+            spriteBatch.Draw(controlsTexture, new Vector2(Globals.safeViewport.Center.X - controlsTexture.Width / 2, Globals.safeViewport.Center.Y - controlsTexture.Height/2), color);
 
             spriteBatch.End();
 
