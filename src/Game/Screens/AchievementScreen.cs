@@ -22,7 +22,7 @@ namespace Game.Screens
             "GOLDY", "Win the gold cup in each race of the 'RC MIRRORED CUP'", null,
             "RC MIRRORED CUP", "Win the 'RC RACING CUP'", null};
             
-        bool[] acheived = new bool[6];
+        bool[] achieved = new bool[6];
 
         public AchievementScreen(PlayerIndex? i_controllingPLayer)
             : base ("Career trials", "music_menuForkSpoon", i_controllingPLayer)
@@ -30,12 +30,12 @@ namespace Game.Screens
             SelectDisabled = true;
             SetHint2("Back", "textures/menu_back");
 
-            acheived[0] = Globals.gameManager.SavedGame.AchievementRoyalcar;
-            acheived[1] = Globals.gameManager.SavedGame.AchievementBattlecar;
-            acheived[2] = Globals.gameManager.SavedGame.AchievementShoppingcar;
-            acheived[3] = Globals.gameManager.SavedGame.AchievementAllBlack;
-            acheived[4] = Globals.gameManager.SavedGame.AchievementGoldy;
-            acheived[5] = Globals.gameManager.SavedGame.AchievementMirroredCup;
+            achieved[0] = Globals.gameManager.SavedGame.AchievementRoyalcar;
+            achieved[1] = Globals.gameManager.SavedGame.AchievementBattlecar;
+            achieved[2] = Globals.gameManager.SavedGame.AchievementShoppingcar;
+            achieved[3] = Globals.gameManager.SavedGame.AchievementAllBlack;
+            achieved[4] = Globals.gameManager.SavedGame.AchievementGoldy;
+            achieved[5] = Globals.gameManager.SavedGame.AchievementMirroredCup;
         }
 
         public override void LoadContent()
@@ -78,7 +78,7 @@ namespace Game.Screens
                         {
                             scale = 1f;
 
-                            if (acheived[achievementCounter])
+                            if (achieved[achievementCounter])
                             {
                                 color = Color.Yellow;
                                 isAchieved = true;
