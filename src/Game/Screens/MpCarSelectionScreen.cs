@@ -22,7 +22,7 @@ namespace Game.Screens
         private SelectionData[] selections = new SelectionData[4];
 
         bool CircularDisposition = true;
-        float CirucularDispositionRadius = 3;
+        float CircularDispositionRadius = 3;
 
         private bool continueToTrackSelection;
         private bool SendExitCommand;
@@ -130,7 +130,7 @@ namespace Game.Screens
                         if (CircularDisposition)
                         {
                             float theta = MathHelper.TwoPi * j / s.carDefinitions.Count;
-                            position = new Vector3(CirucularDispositionRadius * MathUtils.Cos(theta), 0, -CirucularDispositionRadius * MathUtils.Sin(theta));
+                            position = new Vector3(CircularDispositionRadius * MathUtils.Cos(theta), 0, -CircularDispositionRadius * MathUtils.Sin(theta));
                         }
                         else
                         {
@@ -172,8 +172,8 @@ namespace Game.Screens
                 if (CircularDisposition)
                 {
                     float theta = MathHelper.TwoPi * selection.selectedCarModel / selection.carDefinitions.Count;
-                    cameraPosition = new Vector3(CirucularDispositionRadius * MathUtils.Cos(theta), .35f + 1000 * i, -CirucularDispositionRadius * MathUtils.Sin(theta));
-                    Vector3 AimPosition = new Vector3(2 * CirucularDispositionRadius * MathUtils.Cos(theta), .35f + 1000 * i + 1, -2 * CirucularDispositionRadius * MathUtils.Sin(theta));
+                    cameraPosition = new Vector3(CircularDispositionRadius * MathUtils.Cos(theta), .35f + 1000 * i, -CircularDispositionRadius * MathUtils.Sin(theta));
+                    Vector3 AimPosition = new Vector3(2 * CircularDispositionRadius * MathUtils.Cos(theta), .35f + 1000 * i + 1, -2 * CircularDispositionRadius * MathUtils.Sin(theta));
                     selection.camera.SetLookAt(AimPosition, cameraPosition, Vector3.Up);
                 }
                 else
@@ -333,8 +333,8 @@ namespace Game.Screens
                         float prevtheta = MathHelper.TwoPi * selection.prevSelectedCarModel / selection.carDefinitions.Count;
                         float theta = prevtheta + selection.ChangingModelDirection * MathHelper.TwoPi / selection.carDefinitions.Count;
                         float theta2 = MathHelper.Lerp(prevtheta, theta, selection.transition);
-                        Vector3 cameraPosition = new Vector3(CirucularDispositionRadius * MathUtils.Cos(theta2), .35f + 1000 * i, -CirucularDispositionRadius * MathUtils.Sin(theta2));
-                        Vector3 AimPosition = new Vector3(2 * CirucularDispositionRadius * MathUtils.Cos(theta2), .35f + 1000 * i + 1, -2 * CirucularDispositionRadius * MathUtils.Sin(theta2));
+                        Vector3 cameraPosition = new Vector3(CircularDispositionRadius * MathUtils.Cos(theta2), .35f + 1000 * i, -CircularDispositionRadius * MathUtils.Sin(theta2));
+                        Vector3 AimPosition = new Vector3(2 * CircularDispositionRadius * MathUtils.Cos(theta2), .35f + 1000 * i + 1, -2 * CircularDispositionRadius * MathUtils.Sin(theta2));
                         selection.camera.SetLookAt(AimPosition, cameraPosition, Vector3.Up);
                     }
                     else
@@ -561,7 +561,7 @@ namespace Game.Screens
             SelectionData selection = selections[s];
             return selection.carInstances[selection.selectedCarModel][selection.selectedCarColor[selection.selectedCarModel]];
         }
-        private DynamicObject GePrevCar(int s)
+        private DynamicObject GetPrevCar(int s)
         {
             SelectionData selection = selections[s];
             return selection.carInstances[selection.prevSelectedCarModel][selection.prevSelectedCarColor[selection.prevSelectedCarModel]];

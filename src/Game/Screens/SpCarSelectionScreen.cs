@@ -51,7 +51,7 @@ namespace Game.Screens
         List<Texture2D> descriptionTexture = new List<Texture2D>();
 
         bool CircularDisposition = true;
-        float CirucularDispositionRadius = 3;
+        float CircularDispositionRadius = 3;
         Vector3 cameraOffset = new Vector3(0, 2, -4);
 
         #endregion
@@ -117,8 +117,8 @@ namespace Game.Screens
             if (CircularDisposition)
             {
                 float angle = MathHelper.TwoPi * selectedCarModel / carDefinitions.Count;
-                Vector3 look = new Vector3(CirucularDispositionRadius * MathUtils.Cos(angle), 0.0f, -CirucularDispositionRadius * MathUtils.Sin(angle));
-                Vector3 position = new Vector3(2 * CirucularDispositionRadius * MathUtils.Cos(angle), 1.5f, -2 * CirucularDispositionRadius * MathUtils.Sin(angle));
+                Vector3 look = new Vector3(CircularDispositionRadius * MathUtils.Cos(angle), 0.0f, -CircularDispositionRadius * MathUtils.Sin(angle));
+                Vector3 position = new Vector3(2 * CircularDispositionRadius * MathUtils.Cos(angle), 1.5f, -2 * CircularDispositionRadius * MathUtils.Sin(angle));
                 camera.SetLookAt(position, look, Vector3.Up);
             }
             else
@@ -155,7 +155,7 @@ namespace Game.Screens
                     if (CircularDisposition)
                     {
                         float angle = MathHelper.TwoPi * m / carDefinitions.Count;
-                        modelPosition = new Vector3(CirucularDispositionRadius * MathUtils.Cos((float)angle), 0.0f, -CirucularDispositionRadius * MathUtils.Sin((float)angle));
+                        modelPosition = new Vector3(CircularDispositionRadius * MathUtils.Cos((float)angle), 0.0f, -CircularDispositionRadius * MathUtils.Sin((float)angle));
                     }
                     else
                     {
@@ -325,8 +325,8 @@ namespace Game.Screens
 
                     float angle = MathHelper.Lerp(prevAngle, newAngle, transition);
 
-                    Vector3 look = new Vector3(CirucularDispositionRadius * MathUtils.Cos(angle), 0.0f, -CirucularDispositionRadius * MathUtils.Sin(angle));
-                    Vector3 position = new Vector3(2 * CirucularDispositionRadius * MathUtils.Cos(angle), 1.5f, -2 * CirucularDispositionRadius * MathUtils.Sin(angle));
+                    Vector3 look = new Vector3(CircularDispositionRadius * MathUtils.Cos(angle), 0.0f, -CircularDispositionRadius * MathUtils.Sin(angle));
+                    Vector3 position = new Vector3(2 * CircularDispositionRadius * MathUtils.Cos(angle), 1.5f, -2 * CircularDispositionRadius * MathUtils.Sin(angle));
                     camera.SetLookAt(position, look, Vector3.Up);
                 }
                 else
