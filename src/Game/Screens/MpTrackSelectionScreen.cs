@@ -209,41 +209,41 @@ namespace Game.Screens
                 float x = rightArrow.Width;
                 float y = rightArrow.Height;
 
-                Color color3;
+                Color rightArrowColor;
                 if (IsChangingTrack && !IsChangingMode && SelectDirection == 1)
-                    color3 = new Color(255, 0, 0, TransitionAlpha);
+                    rightArrowColor = new Color(255, 0, 0, TransitionAlpha);
                 else
-                    color3 = new Color(255, 255, 255, TransitionAlpha);
+                    rightArrowColor = new Color(255, 255, 255, TransitionAlpha);
 
-                Color color4;
+                Color leftArrowColor;
                 if (IsChangingTrack && !IsChangingMode && SelectDirection == -1)
-                    color4 = new Color(255, 0, 0, TransitionAlpha);
+                    leftArrowColor = new Color(255, 0, 0, TransitionAlpha);
                 else
-                    color4 = new Color(255, 255, 255, TransitionAlpha);
+                    leftArrowColor = new Color(255, 255, 255, TransitionAlpha);
 
-                Color color5;
-                Color color6;
+                Color upArrowColor;
+                Color downArrowColor;
                 if (IsChangingMode)
                 {
-                    color5 = new Color(255, 0, 0, TransitionAlpha);
-                    color6 = new Color(255, 0, 0, TransitionAlpha);
+                    upArrowColor = new Color(255, 0, 0, TransitionAlpha);
+                    downArrowColor = new Color(255, 0, 0, TransitionAlpha);
                 }
                 else
                 {
-                    color5 = new Color(255, 255, 255, TransitionAlpha);
-                    color6 = new Color(255, 255, 255, TransitionAlpha);
+                    upArrowColor = new Color(255, 255, 255, TransitionAlpha);
+                    downArrowColor = new Color(255, 255, 255, TransitionAlpha);
                 }
 
-                Globals.spriteBatch.Draw(rightArrow, new Rectangle(Globals.safeViewport.Left + (int)(Globals.safeViewport.Width * 0.95f - x / 2), Globals.safeViewport.Top + (int)(Globals.safeViewport.Height * 0.50f - y / 2), (int)x, (int)y), color3);
-                Globals.spriteBatch.Draw(rightArrow, new Rectangle(Globals.safeViewport.Left + (int)(Globals.safeViewport.Width * 0.05f - x / 2), Globals.safeViewport.Top + (int)(Globals.safeViewport.Height * 0.50f - y / 2), (int)x, (int)y), null, color4, 0, Vector2.Zero, SpriteEffects.FlipHorizontally, 0);
+                Globals.spriteBatch.Draw(rightArrow, new Rectangle(Globals.safeViewport.Left + (int)(Globals.safeViewport.Width * 0.95f - x / 2), Globals.safeViewport.Top + (int)(Globals.safeViewport.Height * 0.50f - y / 2), (int)x, (int)y), rightArrowColor);
+                Globals.spriteBatch.Draw(rightArrow, new Rectangle(Globals.safeViewport.Left + (int)(Globals.safeViewport.Width * 0.05f - x / 2), Globals.safeViewport.Top + (int)(Globals.safeViewport.Height * 0.50f - y / 2), (int)x, (int)y), null, leftArrowColor, 0, Vector2.Zero, SpriteEffects.FlipHorizontally, 0);
 
-                int probCardX = Globals.safeViewport.Left + 100;
-                int probCardY = (int)(Globals.safeViewport.Top + Globals.safeViewport.Height * 0.75f);
+                int modeX = Globals.safeViewport.Left + 100;
+                int modeY = (int)(Globals.safeViewport.Top + Globals.safeViewport.Height * 0.75f);
 
-                Globals.spriteBatch.Draw(colorArrow, new Rectangle(probCardX, probCardY, colorArrow.Width, colorArrow.Height), null, color5);
-                Globals.spriteBatch.Draw(colorButton, new Rectangle(probCardX, probCardY + colorArrow.Height, colorButton.Width, colorButton.Height), null, new Color(255, 255, 255, TransitionAlpha));
-                Globals.spriteBatch.Draw(colorArrow, new Rectangle(probCardX, probCardY + colorArrow.Height + colorButton.Height, colorArrow.Width, colorArrow.Height), null, color6, 0, Vector2.Zero, SpriteEffects.FlipVertically, 0);
-                Globals.videoManager.DrawShadowedString("MODE", Globals.screenManager.MenuItemFont, probCardX - 85, probCardY + colorArrow.Height + 10, 1, new Color(255, 255, 255, TransitionAlpha));
+                Globals.spriteBatch.Draw(colorArrow, new Rectangle(modeX, modeY, colorArrow.Width, colorArrow.Height), null, upArrowColor);
+                Globals.spriteBatch.Draw(colorButton, new Rectangle(modeX, modeY + colorArrow.Height, colorButton.Width, colorButton.Height), null, new Color(255, 255, 255, TransitionAlpha));
+                Globals.spriteBatch.Draw(colorArrow, new Rectangle(modeX, modeY + colorArrow.Height + colorButton.Height, colorArrow.Width, colorArrow.Height), null, downArrowColor, 0, Vector2.Zero, SpriteEffects.FlipVertically, 0);
+                Globals.videoManager.DrawShadowedString("MODE", Globals.screenManager.MenuItemFont, modeX - 85, modeY + colorArrow.Height + 10, 1, new Color(255, 255, 255, TransitionAlpha));
             }
             sb.End();
 

@@ -289,17 +289,17 @@ namespace Game.Screens
                 else
                     leftArrowColor = new Color(255, 255, 255, TransitionAlpha);
 
-                Color colorArrowColor;
+                Color upArrowColor;
                 if (IsChangingMode && SelectDirection == 1)
-                    colorArrowColor = new Color(255, 0, 0, TransitionAlpha);
+                    upArrowColor = new Color(255, 0, 0, TransitionAlpha);
                 else
-                    colorArrowColor = new Color(255, 255, 255, TransitionAlpha);
+                    upArrowColor = new Color(255, 255, 255, TransitionAlpha);
 
-                Color modeArrowColor;
+                Color downArrowColor;
                 if (IsChangingMode && SelectDirection == -1)
-                    modeArrowColor = new Color(255, 0, 0, TransitionAlpha);
+                    downArrowColor = new Color(255, 0, 0, TransitionAlpha);
                 else
-                    modeArrowColor = new Color(255, 255, 255, TransitionAlpha);
+                    downArrowColor = new Color(255, 255, 255, TransitionAlpha);
 
                 // Right Arrow
                 Globals.spriteBatch.Draw(rightArrow, new Rectangle(Globals.safeViewport.Left + (int)(Globals.safeViewport.Width * 0.95f - arrowWidth / 2),
@@ -309,21 +309,21 @@ namespace Game.Screens
                     Globals.safeViewport.Top + (int)(Globals.safeViewport.Height * 0.5f - arrowHeight / 2), (int)arrowWidth, (int)arrowHeight), null, leftArrowColor,
                     0, Vector2.Zero, SpriteEffects.FlipHorizontally, 0);
 
-                int colorX = Globals.safeViewport.Left + 100;
-                int colorY = (int)(Globals.safeViewport.Top + Globals.safeViewport.Height * 0.75f);
+                int modeX = Globals.safeViewport.Left + 100;
+                int modeY = (int)(Globals.safeViewport.Top + Globals.safeViewport.Height * 0.75f);
 
-                spriteBatch.Draw(colorArrow, new Rectangle(colorX, colorY,
-                    colorArrow.Width, colorArrow.Height), null, colorArrowColor);
+                spriteBatch.Draw(colorArrow, new Rectangle(modeX, modeY,
+                    colorArrow.Width, colorArrow.Height), null, upArrowColor);
 
-                spriteBatch.Draw(colorButton, new Rectangle(colorX, colorY + colorArrow.Height,
+                spriteBatch.Draw(colorButton, new Rectangle(modeX, modeY + colorArrow.Height,
                     colorButton.Width, colorButton.Height), null, new Color(255, 255, 255, TransitionAlpha));
 
-                spriteBatch.Draw(colorArrow, new Rectangle(colorX, colorY + colorArrow.Height + colorButton.Height,
-                    colorArrow.Width, colorArrow.Height), null, modeArrowColor,
+                spriteBatch.Draw(colorArrow, new Rectangle(modeX, modeY + colorArrow.Height + colorButton.Height,
+                    colorArrow.Width, colorArrow.Height), null, downArrowColor,
                     0, Vector2.Zero, SpriteEffects.FlipVertically, 0);
 
                 Globals.videoManager.DrawShadowedString("MODE", Globals.screenManager.MenuItemFont,
-                    colorX - 85, colorY + colorArrow.Height + 10, 1.0f, new Color(255, 255, 255, TransitionAlpha));
+                    modeX - 85, modeY + colorArrow.Height + 10, 1.0f, new Color(255, 255, 255, TransitionAlpha));
             }
             
             spriteBatch.End();
