@@ -189,10 +189,10 @@ namespace Game.Screens
         {
             // The confirmation box is stacked over this menu; nothing happens unless it is
             // accepted, and acceptance only sets a flag for Synchronize to act on.
-            MessageBoxScreen confirmIncreaseNplayers = new MessageBoxScreen("Are you sure\nyou want to\nretry this race?", e.PlayerIndex);
-            confirmIncreaseNplayers.Accepted += ConfirmRetryMessageBoxAccepted;
+            MessageBoxScreen confirmMessageBox = new MessageBoxScreen("Are you sure\nyou want to\nretry this race?", e.PlayerIndex);
+            confirmMessageBox.Accepted += ConfirmRetryMessageBoxAccepted;
 
-            Globals.screenManager.AddScreen(confirmIncreaseNplayers);
+            Globals.screenManager.AddScreen(confirmMessageBox);
         }
 
 
@@ -203,10 +203,10 @@ namespace Game.Screens
         {
             // Quit is confirmed the same way; the game context is disposed only later, in
             // Synchronize.
-            MessageBoxScreen confirmIncreaseNplayers = new MessageBoxScreen("Are you sure\nyou want to\nquit this race?", e.PlayerIndex);
-            confirmIncreaseNplayers.Accepted += ConfirmQuitMessageBoxAccepted;
+            MessageBoxScreen confirmMessageBox = new MessageBoxScreen("Are you sure\nyou want to\nquit this race?", e.PlayerIndex);
+            confirmMessageBox.Accepted += ConfirmQuitMessageBoxAccepted;
 
-            Globals.screenManager.AddScreen(confirmIncreaseNplayers);
+            Globals.screenManager.AddScreen(confirmMessageBox);
         }
 
 
@@ -217,10 +217,10 @@ namespace Game.Screens
         {
             // Confirmation for leaving to car selection; Synchronize chooses the single- or
             // multiplayer selection screen from the human player count.
-            MessageBoxScreen confirmIncreaseNplayers = new MessageBoxScreen("Are you sure\nyou want to\nreturn to car selection?", e.PlayerIndex);
-            confirmIncreaseNplayers.Accepted += ConfirmReturnCarSelectionMessageBoxAccepted;
+            MessageBoxScreen confirmMessageBox = new MessageBoxScreen("Are you sure\nyou want to\nreturn to car selection?", e.PlayerIndex);
+            confirmMessageBox.Accepted += ConfirmReturnCarSelectionMessageBoxAccepted;
 
-            Globals.screenManager.AddScreen(confirmIncreaseNplayers);
+            Globals.screenManager.AddScreen(confirmMessageBox);
         }
 
 
@@ -229,10 +229,10 @@ namespace Game.Screens
 
         void ReturnTrackSelectionMenuEntrySelected(object sender, PlayerIndexEventArgs e)
         {
-            MessageBoxScreen confirmIncreaseNplayers = new MessageBoxScreen("Are you sure\nyou want to\nreturn to track selection?", e.PlayerIndex);
-            confirmIncreaseNplayers.Accepted += ConfirmReturnTrackSelectionMessageBoxAccepted;
+            MessageBoxScreen confirmMessageBox = new MessageBoxScreen("Are you sure\nyou want to\nreturn to track selection?", e.PlayerIndex);
+            confirmMessageBox.Accepted += ConfirmReturnTrackSelectionMessageBoxAccepted;
 
-            Globals.screenManager.AddScreen(confirmIncreaseNplayers);
+            Globals.screenManager.AddScreen(confirmMessageBox);
         }
 
 
@@ -360,7 +360,7 @@ namespace Game.Screens
             {
                 // The gameplay screen's controlling player is read before that screen exits and is
                 // handed to the selection screen in place of this popup's ControllingPlayer.
-                PlayerIndex? PlayerIndex = this.RaceContext.GameplayScreen.ControllingPlayer;
+                PlayerIndex? gameplayPlayer = this.RaceContext.GameplayScreen.ControllingPlayer;
 
                 this.SendReturnCarSelectionCommand = false;
 
@@ -377,18 +377,18 @@ namespace Game.Screens
                 if (RaceContext.GameContext.Definition.HumanPlayers == 1)
                 {
                     Globals.screenManager.AddScreen(
-                        new SpCarSelectionScreen(this.RaceContext.GameContext, PlayerIndex));
+                        new SpCarSelectionScreen(this.RaceContext.GameContext, gameplayPlayer));
 
                 }
                 else
                 {
                     Globals.screenManager.AddScreen(
-                        new MpCarSelectionScreen(this.RaceContext.GameContext, PlayerIndex));
+                        new MpCarSelectionScreen(this.RaceContext.GameContext, gameplayPlayer));
                 }
             }
             else if (this.SendReturnTrackSelectionCommand)
             {
-                PlayerIndex? PlayerIndex = this.RaceContext.GameplayScreen.ControllingPlayer;
+                PlayerIndex? gameplayPlayer = this.RaceContext.GameplayScreen.ControllingPlayer;
 
                 this.SendReturnTrackSelectionCommand = false;
 
@@ -405,12 +405,12 @@ namespace Game.Screens
                 if (RaceContext.GameContext.Definition.HumanPlayers == 1)
                 {
                     Globals.screenManager.AddScreen(
-                        new SpTrackSelectionScreen(this.RaceContext.GameContext, PlayerIndex));
+                        new SpTrackSelectionScreen(this.RaceContext.GameContext, gameplayPlayer));
                 }
                 else
                 {
                     Globals.screenManager.AddScreen(
-                        new MpTrackSelectionScreen(this.RaceContext.GameContext, PlayerIndex));
+                        new MpTrackSelectionScreen(this.RaceContext.GameContext, gameplayPlayer));
                 }
             }
         }
