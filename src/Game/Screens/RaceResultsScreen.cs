@@ -31,17 +31,17 @@ namespace Game.Screens
             {
                 cups = Globals.contentManager.Load<Texture2D>("textures/menu_ranking_cup");
                 background = Globals.contentManager.Load<Texture2D>("textures/menu_ranking_base");
-                for (int I1 = 0; I1 < RaceContext.GameContext.Definition.PlayerCount; ++I1)
+                for (int i = 0; i < RaceContext.GameContext.Definition.PlayerCount; ++i)
                 {
-                    if (RaceContext.GameContext.Definition.PlayerDefinition[I1].IsHuman == true)
+                    if (RaceContext.GameContext.Definition.PlayerDefinition[i].IsHuman == true)
                     {
-                        controllerTexture[I1] = Globals.contentManager.Load<Texture2D>("textures/menu_controller_pad" + (RaceContext.GameContext.Definition.PlayerDefinition[I1].PadIndex + 1).ToString());
+                        controllerTexture[i] = Globals.contentManager.Load<Texture2D>("textures/menu_controller_pad" + (RaceContext.GameContext.Definition.PlayerDefinition[i].PadIndex + 1).ToString());
                     }
                     else
                     {
-                        controllerTexture[I1] = Globals.contentManager.Load<Texture2D>("textures/menu_controller_ai");
+                        controllerTexture[i] = Globals.contentManager.Load<Texture2D>("textures/menu_controller_ai");
                     }
-                    carTexture[I1] = Globals.contentManager.Load<Texture2D>(RaceContext.GameContext.Definition.PlayerDefinition[I1].CarDefinition.IconName);
+                    carTexture[i] = Globals.contentManager.Load<Texture2D>(RaceContext.GameContext.Definition.PlayerDefinition[i].CarDefinition.IconName);
                 }
             }
             SetHint1("Proceed", "textures/menu_accept");
@@ -58,21 +58,21 @@ namespace Game.Screens
                 int iconsToShowVisually = Math.Min(4, RaceContext.GameContext.Definition.PlayerDefinition.Length);
                 float totalHeight = iconsToShowVisually * this.background.Height + 10 * (iconsToShowVisually - 1);
                 Globals.spriteBatch.Begin();
-                for (int I1 = 0; I1 < iconsToShow; ++I1)
+                for (int i = 0; i < iconsToShow; ++i)
                 {
                     float width = this.background.Width;
                     float height = this.background.Height;
                     float x = Globals.safeViewport.Center.X - width / 2.0f;
-                    float y = Globals.safeViewport.Center.Y + totalHeight / 2.0f - I1 * height - 10 * I1 - 100;
-                    int index = RaceContext.GameContext.Definition.PlayerCount - 1 - I1;
+                    float y = Globals.safeViewport.Center.Y + totalHeight / 2.0f - i * height - 10 * i - 100;
+                    int index = RaceContext.GameContext.Definition.PlayerCount - 1 - i;
                     PlayerDefinition playerDefinition = RaceContext.sortedPlayers[index].Definition;
                     Globals.videoManager.DrawSprite(background, (int)x, (int)y, (int)width, (int)height, new Color(255, 255, 255, (byte)(this.TransitionAlpha * 0.5f)));
-                    Globals.videoManager.DrawSprite(this.carTexture[playerDefinition.Index], (int)x, (int)(y), this.carTexture[playerDefinition.Index].Width, this.carTexture[playerDefinition.Index].Height, new Color(255, 255, 255, (byte)this.TransitionAlpha));
-                    Globals.videoManager.DrawSprite(this.controllerTexture[playerDefinition.Index], (int)(x + width - this.controllerTexture[playerDefinition.Index].Width), (int)y, this.controllerTexture[playerDefinition.Index].Width, this.controllerTexture[playerDefinition.Index].Height, new Color(255, 255, 255, (byte)this.TransitionAlpha));
+                    Globals.videoManager.DrawSprite(this.carTexture[playerDefinition.Index], (int)x, (int)(y), this.carTexture[playerDefinition.Index].Width, this.carTexture[playerDefinition.Index].Height, new Color(255, 255, 255, this.TransitionAlpha));
+                    Globals.videoManager.DrawSprite(this.controllerTexture[playerDefinition.Index], (int)(x + width - this.controllerTexture[playerDefinition.Index].Width), (int)y, this.controllerTexture[playerDefinition.Index].Width, this.controllerTexture[playerDefinition.Index].Height, new Color(255, 255, 255, this.TransitionAlpha));
                     String text = (index + 1).ToString() + "' position";
                     SpriteFont font = Globals.screenManager.MenuItemFont;
                     Vector2 textSize = font.MeasureString(text);
-                    Globals.videoManager.DrawShadowedString(text, font, (int)(x + width / 2 - textSize.X / 2), (int)(y + height / 2 - textSize.Y / 2), 1.0f, new Color(255, 255, 255, (byte)TransitionAlpha));
+                    Globals.videoManager.DrawShadowedString(text, font, (int)(x + width / 2 - textSize.X / 2), (int)(y + height / 2 - textSize.Y / 2), 1.0f, new Color(255, 255, 255, TransitionAlpha));
                 }
                 Globals.spriteBatch.End();
             }
