@@ -155,7 +155,7 @@ namespace Game.Screens
                     if (CircularDisposition)
                     {
                         float angle = MathHelper.TwoPi * m / carDefinitions.Count;
-                        modelPosition = new Vector3(CircularDispositionRadius * MathUtils.Cos((float)angle), 0.0f, -CircularDispositionRadius * MathUtils.Sin((float)angle));
+                        modelPosition = new Vector3(CircularDispositionRadius * MathUtils.Cos(angle), 0.0f, -CircularDispositionRadius * MathUtils.Sin(angle));
                     }
                     else
                     {
@@ -305,11 +305,11 @@ namespace Game.Screens
         {
             base.Update(otherScreenHasFocus, coveredByOtherScreen);
 
-            float time = Globals.elapsedTime;
+            float elapsedTime = Globals.elapsedTime;
 
             if (IsChangingModel)
             {
-                transition += time * 2.5f;
+                transition += elapsedTime * 2.5f;
                 if (transition >= 1.0f)
                 {
                     transition = 1.0f;
@@ -342,7 +342,7 @@ namespace Game.Screens
             else
             if (IsChangingColor)
             {
-                transition += time * 2.0f;
+                transition += elapsedTime * 2.0f;
                 if (transition >= 1.0f)
                 {
                     transition = 1.0f;
@@ -351,7 +351,7 @@ namespace Game.Screens
             else
             if (IsSpinning)
             {
-                transition += time * 2.0f;
+                transition += elapsedTime * 2.0f;
                 if (transition >= 1.0f)
                 {
                     transition = 1.0f;
@@ -367,7 +367,7 @@ namespace Game.Screens
                 }
             }
 
-            scene.Update(time);
+            scene.Update(elapsedTime);
         }
 
         public override void Dispose()
@@ -548,8 +548,8 @@ namespace Game.Screens
             RenderTarget2D renderTarget = scene.sceneRenderer.GetRenderTarget(0);
             Vector2 renderTargetScale = new Vector2(renderTarget.Width / 1280.0f, renderTarget.Height / 720.0f);
             
-            float x1 = System.Math.Max(renderTargetScale.X, renderTargetScale.Y);
-            float x2 = System.Math.Min(renderTargetScale.X, renderTargetScale.Y);
+            float maxScale = System.Math.Max(renderTargetScale.X, renderTargetScale.Y);
+            float minScale = System.Math.Min(renderTargetScale.X, renderTargetScale.Y);
 
             if (true) // Descr Pictures
             {
@@ -557,8 +557,8 @@ namespace Game.Screens
                 {
                     Texture2D descr2Tex = descriptionTexture[prevSelectedCarModel];
 
-                    float scaledW = descr1Tex.Width * x2;
-                    float scaledH = descr1Tex.Height * x2;
+                    float scaledW = descr1Tex.Width * minScale;
+                    float scaledH = descr1Tex.Height * minScale;
                     float px = renderTarget.Width * 0.5f - scaledW / 2;
                     float py = renderTarget.Height * 0.75f - scaledH / 2;
 
@@ -569,13 +569,13 @@ namespace Game.Screens
                 }
                 else
                 {
-                    float scaledW = descr1Tex.Width * x2;
-                    float scaledH = descr1Tex.Height * x2;
+                    float scaledW = descr1Tex.Width * minScale;
+                    float scaledH = descr1Tex.Height * minScale;
                     float px = renderTarget.Width * 0.5f - scaledW / 2;
                     float py = renderTarget.Height * 0.75f - scaledH / 2;
 
                     Globals.spriteBatch.Begin();
-                    Globals.videoManager.DrawSprite(descr1Tex, (int)px, (int)py, (int)scaledW, (int)scaledH, new Color(255, 255, 255, (byte)TransitionAlpha));
+                    Globals.videoManager.DrawSprite(descr1Tex, (int)px, (int)py, (int)scaledW, (int)scaledH, new Color(255, 255, 255, TransitionAlpha));
                     Globals.spriteBatch.End();
                 }
             }
@@ -668,8 +668,8 @@ namespace Game.Screens
             bool showAuxiliarItems = true;
             if (showAuxiliarItems)
             {
-                float scaledW = rightArrow.Width * x2;
-                float scaledH = rightArrow.Height * x2;
+                float scaledW = rightArrow.Width * minScale;
+                float scaledH = rightArrow.Height * minScale;
 
                 Color colorLeft;
                 if (IsChangingModel && ChangingModelDirection == 1)
@@ -724,15 +724,15 @@ namespace Game.Screens
                 int arrowUpY = (int)(Globals.safeViewport.Top + Globals.safeViewport.Height * 0.75f);
 
                 Globals.spriteBatch.Draw(colorArrow, new Rectangle(arrowUpX,
-                    arrowUpY, (int)colorArrow.Width, (int)colorArrow.Height), null, colorUp);
+                    arrowUpY, colorArrow.Width, colorArrow.Height), null, colorUp);
 
                 Globals.spriteBatch.Draw(colorButton, new Rectangle(arrowUpX,
                     arrowUpY + colorArrow.Height,
-                    (int)colorButton.Width,
-                    (int)colorButton.Height), null, new Color(255, 255, 255, TransitionAlpha));
+                    colorButton.Width,
+                    colorButton.Height), null, new Color(255, 255, 255, TransitionAlpha));
                 
                 Globals.spriteBatch.Draw(colorArrow, new Rectangle(arrowUpX,
-                    arrowUpY + colorArrow.Height + colorButton.Height, (int)colorArrow.Width, (int)colorArrow.Height), null, colorDown, 
+                    arrowUpY + colorArrow.Height + colorButton.Height, colorArrow.Width, colorArrow.Height), null, colorDown, 
                     0.0f, Vector2.Zero, SpriteEffects.FlipVertically, 0);
 
                 Globals.videoManager.DrawShadowedString("COLOR", Globals.screenManager.MenuItemFont,
