@@ -167,17 +167,17 @@ namespace Game.MenuManagement
                 // The picture is centred horizontally and placed 100 pixels above the vertical
                 // centre. For example, with a width of 200 and a centre X of 640, the left edge is
                 // 540.
-                Rectangle i_rect = new Rectangle((int)(Globals.safeViewport.Center.X - Image.Width / 2f), Globals.safeViewport.Center.Y - Image.Height / 2 - 100, Image.Width, Image.Height);
+                Rectangle imageRect = new Rectangle((int)(Globals.safeViewport.Center.X - Image.Width / 2f), Globals.safeViewport.Center.Y - Image.Height / 2 - 100, Image.Width, Image.Height);
                 // During a transition, or while hidden, only the selected entry's picture is
                 // drawn. When the screen is active, every entry with a non-zero fade draws, so
                 // neighbouring pictures cross-fade.
                 if (screen.ScreenState != ScreenState.Active || screen.RenderState == ScreenState.Hidden)
                 {
                     if (isSelected)
-                        Globals.spriteBatch.Draw(Image, i_rect, new Color((byte)255, (byte)255, (byte)255, screen.TransitionAlpha));
+                        Globals.spriteBatch.Draw(Image, imageRect, new Color((byte)255, (byte)255, (byte)255, screen.TransitionAlpha));
                 }
                 else if (selectionFade != 0)
-                    Globals.spriteBatch.Draw(Image, i_rect, new Color((byte)255, (byte)255, (byte)255, (byte)(screen.TransitionAlpha * selectionFade)));
+                    Globals.spriteBatch.Draw(Image, imageRect, new Color((byte)255, (byte)255, (byte)255, (byte)(screen.TransitionAlpha * selectionFade)));
             }
 
         }

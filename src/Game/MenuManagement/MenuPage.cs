@@ -217,7 +217,7 @@ namespace Game.MenuManagement
             }
             else
             {
-                transitionDelta = (float)Globals.elapsedTime / (float)time.TotalSeconds;
+                transitionDelta = Globals.elapsedTime / (float)time.TotalSeconds;
             }
 
             // Update transition position
