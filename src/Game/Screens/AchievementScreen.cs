@@ -54,7 +54,7 @@ namespace Game.Screens
             Globals.spriteBatch.Begin();
 
             {
-                Globals.spriteBatch.Draw(backgroundTexture, fullscreen, new Color(255, 255, 255, (byte)TransitionAlpha));
+                Globals.spriteBatch.Draw(backgroundTexture, fullscreen, new Color(255, 255, 255, TransitionAlpha));
 
                 for (int i = 0; i < messages.Length; i++)
                 {

@@ -78,7 +78,7 @@ namespace Game.Screens
         {
             base.Update(otherScreenHasFocus, false);
 
-            time += Math.Min((float)Globals.elapsedTime, 1);
+            time += Math.Min(Globals.elapsedTime, 1);
         }
 
 
@@ -127,7 +127,7 @@ namespace Game.Screens
 
             Globals.spriteBatch.Begin();
             {
-                Globals.spriteBatch.Draw(backgroundTexture, fullscreen, new Color((byte)255, (byte)255, (byte)255, (byte)TransitionAlpha));
+                Globals.spriteBatch.Draw(backgroundTexture, fullscreen, new Color((byte)255, (byte)255, (byte)255, TransitionAlpha));
 
 
                 Color titleColor = new Color((byte)255, (byte)0, (byte)0, (byte)(TransitionAlpha * transparency));

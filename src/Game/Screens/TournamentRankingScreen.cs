@@ -100,23 +100,23 @@ namespace Game.Screens
             
             if (time < 1f)
             {
-                iconsToShow = (int)Math.Max(0, iconsToShow);
+                iconsToShow = Math.Max(0, iconsToShow);
             }
             else if (time < 2f)
             {
-                iconsToShow = (int)Math.Max(1, iconsToShow);
+                iconsToShow = Math.Max(1, iconsToShow);
             }
             else if (time < 3f)
             {
-                iconsToShow = (int)Math.Max(2, iconsToShow);
+                iconsToShow = Math.Max(2, iconsToShow);
             }
             else if (time < 4f)
             {
-                iconsToShow = (int)Math.Max(3, iconsToShow);
+                iconsToShow = Math.Max(3, iconsToShow);
             }
             else if (time < 5f)
             {
-                iconsToShow = (int)Math.Max(4, iconsToShow);
+                iconsToShow = Math.Max(4, iconsToShow);
             }
         }
 

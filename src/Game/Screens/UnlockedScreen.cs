@@ -141,9 +141,9 @@ namespace Game.Screens
 		{
 			// The background fills a fixed 1280x720 rectangle instead of the current viewport.
 			Rectangle fullscreen = new Rectangle(0, 0, 1280, 720);
-			// The colour values are pure red, not orange. Its alpha follows the transition so the
+			// The colour values are pure red. Its alpha follows the transition so the
 			// header fades in and out.
-			Color orange = new Color(255, 0, 0, TransitionAlpha);
+			Color red = new Color(255, 0, 0, TransitionAlpha);
 			Color white = new Color(255, 255, 255, TransitionAlpha);
 			// set screen offset
 			Vector2 screen_pos = new Vector2((float)Globals.safeViewport.Center.X, (float)Globals.safeViewport.Top + 50);
@@ -159,7 +159,7 @@ namespace Game.Screens
 			{
 				// Red marks the first line and any line that follows a null entry. Every other
 				// header line is drawn white.
-				Color tintColor = ((i == 0) || (achievement_messages[i - 1] == null)) ? orange : white;
+				Color tintColor = ((i == 0) || (achievement_messages[i - 1] == null)) ? red : white;
 				Vector2 measure;
 				// measure string
 				if (achievement_messages[i] == null)
@@ -175,7 +175,7 @@ namespace Game.Screens
 					// extra 50 pushes it lower. So the first line's centre sits 100 pixels below
 					// the safe area's top. For example, a 200-wide string centred at x 640 starts
 					// at x 540.
-					Globals.videoManager.DrawShadowedString((string)achievement_messages[i], Globals.screenManager.MenuItemFont, screen_pos - (measure / 2) + new Vector2(0, 50), 1f, tintColor);
+					Globals.videoManager.DrawShadowedString(achievement_messages[i], Globals.screenManager.MenuItemFont, screen_pos - (measure / 2) + new Vector2(0, 50), 1f, tintColor);
 				}
 				// Each line moves the cursor down by its own height, so the item names continue
 				// directly under the header.
@@ -198,7 +198,7 @@ namespace Game.Screens
 				else
 				{
 					measure = Globals.screenManager.MenuItemFont.MeasureString(achievements[i]);
-					Globals.videoManager.DrawShadowedString((string)achievements[i], Globals.screenManager.MenuItemFont, screen_pos - (measure / 2) + new Vector2(0, 50), 1.0f, tintColor);
+					Globals.videoManager.DrawShadowedString(achievements[i], Globals.screenManager.MenuItemFont, screen_pos - (measure / 2) + new Vector2(0, 50), 1.0f, tintColor);
 				}
 				screen_pos.Y += measure.Y;
 			}
