@@ -99,8 +99,8 @@ namespace Game.Screens
 			{
 				// Attract mode reads every pad (null player) and never pauses, so the return skips
 				// all the pause checks below.
-				PlayerIndex i;
-				if ((input.IsMenuCancel(null, out i)) || (input.IsMenuSelect(null, out i)))
+				PlayerIndex playerIndex;
+				if ((input.IsMenuCancel(null, out playerIndex)) || (input.IsMenuSelect(null, out playerIndex)))
 					RaceContext.state = GameState.Finished;
 				return;
 			}

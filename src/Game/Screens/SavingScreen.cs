@@ -249,11 +249,11 @@ namespace Game.Screens
             loadAnimationTimer += Globals.elapsedTime;
             // The anchor point is at 95% of the safe area's width and height, near the
             // bottom-right corner; the text is centred on it.
-            Vector2 viewportSize = new Vector2(Globals.safeViewport.Left + Globals.safeViewport.Width * 0.95f,
+            Vector2 messageAnchor = new Vector2(Globals.safeViewport.Left + Globals.safeViewport.Width * 0.95f,
                 Globals.safeViewport.Top + Globals.safeViewport.Height * 0.95f);
 
             Vector2 stringSize = font.MeasureString(message);
-            Vector2 messagePos = viewportSize - stringSize / 2;
+            Vector2 messagePos = messageAnchor - stringSize / 2;
 
             // The blend weight 0.5 + 0.5·sin(10t) swings between 0 and 1 about every 0.63 s,
             // pulsing the text between white and orange-red.

@@ -33,18 +33,18 @@ namespace Game.Screens
         {
             if (ScreenState != ScreenState.Active) return;
 
-            PlayerIndex i;
-            if (input.IsMenuStart(ControllingPlayer, out i))
+            PlayerIndex playerIndex;
+            if (input.IsMenuStart(ControllingPlayer, out playerIndex))
             {
                 Globals.audioManager.PlaySound("menu_buttonA");
 
                 Globals.storageManager.Reset();
-                Globals.storageManager.ControllingPlayer = i;
+                Globals.storageManager.ControllingPlayer = playerIndex;
                 Globals.storageManager.PromptForDevice();
                 LoadingScreen.Load(true,
-                                   i,
+                                   playerIndex,
                                    null,
-                                   new MainMenuScreen(i));
+                                   new MainMenuScreen(playerIndex));
             }
         }
 

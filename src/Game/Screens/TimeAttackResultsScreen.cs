@@ -88,7 +88,7 @@ namespace Game.Screens
 			// Ten rows are always drawn, and rows past the saved ghosts show only their number.
 			for (int i = 0; i < 10; i++)
 			{
-				Vector2 a = ranksPos + new Vector2(0.0f, h * i);
+				Vector2 rowPosition = ranksPos + new Vector2(0.0f, h * i);
 
 				String s;
 
@@ -132,7 +132,7 @@ namespace Game.Screens
 					color = new Color(255, 255, 255, TransitionAlpha);
 				}
 
-				Globals.videoManager.DrawShadowedString(s, font, a, 0.8f, color);
+				Globals.videoManager.DrawShadowedString(s, font, rowPosition, 0.8f, color);
 			}
 
 			Globals.spriteBatch.End();
