@@ -10,7 +10,7 @@ namespace JigLibX.Collision
         System.Random random = new System.Random();
 
         public CollDetectSphereCapsule()
-            : base("SphereCapsule", 5, 2)
+            : base("SphereCapsule", (int)PrimitiveType.Sphere, (int)PrimitiveType.Capsule)
         {
         }
 

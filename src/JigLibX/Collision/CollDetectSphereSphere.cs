@@ -12,7 +12,7 @@ namespace JigLibX.Collision
 
         #region Initialization
         public CollDetectSphereSphere() 
-            : base("SphereSphere", 5, 5)
+            : base("SphereSphere", (int)JigLibX.Geometry.PrimitiveType.Sphere, (int)JigLibX.Geometry.PrimitiveType.Sphere)
         {
         }
         #endregion

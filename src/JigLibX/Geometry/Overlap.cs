@@ -110,11 +110,11 @@ namespace JigLibX.Geometry
                         // of 6, frac is 2 / 8 = 0.25.
                         frac = -f0 / (f1 - f0);
                     }
-                    else if ((float)System.Math.Abs(f0) < 1e-6f)
+                    else if (System.Math.Abs(f0) < 1e-6f)
                     {
                         frac = 0.0f;
                     }
-                    else if ((float)System.Math.Abs(f1) < 1e-6f)
+                    else if (System.Math.Abs(f1) < 1e-6f)
                     {
                         frac = 1.0f;
                     }
