@@ -45,33 +45,33 @@ namespace JigLibX.Collision
                 capsuleOldPos = Vector3.Zero;
 
             Sphere sphere = info.Skin0.GetPrimitiveOldWorld(info.IndexPrim0) as Sphere;
-            Sphere sphere2 = info.Skin0.GetPrimitiveNewWorld(info.IndexPrim0) as Sphere;
+            Sphere sphereNew = info.Skin0.GetPrimitiveNewWorld(info.IndexPrim0) as Sphere;
 
             Capsule capsule = info.Skin1.GetPrimitiveOldWorld(info.IndexPrim1) as Capsule;
-            Capsule capsule2 = info.Skin1.GetPrimitiveNewWorld(info.IndexPrim1) as Capsule;
+            Capsule capsuleNew = info.Skin1.GetPrimitiveNewWorld(info.IndexPrim1) as Capsule;
 
             Segment segment = new Segment(capsule.Position,
                 capsule.Length * capsule.Orientation.Backward);
 
-            Segment segment2 = new Segment(capsule2.Position,
-                capsule2.Length * capsule2.Orientation.Backward);
+            Segment segmentNew = new Segment(capsuleNew.Position,
+                capsuleNew.Length * capsuleNew.Orientation.Backward);
 
-            float dist = capsule2.Radius + sphere2.Radius;
+            float radSum = capsuleNew.Radius + sphereNew.Radius;
 
             float t0, t2;
             float d0 = Distance.PointSegmentDistanceSq(out t0,
                 sphere.Position, segment);
             float d2 = Distance.PointSegmentDistanceSq(out t2,
-                sphere2.Position, segment2);
+                sphereNew.Position, segmentNew);
 
-            if (System.Math.Min(d0, d2) >= (dist + collTolerance) * (dist + collTolerance)) return;
+            if (System.Math.Min(d0, d2) >= (radSum + collTolerance) * (radSum + collTolerance)) return;
 
             Vector3 collPoint = segment.GetPoint(t0);
 
             Vector3 diff = sphere.Position - collPoint;
 
             float len = (float)System.Math.Sqrt(d0);
-            float depth = dist - len;
+            float depth = radSum - len;
 
             if (len > 1e-6f)
                 diff /= len;

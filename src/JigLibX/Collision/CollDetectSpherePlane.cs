@@ -53,13 +53,13 @@ namespace JigLibX.Collision
             Matrix planeTrafoInv = newPlane.InverseTransformMatrix;
             Matrix oldPlaneTrafoInv = oldPlane.InverseTransformMatrix;
 
-            Vector3 rotSpherePos = Vector3.Transform(oldSphere.Position, oldPlaneTrafoInv);// rotational basis
+            Vector3 oldSpherePos = Vector3.Transform(oldSphere.Position, oldPlaneTrafoInv);
 
-            Vector3 locSpherePos = Vector3.Transform(newSphere.Position, planeTrafoInv);
+            Vector3 newSpherePos = Vector3.Transform(newSphere.Position, planeTrafoInv);
 
             // get distance from plane
-            float distOld = Distance.PointPlaneDistance(rotSpherePos, oldPlane);
-            float dist = Distance.PointPlaneDistance(locSpherePos, newPlane);
+            float distOld = Distance.PointPlaneDistance(oldSpherePos, oldPlane);
+            float dist = Distance.PointPlaneDistance(newSpherePos, newPlane);
 
             if (System.Math.Min(dist,distOld) > collTolerance + newSphere.Radius)
                 return;

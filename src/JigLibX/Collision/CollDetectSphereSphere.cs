@@ -48,12 +48,12 @@ namespace JigLibX.Collision
             float mag2_0 = normal.LengthSquared();
             float mag2_1 = normal2.LengthSquared();
 
-            float maxr2 = s0p1.Radius + s1p1.Radius;
+            float radSum = s0p1.Radius + s1p1.Radius;
 
-            if (System.Math.Min(mag2_0, mag2_1) < (maxr2 + collTolerance) * (maxr2 + collTolerance))
+            if (System.Math.Min(mag2_0, mag2_1) < (radSum + collTolerance) * (radSum + collTolerance))
             {
                 float magnitude0 = (float)System.Math.Sqrt(mag2_0);
-                float dist = maxr2 - magnitude0;
+                float depth = radSum - magnitude0;
                 if (magnitude0 > _minSep)
                 {
                     normal /= magnitude0;
@@ -63,9 +63,9 @@ namespace JigLibX.Collision
                     normal = Vector3.Transform(Vector3.Backward, Matrix.CreateFromAxisAngle(Vector3.Up, MathHelper.ToRadians(random.Next(360))));
                 }
 
-                Vector3 pos = s1p0.Position + (s1p0.Radius - 0.5f * dist) * normal;
+                Vector3 pos = s1p0.Position + (s1p0.Radius - 0.5f * depth) * normal;
 
-                SmallCollPointInfo collInfo = new SmallCollPointInfo(pos - oldPos0, pos - oldPos1, dist);
+                SmallCollPointInfo collInfo = new SmallCollPointInfo(pos - oldPos0, pos - oldPos1, depth);
                 collisionFunctor.CollisionNotify(ref info, ref normal, &collInfo, 1);
             }
         }
