@@ -10,16 +10,15 @@ namespace JigLibX.Utils
     {
         public static float Get(ref Vector3 vec, int index)
         {
-            fixed (Vector3* box = &vec)
+            fixed (Vector3* vecP = &vec)
             {
-                return *((float*)box + index);
+                return *((float*)vecP + index);
             }
         }
 
         public static float Get(Vector3 vec, int index)
         {
-            Vector3* vecP = &vec;
-            float* mem = (float*)vecP;
+            float* mem = (float*)&vec;
 
             return mem[index];
         }
