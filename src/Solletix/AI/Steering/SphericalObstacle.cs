@@ -62,11 +62,11 @@ namespace Solletix.AI.Steering
         /// <returns>a zero-vector if no collision will occur; an avoiding steering otherwise</returns>
         public Vector3 SteerToAvoid(IVehicle v, float minTimeToCollision)
         {
-            // the time after which the vehicle should clean this place
-            float timeTake = minTimeToCollision * v.Speed;
+            // the distance the vehicle covers in minTimeToCollision
+            float lookAheadDistance = minTimeToCollision * v.Speed;
 
             // radius that indicates danger
-            float dangerRadius = timeTake + Radius;
+            float dangerRadius = lookAheadDistance + Radius;
 
             // steer away if vehicle will run into the dangerRadius
             float minDistance = Radius + v.Radius;
@@ -80,29 +80,29 @@ namespace Solletix.AI.Steering
             // the position of the nearest point on its pathway
             Vector3 inPath = v.Forward * forwardDot;
 
-            // the vector from obstacle to nearest point on vehicle's pathway
+            // the vector from the nearest point on vehicle's pathway to the obstacle center
             // important for calculating the length of the pathway that lies inside an obstacle
-            Vector3 obstacleToVehicle = diff - inPath;
+            Vector3 pathToCenter = diff - inPath;
 
             // true if obstacle's body will enter the danger zone in front of the vehicle
-            bool tooHigh = obstacleToVehicle.Length() < minDistance;
-            // tooFar holds when the center lies closer along the forward line than dangerRadius,
+            bool intersectsPath = pathToCenter.Length() < minDistance;
+            // nearFuture holds when the center lies closer along the forward line than dangerRadius,
             // which is speed times minTimeToCollision plus Radius. For example, speed 10,
             // minTimeToCollision 2 and Radius 1 give 21, so an obstacle 10 ahead qualifies. The
             // projection through inPath assumes Forward has unit length.
-            bool tooFar = forwardDot < dangerRadius;
+            bool nearFuture = forwardDot < dangerRadius;
             // Obstacles beside or behind the vehicle give a forwardDot of zero or less and are
             // ignored.
             bool inFront = forwardDot > 0;
 
             // steer aside if the obstacle is in front and its path intersects the obstacle's body
-            if (tooHigh && tooFar && inFront)
+            if (intersectsPath && nearFuture && inFront)
             {
-                // obstacleToVehicle points from the nearest path point to the center, so the push
+                // pathToCenter points from the nearest path point to the center, so the push
                 // is along Side away from it, and toward Side when the center lies on the path. With
                 // Forward (0,0,1), Side (-1,0,0), diff (1,0,10) and Radius 1 plus vehicle radius 0.5,
                 // the offset (1,0,0) has length 1, below 1.5, so (-1,0,0) is returned.
-                float sideDot = Vector3.Dot(obstacleToVehicle, v.Side);
+                float sideDot = Vector3.Dot(pathToCenter, v.Side);
                 return v.Side * ((sideDot > 0) ? -1.0f : 1.0f);
             }
 
