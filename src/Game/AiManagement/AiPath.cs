@@ -92,7 +92,7 @@ namespace Game.AiManagement
             return pathDistance;
         }
 
-        public override bool IsCiclic()
+        public override bool IsCyclic()
         {
             return spline.cyclic;
         }

@@ -36,7 +36,7 @@ namespace Solletix.AI.Steering
         /**
          * Does the path form a closed loop?
          */
-        public abstract bool IsCiclic();
+        public abstract bool IsCyclic();
 
         /**
          * How long is the path?

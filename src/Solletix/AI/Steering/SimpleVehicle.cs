@@ -170,7 +170,7 @@ namespace Solletix.AI.Steering
 
             // on a loop, crossing the start must not count as going backwards
             float progress = futurePathDistance - nowPathDistance;
-            if (path.IsCiclic())
+            if (path.IsCyclic())
             {
                 float length = path.Length();
                 if (progress > length / 2)
@@ -274,15 +274,15 @@ namespace Solletix.AI.Steering
 
             float steer = 0;
             float parallelness = Vector3.Dot(Forward, threat.Forward);
-            const float angle = 0.707f;
+            const float parallelThreshold = 0.707f;
 
-            if (parallelness < -angle)
+            if (parallelness < -parallelThreshold)
             {
                 // head on: steer away from where the other will be
                 float sideDot = Vector3.Dot(threatPositionAtNearestApproach - Position, Side);
                 steer = (sideDot > 0) ? -1.0f : 1.0f;
             }
-            else if (parallelness > angle)
+            else if (parallelness > parallelThreshold)
             {
                 // alongside: steer away from the other
                 float sideDot = Vector3.Dot(threat.Position - Position, Side);
