@@ -62,10 +62,10 @@ namespace Solletix.AI.Steering
 			private LocalityQueryDB.ClientProxy proxy;
 			private LocalityQueryDB lq;
 
-			public TokenType( ContentType parentObject, LocalityQueryProximityDatabase<ContentType> lqsd )
+			public TokenType( ContentType parentObject, LocalityQueryProximityDatabase<ContentType> database )
 			{
 				proxy = new LocalityQueryDB.ClientProxy( parentObject );
-				this.lq = lqsd.lq;
+				this.lq = database.lq;
 			}
 
 			#region IDisposable Members
