@@ -55,7 +55,7 @@ namespace Game
 
         public static DepthStencilBuffer defaultDepthStencilBuffer;      
 
-        public static FullScreenQuad fullscreeQuadDrawer;        
+        public static FullScreenQuad fullscreenQuadDrawer;        
 
         public static SpriteBatch spriteBatch;
 

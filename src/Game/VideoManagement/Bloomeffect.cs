@@ -131,7 +131,7 @@ namespace Game.VideoManagement {
         bloomEffect.CurrentTechnique = bloomExtractTechnique;
         bloomEffect.Begin();
         bloomExtractTechnique.Passes[0].Begin();
-        Globals.fullscreeQuadDrawer.Draw();
+        Globals.fullscreenQuadDrawer.Draw();
 
         bloomExtractTechnique.Passes[0].End();
         bloomEffect.End();
@@ -146,7 +146,7 @@ namespace Game.VideoManagement {
         gaussianBlurEffect.Begin();
         gaussianBlurEffect.CurrentTechnique.Passes[0].Begin();
 
-        Globals.fullscreeQuadDrawer.FastDraw();
+        Globals.fullscreenQuadDrawer.FastDraw();
 
         gaussianBlurEffect.CurrentTechnique.Passes[0].End();
         gaussianBlurEffect.End();
@@ -158,7 +158,7 @@ namespace Game.VideoManagement {
         gaussianBlurEffect.Begin();
         gaussianBlurEffect.CurrentTechnique.Passes[0].Begin();
 
-        Globals.fullscreeQuadDrawer.FastDraw();
+        Globals.fullscreenQuadDrawer.FastDraw();
 
         gaussianBlurEffect.CurrentTechnique.Passes[0].End();
         gaussianBlurEffect.End();

@@ -399,7 +399,7 @@ namespace Game.VideoManagement
 			compositingEffect.CurrentTechnique = technique;
 			compositingEffect.Begin();
 			technique.Passes[0].Begin();
-			Globals.fullscreeQuadDrawer.Draw();
+			Globals.fullscreenQuadDrawer.Draw();
 			technique.Passes[0].End();
 			compositingEffect.End();
 		}

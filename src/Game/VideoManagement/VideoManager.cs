@@ -77,7 +77,7 @@ namespace Game.VideoManagement
 			// Title-safe area of the viewport, for placing HUD elements away from the screen
 			// edges.
 			Globals.safeViewport = Globals.graphicsDevice.Viewport.TitleSafeArea;
-			Globals.fullscreeQuadDrawer = new FullScreenQuad();
+			Globals.fullscreenQuadDrawer = new FullScreenQuad();
 
 			Globals.spriteBatch = new SpriteBatch( Globals.graphicsDevice );
 		}
