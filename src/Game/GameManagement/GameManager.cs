@@ -60,7 +60,7 @@ namespace Game.GameManagement
         public float kNitroIntensity = 35.0f;  // Additional drive force applied on nitro
         public float kExternalTurboDuration = 1.3f;       // Duration in seconds
         public float kExternalTurboIntensity = 50.0f;       // Additional drive force applied on external turbo
-        public float kSkiddingThresold = 0.125f; // Maximum air velocity between two tyres to start skidding
+        public float kSkiddingThreshold = 0.125f; // Maximum air velocity between two tyres to start skidding
 
 // Vibration
         public float kHiSpeedCollision = 10.0f; // Hi-Speed collision threshold in km per hour

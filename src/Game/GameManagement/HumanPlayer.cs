@@ -355,7 +355,7 @@ namespace Game.GameManagement
                 }
 
                 // Higher skidding => higher vibration
-                if (carObject.vehicle.MaxSkidding > Globals.gameManager.kSkiddingThresold)
+                if (carObject.vehicle.MaxSkidding > Globals.gameManager.kSkiddingThreshold)
                 {
                     vibration += carObject.vehicle.MaxSkidding * Globals.gameManager.kSkidVibrationIntensity;
                 }

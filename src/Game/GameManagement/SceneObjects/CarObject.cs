@@ -249,7 +249,7 @@ namespace Game.GameManagement.SceneObjects
 
       if (skidSoundEmitter != null)
       {
-        if (vehicle.MaxSkidding > Globals.gameManager.kSkiddingThresold &&
+        if (vehicle.MaxSkidding > Globals.gameManager.kSkiddingThreshold &&
             vehicle.Velocity.Length() > 1.0f &&
             vehicle.Chassis.Body.IsBodyEnabled)
         {
@@ -260,7 +260,7 @@ namespace Game.GameManagement.SceneObjects
             {
               float Intensity =
                 MathHelper.Clamp(vehicle.MaxSkidding -
-                                 Globals.gameManager.kSkiddingThresold, 0.0f, 1.0f);
+                                 Globals.gameManager.kSkiddingThreshold, 0.0f, 1.0f);
               skidSoundEmitter.Cue.SetVariable("Intensity", Intensity);
             }
           }
