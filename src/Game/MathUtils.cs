@@ -26,8 +26,8 @@ namespace Game
         public static Vector3 PerpendicularVector(Vector3 i_vector)
         {
             Vector3 axis;
-            float num = Math.Abs(i_vector.Y);
-            if ((num > Math.Abs(i_vector.X)) && (num > Math.Abs(i_vector.Z)))
+            float absY = Math.Abs(i_vector.Y);
+            if ((absY > Math.Abs(i_vector.X)) && (absY > Math.Abs(i_vector.Z)))
             {
                 axis = Vector3.Right;
             }
@@ -42,15 +42,15 @@ namespace Game
         {
             Vector3 r = i_p2 - i_p1;
 
-            float num10;
-            float num5;
-            Vector4 vector = new Vector4(i_p1, 1.0f);
-            i_plane.Dot(ref vector, out num10);
-            vector = new Vector4(i_p2, 1.0f);
-            i_plane.Dot(ref vector, out num5);
+            float distance1;
+            float distance2;
+            Vector4 point = new Vector4(i_p1, 1.0f);
+            i_plane.Dot(ref point, out distance1);
+            point = new Vector4(i_p2, 1.0f);
+            i_plane.Dot(ref point, out distance2);
 
-            float num2 = num10 / (num10 - num5);
-            return i_p1 + (r * num2);
+            float t = distance1 / (distance1 - distance2);
+            return i_p1 + (r * t);
         }
 
         public static bool Intersects(BoundingBox box, Vector3 point)
@@ -175,9 +175,9 @@ namespace Game
             return val < 1e-6f && val > -1e-6f;
         }
 
-        public static float Cos(this float angle) { return (float) Math.Cos((double) angle); }
-        public static float Abs(this float angle) { return (float)Math.Abs((double)angle); }
-        public static float Sin(this float angle) { return (float)Math.Sin((double)angle); }
+        public static float Cos(this float angle) { return (float) Math.Cos(angle); }
+        public static float Abs(this float value) { return Math.Abs(value); }
+        public static float Sin(this float angle) { return (float)Math.Sin(angle); }
 
         public static bool NearlyEqual(this Vector3 v1, Vector3 v2, float delta)
         {
@@ -186,7 +186,7 @@ namespace Game
 
         public static Vector3 ABS(this Vector3 v)
         {
-            return new Vector3((float)Math.Abs(v.X), (float)Math.Abs(v.Y), (float)Math.Abs(v.Z));
+            return new Vector3(Math.Abs(v.X), Math.Abs(v.Y), Math.Abs(v.Z));
         }
 
         public static Plane PlaneFromPointNormal(Vector3 point, Vector3 normal)
