@@ -145,7 +145,7 @@ namespace Game.GameManagement
         public bool LoadDefaultSavedGame()
         {
             // Default saved game
-            SavedGame defaultSavedGame = (SavedGame)Globals.contentManager.Load<SavedGame>("default_savegame");
+            SavedGame defaultSavedGame = Globals.contentManager.Load<SavedGame>("default_savegame");
             // Update game data
             SetSavedGame(new SavedGame(defaultSavedGame));
             // Done
