@@ -191,7 +191,7 @@ namespace Game.GameManagement
 				// Initialize debris emitter
 				if (Definition.SceneDefinition.enableDebrisEmission == true)
 				{
-					var ps = sceneContext.particleSystems.Find((ParticleSystem obj) => obj.settingsName == Definition.SceneDefinition.debrisParticleSystem);
+					var ps = sceneContext.particleSystems.Find((ParticleSystem system) => system.settingsName == Definition.SceneDefinition.debrisParticleSystem);
 					if (ps != null)
 						DebrisSystem = ps;
 					else
@@ -227,20 +227,20 @@ namespace Game.GameManagement
 				for (int i = 0; i < GameContext.Definition.PlayerCount; i++)
 				{
 					PlayerDefinition playerDef = GameContext.Definition.PlayerDefinition[i];
-					int m_gridRow;
+					int gridRow;
 					if (GameContext.Definition.GameMode == GameMode.TimeAttack)
 					{
-						m_gridRow = 0;
+						gridRow = 0;
 					}
 					else
 					{
 						if (playerDef.LastRank == -1)
-							m_gridRow = GameContext.Definition.PlayerCount - i - 1;
+							gridRow = GameContext.Definition.PlayerCount - i - 1;
 						else
-							m_gridRow = GameContext.Definition.PlayerCount - playerDef.LastRank - 1;
+							gridRow = GameContext.Definition.PlayerCount - playerDef.LastRank - 1;
 					}
 
-					Vector3 position = StartPoint + Direction * (-1 - m_gridRow * 2) + Right * (-1 + 2 * (m_gridRow % 2)) + 0.1f * Vector3.Up;
+					Vector3 position = StartPoint + Direction * (-1 - gridRow * 2) + Right * (-1 + 2 * (gridRow % 2)) + 0.1f * Vector3.Up;
 					Transform transform = new Transform(position, StartRot);
 
 					// Player
@@ -521,7 +521,7 @@ namespace Game.GameManagement
 				// Updates the player definition for every player
 				UpdatePlayersDefinitions();
 
-				bool saveNedeed = false;
+				bool saveNeeded = false;
 
 				//Adds a lap to the lap record
 				if (this.GameContext.Definition.GameMode == GameMode.TimeAttack && humanPlayers[0].info.HasFinished == true)
@@ -531,7 +531,7 @@ namespace Game.GameManagement
 					TimeAttackRank = Globals.gameManager.SavedGame.ProcessTimeAttackData(Definition.SceneDefinition, 
                         players[0].Definition, players[0].info.FinishTime, players[0].info.BestLapTime, ghostRecorder.ghostKeyframes);
 					if (TimeAttackRank != -1)
-						saveNedeed = true;
+						saveNeeded = true;
 				}
 
 				// Saves the team finishing achievement into the profile
@@ -543,14 +543,14 @@ namespace Game.GameManagement
 					{
 						if (Globals.gameManager.UpdateAchievements(GameContext, this, human.Definition))
 						{
-							saveNedeed = true;
+							saveNeeded = true;
 							// The unlocked items are shown over the results
 							AchievementsBeforeUnlock = achievements;
 						}
 					}
 				}
 
-				if (saveNedeed)
+				if (saveNeeded)
 					Globals.gameManager.SaveGameData(this.GameplayScreen.ControllingPlayer);
 			}
 			else if (nextState == GameState.ShowingResults)
@@ -609,11 +609,11 @@ namespace Game.GameManagement
 			else if (state == GameState.Playing)
 			{
 				//Number of human players in first place
-				int firstPlaceHuman = 0;
+				int finishedHumans = 0;
 				foreach (Player player in finishedPlayers)
 				{
 					if (player.Definition.IsHuman)
-						firstPlaceHuman++;
+						finishedHumans++;
 				}
 				if (this.GameContext.Definition.GameMode == GameMode.Attract)
 				{
@@ -635,7 +635,7 @@ namespace Game.GameManagement
 						nextState = GameState.Finished;
 					}
 				}
-				else if (firstPlaceHuman == humanPlayers.Count)
+				else if (finishedHumans == humanPlayers.Count)
 				{
 					nextState = GameState.Finished;
 				}
@@ -650,14 +650,14 @@ namespace Game.GameManagement
 			else if (state == GameState.WaitingLastHumans)
 			{
 				// Number of human players remaining in the HUDs jump from 0 to 1,2,...
-				int remainHumanNumber = 0;
+				int finishedHumans = 0;
 				foreach (Player player in finishedPlayers)
 				{
 					if (player.Definition.IsHuman)
-						remainHumanNumber++;
+						finishedHumans++;
 				}
 				// When the last human finishes the race
-				if (remainHumanNumber == humanPlayers.Count)
+				if (finishedHumans == humanPlayers.Count)
 				{
 					nextState = GameState.Finished;
 				}
@@ -745,11 +745,11 @@ namespace Game.GameManagement
 			{
 				float maxProgress = 0.0f;
 
-				foreach (Player i_player in players)
+				foreach (Player player in players)
 				{
-					if (i_player.info.ActualLap + 1 == Definition.MaxLaps)
+					if (player.info.ActualLap + 1 == Definition.MaxLaps)
 					{
-						float pathProgress = i_player.info.NearestPointOnPathSegment + i_player.info.NearestPointOnPathSegmentFraction;
+						float pathProgress = player.info.NearestPointOnPathSegment + player.info.NearestPointOnPathSegmentFraction;
 						float pathLength = sceneContext.spline.Segments.Length;
 						maxProgress = Math.Max(maxProgress, pathProgress / pathLength);
 					}
@@ -760,16 +760,16 @@ namespace Game.GameManagement
 
 			if (Globals.audioManager.Enabled && state == GameState.WaitingLastHumans && hurryupCue == null)
 			{
-				bool act = false;
+				bool humanStillRacing = false;
 				foreach (Player player in players)
 				{
 					if (player.info.HasFinished == false && player.Definition.IsHuman == true)
 					{
-						act = true;
+						humanStillRacing = true;
 						break;
 					}
 				}
-				if (act == true)
+				if (humanStillRacing == true)
 				{
 					hurryupCue = Globals.audioManager.soundsSoundBank.GetCue("sfx_hurryUp");
 					hurryupCue.Play();
