@@ -114,11 +114,11 @@ namespace Game.GameManagement
 
                 // Both values are plain lengths, so the 0.02 limits apply to a distance and a
                 // component difference directly, not to squared values.
-                float positionDifferenceSq = positionDifference.Length();
-                float rotationDifferenceSq = rotationDifference.Length();
+                float positionDifferenceLength = positionDifference.Length();
+                float rotationDifferenceLength = rotationDifference.Length();
 
                 // can we use the predicted data for a precise or approximated value?
-                if (positionDifferenceSq <= maxPositionDifference && rotationDifferenceSq <= maxRotationDifference)
+                if (positionDifferenceLength <= maxPositionDifference && rotationDifferenceLength <= maxRotationDifference)
                 {
                     // Removing i+1 shifts the next keyframe into its place, and i-- makes the loop
                     // retest the same i against it. Keyframe i stays the anchor while several
