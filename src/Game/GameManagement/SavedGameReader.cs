@@ -1,8 +1,8 @@
 /*
  * Reads the built-in staff ghost laps from compiled content into a new SavedGame. Each record
- * gives a game mode, a car, a sample count and a best time, followed by lists of objective times,
+ * gives a scene, a car, a sample count and a best time, followed by lists of objective times,
  * positions and rotations. These become parallel arrays on a ghost marked as staff and filed under
- * that mode's time-attack data.
+ * that scene's time-attack data.
  */
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
@@ -15,7 +15,7 @@ namespace Game.GameManagement
     {
         protected override SavedGame Read(ContentReader input, SavedGame existingInstance)
         {
-            SavedGame SaveFile = new SavedGame();
+            SavedGame savedGame = new SavedGame();
 
             int count = input.ReadInt32();
             for (int i = 0; i < count; i++ )
@@ -24,7 +24,7 @@ namespace Game.GameManagement
 
                 // Fields are read in a fixed order that has to match the order the content was
                 // written in.
-                int gameModeIndex = input.ReadInt32();
+                int sceneIndex = input.ReadInt32();
                 int carIndex = input.ReadInt32();
                 int length = input.ReadInt32();
                 float best = input.ReadSingle();
@@ -33,8 +33,8 @@ namespace Game.GameManagement
                 List<Vector3> objTransformPosition = input.ReadObject<List<Vector3>>();
                 List<Quaternion> objTransformRotation = input.ReadObject<List<Quaternion>>();
 
-                // gameModeIndex has to be a valid index into timeAttackSaveData.
-                SaveFile.timeAttackSaveData[gameModeIndex].ghosts.Add(ghost);
+                // sceneIndex has to be a valid index into timeAttackSaveData.
+                savedGame.timeAttackSaveData[sceneIndex].ghosts.Add(ghost);
 
                 ghost.IsStaff = true;
 
@@ -55,7 +55,7 @@ namespace Game.GameManagement
                 }
             }
 
-            return SaveFile;
+            return savedGame;
         }
     }
 }
