@@ -50,11 +50,11 @@ namespace Game.GameManagement
         public override void UpdateGuidance(float i_elapsedTime)
         {
             base.UpdateGuidance(i_elapsedTime);
-            Matrix matrix = carObject.Transform.WorldMatrix;
-            _driver.Position = matrix.Translation;
-            _driver.Forward = Vector3.Normalize(matrix.Forward);
-            _driver.Up = Vector3.Normalize(matrix.Up);
-            _driver.Side = Vector3.Normalize(matrix.Right);
+            Matrix worldTransform = carObject.Transform.WorldMatrix;
+            _driver.Position = worldTransform.Translation;
+            _driver.Forward = Vector3.Normalize(worldTransform.Forward);
+            _driver.Up = Vector3.Normalize(worldTransform.Up);
+            _driver.Side = Vector3.Normalize(worldTransform.Right);
             _driver.Speed = Vector3.Dot(_driver.Forward, carObject.vehicle.Chassis.Body.Velocity);
             _driver.MeasurePathCurvature(i_elapsedTime);
             if (context.state == GameState.Playing && lastInfo.Rank < info.Rank)
@@ -67,12 +67,12 @@ namespace Game.GameManagement
             {
                 _driver.Update(0.0F, i_elapsedTime);
 
-                Vector3 TotalForce = _driver.TotalForce;
+                Vector3 totalForce = _driver.TotalForce;
                 Vector3 ahead = _driver.Forward;
                 Vector3 side = _driver.Side;
 
-                float acceleration = Vector3.Dot(TotalForce, ahead);
-                float steering = -(TotalForce == Vector3.Zero ? 0 : Vector3.Dot(TotalForce, side)) * carObject.Definition.MaxSteerAngle / 90.0F;
+                float acceleration = Vector3.Dot(totalForce, ahead);
+                float steering = -(totalForce == Vector3.Zero ? 0 : Vector3.Dot(totalForce, side)) * carObject.Definition.MaxSteerAngle / 90.0F;
                 carObject.vehicle.SetAcceleration(acceleration);
                 carObject.vehicle.SetSteer(steering);
 
