@@ -189,24 +189,24 @@ namespace Game.GameManagement
                         acceleration += Globals.inputManager.pad[Definition.PadIndex].RightTrigger;
                         acceleration -= Globals.inputManager.pad[Definition.PadIndex].LeftTrigger;
 
-                        float tmp;
+                        float stickSteer;
                         // A wheel is amplified three times then clamped, so 0.2 gives 0.6 and
                         // anything from about 0.34 gives full lock. A stick is cubed, which keeps
                         // the sign and softens the centre: 0.5 gives 0.125 while 1 stays 1.
                         if (Globals.inputManager.pad[Definition.PadIndex].caps.GamePadType == GamePadType.Wheel)
                         {
                             // reduce the overall impact of the steering device... no more edge
-                            tmp = Globals.inputManager.pad[Definition.PadIndex].LeftStickPosition.X;
-                            tmp = MathHelper.Clamp(tmp * 3.0f, -1.0f, 1.0f);
+                            stickSteer = Globals.inputManager.pad[Definition.PadIndex].LeftStickPosition.X;
+                            stickSteer = MathHelper.Clamp(stickSteer * 3.0f, -1.0f, 1.0f);
                         }
                         else
                         {
-                            tmp = Globals.inputManager.pad[Definition.PadIndex].LeftStickPosition.X;
-                            tmp = tmp * tmp * tmp;
+                            stickSteer = Globals.inputManager.pad[Definition.PadIndex].LeftStickPosition.X;
+                            stickSteer = stickSteer * stickSteer * stickSteer;
                         }
                         // Subtracted, so pushing right (positive X) produces a negative steer
                         // value for SetSteer.
-                        steer -= tmp;
+                        steer -= stickSteer;
 
                         if (Globals.inputManager.pad[Definition.PadIndex].IsPressed(Buttons.A) && ! info.IsRespawning && context.state != GameState.StartingGrid)
 					    {
@@ -238,12 +238,11 @@ namespace Game.GameManagement
 				    Vector3 force = aiDriver.TotalForce;
 				    Vector3 forward = aiDriver.Forward;
 				    Vector3 side = aiDriver.Side;
-				    Vector3 N = force;
 
                     acceleration = Vector3.Dot(force, forward);
 					// The side component is scaled by MaxSteerAngle / 90; for example a side
 					// component of 0.5 with MaxSteerAngle 30 gives steer -0.5 * 30 / 90 ≈ -0.167.
-					steer = -((force == Vector3.Zero) ? 0.0f : Vector3.Dot(N, side)) * carObject.Definition.MaxSteerAngle / 90.0f;
+					steer = -((force == Vector3.Zero) ? 0.0f : Vector3.Dot(force, side)) * carObject.Definition.MaxSteerAngle / 90.0f;
 			    }
 			}
 
@@ -390,9 +389,9 @@ namespace Game.GameManagement
 
             // Only chase cameras are flagged for reset; the cockpit camera is not a ChaseCamera,
             // so the cast yields null and it is skipped.
-            foreach (CameraObject i_camera in cameras)
+            foreach (CameraObject camera in cameras)
             {
-                ChaseCamera chaseCam = i_camera as ChaseCamera;
+                ChaseCamera chaseCam = camera as ChaseCamera;
                 if (chaseCam != null)
                     chaseCam.need_reset = true;
             }
@@ -414,7 +413,7 @@ namespace Game.GameManagement
 			float startFOV = 0.0f;
 
 			// Compute car velocity...
-			float currentSpeedRatio = carObject.vehicle.Velocity.Length() / (float)Definition.CarDefinition.MaxSpeed;
+			float currentSpeedRatio = carObject.vehicle.Velocity.Length() / Definition.CarDefinition.MaxSpeed;
 
 			// ... and adjust the Field Of Vue of the camera accordingly
 			float FOV = MathHelper.Clamp(deltaFOV * (currentSpeedRatio - startFOV), minFOV, maxFOV);
