@@ -353,8 +353,8 @@ namespace Game.GameManagement
                 float timeInSeconds = player.info.HasFinished ? player.info.FinishTime : Math.Max(player.context.time, 0f);
                 int minutes = (int)timeInSeconds / 60;
                 int seconds = (int)timeInSeconds % 60;
-                int miliseconds = (int)(timeInSeconds * 1000) % 1000;
-                timerString = String.Format("TIME {0:D2}:{1:D2}.{2:D3}", minutes, seconds, miliseconds);
+                int milliseconds = (int)(timeInSeconds * 1000) % 1000;
+                timerString = String.Format("TIME {0:D2}:{1:D2}.{2:D3}", minutes, seconds, milliseconds);
                 speedTextureIndex = (int)((turboSprites.Length - 1) * MathHelper.Clamp(player.info.AvailableTurbo / player.Definition.CarDefinition.MaxTurboDuration, 0f, 1f));
 
                 lastHiFreqUpdateTime = time;
