@@ -233,10 +233,10 @@ namespace Game.GameManagement
             {
                 // Null entries are skipped; they only occur if the array is assigned directly,
                 // since RaceCount fills every slot.
-                foreach (RaceDefinition i in RaceDefinition)
+                foreach (RaceDefinition race in RaceDefinition)
                 {
-                    if (i != null)
-                        if (i.Completed)
+                    if (race != null)
+                        if (race.Completed)
                             return true;
                 }
                 return false;
