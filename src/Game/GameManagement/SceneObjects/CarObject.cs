@@ -238,10 +238,10 @@ namespace Game.GameManagement.SceneObjects
         {
           if (engineSoundEmitter.Cue.IsPlaying)
           {
-            float VelocityNorm =
+            float velocityNorm =
               MathHelper.Clamp(vehicle.Velocity.Length() / Definition.MaxSpeed,
               0.0f, 1.0f);
-            engineSoundEmitter.Cue.SetVariable("Intensity", VelocityNorm);
+            engineSoundEmitter.Cue.SetVariable("Intensity", velocityNorm);
           }
         }
         engineSoundEmitter.Play();
@@ -258,10 +258,10 @@ namespace Game.GameManagement.SceneObjects
           {
             if (skidSoundEmitter.Cue.IsPlaying)
             {
-              float Intensity =
+              float intensity =
                 MathHelper.Clamp(vehicle.MaxSkidding -
                                  Globals.gameManager.kSkiddingThreshold, 0.0f, 1.0f);
-              skidSoundEmitter.Cue.SetVariable("Intensity", Intensity);
+              skidSoundEmitter.Cue.SetVariable("Intensity", intensity);
             }
           }
           skidSoundEmitter.Play();
@@ -272,18 +272,18 @@ namespace Game.GameManagement.SceneObjects
 
       if (vehicle.CollisionCount > 0)
       {
-        float OldSpeed = vehicle.Chassis.Body.OldVelocity.Length();
-        float CurrentSpeed = vehicle.Chassis.Body.Velocity.Length();
-        if (OldSpeed > Globals.gameManager.kHiSpeedCollision / 3.6f &&
-            CurrentSpeed < 2.0f && collisionSoundEmitter != null)
+        float oldSpeed = vehicle.Chassis.Body.OldVelocity.Length();
+        float currentSpeed = vehicle.Chassis.Body.Velocity.Length();
+        if (oldSpeed > Globals.gameManager.kHiSpeedCollision / 3.6f &&
+            currentSpeed < 2.0f && collisionSoundEmitter != null)
         {
           collisionSoundEmitter.SetTransform(transform);
           collisionSoundEmitter.Play();
           vehicle.Chassis.Body.Velocity *= 0.5f;
         }
 
-        if (OldSpeed <= Globals.gameManager.kHiSpeedCollision / 3.6f &&
-            CurrentSpeed > 2.0f && lightCollisionSoundEmitter != null)
+        if (oldSpeed <= Globals.gameManager.kHiSpeedCollision / 3.6f &&
+            currentSpeed > 2.0f && lightCollisionSoundEmitter != null)
         {
           lightCollisionSoundEmitter.SetTransform(transform);
           lightCollisionSoundEmitter.Play();
