@@ -292,7 +292,7 @@ namespace Game.GameManagement.SceneObjects
             Up = Vector3.Up; // do not tilt camera
             // A long frame is integrated as at most 0.1 s, so a 0.5 s hitch moves the spring only
             // as far as a 0.1 s step.
-            float elapsed = (float)Math.Min(i_elapsedTime, 0.1f);
+            float elapsed = Math.Min(i_elapsedTime, 0.1f);
             
             // Returns before the spring runs, so this frame shows the snapped view.
             if (need_reset)
