@@ -55,18 +55,18 @@ namespace Game.AvatarManagement
 
 			for ( int i = 0; i < 3; i++ )
 			{
-				AvatarAnimation wave = new AvatarAnimation( AvatarAnimationPreset.Celebrate );
-				float randomTime = RandomGenerator.RandomFloat() * (float)wave.Length.TotalSeconds;
-				wave.CurrentPosition = TimeSpan.FromSeconds( randomTime );
-				CelebrateAnimations.Add( wave );
+				AvatarAnimation celebrate = new AvatarAnimation( AvatarAnimationPreset.Celebrate );
+				float randomTime = RandomGenerator.RandomFloat() * (float)celebrate.Length.TotalSeconds;
+				celebrate.CurrentPosition = TimeSpan.FromSeconds( randomTime );
+				CelebrateAnimations.Add( celebrate );
 			}
 
 			for ( int i = 0; i < 3; i++ )
 			{
-				AvatarAnimation wave = new AvatarAnimation( AvatarAnimationPreset.Stand0 );
-				float randomTime = RandomGenerator.RandomFloat() * (float)wave.Length.TotalSeconds;
-				wave.CurrentPosition = TimeSpan.FromSeconds( randomTime );
-				StandAnimations.Add( wave );
+				AvatarAnimation stand = new AvatarAnimation( AvatarAnimationPreset.Stand0 );
+				float randomTime = RandomGenerator.RandomFloat() * (float)stand.Length.TotalSeconds;
+				stand.CurrentPosition = TimeSpan.FromSeconds( randomTime );
+				StandAnimations.Add( stand );
 			}
 		}
 
@@ -101,7 +101,7 @@ namespace Game.AvatarManagement
 				AvatarModels.Add( new AvatarModel( AvatarDescription.CreateRandom() ) );
 			}
 			thread = new Thread( ThreadMain ) { Name = "AvatarModelManager Thread", Priority = ThreadPriority.Normal };
-			Globals.game.Exiting += delegate( object a, EventArgs b )
+			Globals.game.Exiting += delegate( object sender, EventArgs e )
 			{
 				if ( thread != null )
 					thread.Abort();
