@@ -39,7 +39,7 @@ namespace Game.AvatarManagement
         }
 
         #region Draw
-        public void Draw(CameraObject i_camera, LightObject i_light, ref Matrix i_worldMatrix, List<Matrix> BoneTransforms, AvatarExpression expression)
+        public void Draw(CameraObject i_camera, LightObject i_light, ref Matrix i_worldMatrix, List<Matrix> boneTransforms, AvatarExpression expression)
         {
 
             // Returning early avoids drawing with a renderer that is not loaded yet or has been
@@ -69,7 +69,7 @@ namespace Game.AvatarManagement
             }
             try
             {
-                renderer.Draw(BoneTransforms, expression);
+                renderer.Draw(boneTransforms, expression);
             }
             catch (Exception)
             {
