@@ -12,7 +12,7 @@ namespace Game.InputManagement
 {
     public class Keyboard
     {
-        private PlayerIndex m_index;
+        private PlayerIndex index;
 
         public KeyboardState state;
         /// <summary>
@@ -23,7 +23,7 @@ namespace Game.InputManagement
 
         public Keyboard(PlayerIndex i_index)
         {
-            m_index = i_index;
+            index = i_index;
         }
 
         public bool IsPressed(Keys i_key)
@@ -190,13 +190,13 @@ namespace Game.InputManagement
             // Must come before the new read, otherwise previous_state would equal state and
             // IsJustPressed would never fire.
             previous_state = state;
-            if (m_index == PlayerIndex.One)
+            if (index == PlayerIndex.One)
             {
                 state = Microsoft.Xna.Framework.Input.Keyboard.GetState();
             }
             else
             {
-                state = Microsoft.Xna.Framework.Input.Keyboard.GetState(m_index);
+                state = Microsoft.Xna.Framework.Input.Keyboard.GetState(index);
             }
         }
     }
