@@ -53,14 +53,14 @@ namespace Game
                 // load file
                 try
                 {
-                    Object obj = Globals.contentManager.Load<T>(assetName);
+                    Object asset = Globals.contentManager.Load<T>(assetName);
 
-                    if (obj != null)
+                    if (asset != null)
                     {
                         // add object to preloaded object list
                         lock (preloaded_objects)
                         {
-                            preloaded_objects.Add(obj);
+                            preloaded_objects.Add(asset);
                         }
                     }
 
