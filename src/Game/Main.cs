@@ -31,11 +31,11 @@ namespace Game
         
         public Main()
         {
-            global::System.Object[] GameNameAttributes = (typeof(Main).Assembly.GetCustomAttributes(typeof(AssemblyTitleAttribute), false));
+            object[] titleAttributes = typeof(Main).Assembly.GetCustomAttributes(typeof(AssemblyTitleAttribute), false);
             
-            if(GameNameAttributes != null && GameNameAttributes.Length > 0)
+            if(titleAttributes != null && titleAttributes.Length > 0)
             {
-                Globals.GameName = ((AssemblyTitleAttribute)GameNameAttributes[0]).Title;
+                Globals.GameName = ((AssemblyTitleAttribute)titleAttributes[0]).Title;
             }
             
             IsFixedTimeStep = false;
