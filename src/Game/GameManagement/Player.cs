@@ -72,7 +72,7 @@ namespace Game.GameManagement
 		public SoundEmitter turboArrowSoundEmitter;
 		//#################################
 		//#################################
-		#region Constructiom
+		#region Construction
 		//#################################
 		/// <summary>
 		/// Main constructor
@@ -295,8 +295,7 @@ namespace Game.GameManagement
 						info.Collided = true;
 
 						// Higher collision
-						Vector3 velocityDiff = carObject.vehicle.Velocity;
-						if (velocityDiff.Length() >
+						if (carObject.vehicle.Velocity.Length() >
 							Globals.gameManager.kHiSpeedCollision)
 						{
 							info.HiSpeedCollision = true;
@@ -565,8 +564,7 @@ namespace Game.GameManagement
 					lastInfoOnPath.ActualAccumulatedSplineSegment + lastInfoOnPath.NearestPointOnPathSegmentFraction)
 				{
 					// Calculate distance with last control point
-					float distance = 0;
-					distance = context.sceneContext.spline.Distance(
+					float distance = context.sceneContext.spline.Distance(
 						lastInfoOnPath.ActualAccumulatedSplineSegment,
 						lastInfoOnPath.NearestPointOnPathSegmentFraction,
 						info.ActualAccumulatedSplineSegment,
