@@ -608,7 +608,7 @@ namespace Game.GameManagement
 			}
 			else if (state == GameState.Playing)
 			{
-				//Number of human players in first place
+				// Number of human players who have finished
 				int finishedHumans = 0;
 				foreach (Player player in finishedPlayers)
 				{
@@ -649,7 +649,7 @@ namespace Game.GameManagement
 			}
 			else if (state == GameState.WaitingLastHumans)
 			{
-				// Number of human players remaining in the HUDs jump from 0 to 1,2,...
+				// Number of human players who have finished
 				int finishedHumans = 0;
 				foreach (Player player in finishedPlayers)
 				{
